@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+
+namespace Silver.BusinessControllers
+{
+    /// <summary>
+    /// Pairs a generated key value with the fully qualified name of the field it belongs to.
+    /// </summary>
+    public class BusinessControllerGeneratedKeySet
+    {
+        /// <summary>
+        /// Any key type can be held, so callers must cast the value back to the type they expect.
+        /// </summary>
+        private object myValue;
+        private string fullyQualifiedName = "";
+
+        public BusinessControllerGeneratedKeySet()
+		{
+		}
+        public BusinessControllerGeneratedKeySet(string fullyQualifiedName, object theValue)
+        {
+            this.fullyQualifiedName = fullyQualifiedName;
+            myValue = theValue;
+        }
+
+        public string FullyQualifiedName
+        {
+            get { return fullyQualifiedName; }
+            set { fullyQualifiedName = value; }
+        }
+        public object Value
+        {
+            get { return myValue; }
+            set { myValue = value; }
+        }
+    }
+
+    public class BusinessControllerGeneratedKeySets : List<BusinessControllerGeneratedKeySet>
+    {
+		public BusinessControllerGeneratedKeySets()
+		{
+		}
+	}
+}

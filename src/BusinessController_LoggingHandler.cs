@@ -1,0 +1,8 @@
+using System.Data.Common;
+
+using Silver.Core;
+using Silver.BusinessEntities;
+
+namespace Silver.BusinessControllers
+{
+}
