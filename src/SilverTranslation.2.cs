@@ -12,7 +12,7 @@ namespace Silver.BusinessControllers
     /// <summary>
     /// One translated term in one language, with usage and change tracking.
     /// </summary>
-    public class SilverTranslation
+    public partial class SilverTranslation
     {
         public string Token { get; set; }
         public string Language { get; set; }

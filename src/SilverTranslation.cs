@@ -6,7 +6,7 @@ namespace Silver.BusinessControllers
     /// One cached term row: the source label, its label in one language and the usage statistics
     /// for that row.
     /// </summary>
-    public class SilverTranslation
+    public partial class SilverTranslation
     {
         private string sourceTerm = "";
         private string translationLanguageCode = "EN";

@@ -1,0 +1,40 @@
+namespace Silver.Core
+{
+    /// <summary>
+    /// Kind of a recorded error; its name is the title of the notification that reports it.
+    /// </summary>
+    public enum ErrorTypes
+    {
+        Error,
+        Warning
+    }
+
+    /// <summary>
+    /// One error message, as the controllers, facades and web service responses collect them.
+    /// </summary>
+    public class Error
+    {
+        public Error(string message)
+        {
+            Message = message;
+        }
+
+        public Error(string message, ErrorTypes errorType) : this(message)
+        {
+            ErrorType = errorType;
+        }
+
+        public string Message { get; }
+
+        public ErrorTypes ErrorType { get; } = ErrorTypes.Error;
+
+        public override string ToString() => Message;
+    }
+
+    /// <summary>
+    /// A list of errors; an operation succeeded when it added none.
+    /// </summary>
+    public class Errors : List<Error>
+    {
+    }
+}
