@@ -1,0 +1,41 @@
+using System.Security.Cryptography;
+using Silver.Security;
+
+namespace Silver.BusinessControllers.Tests.Security
+{
+    public class SecurityUtilsTests
+    {
+        [Fact]
+        public void HashCodeIsFixedSha256Hex()
+        {
+            Assert.Equal("BA7816BF8F01CFEA414140DE5DAE2223B00361A396177A9CB410FF61F20015AD", SecurityUtils.HashCode("abc"));
+            Assert.NotEqual(SecurityUtils.HashCode("abc"), SecurityUtils.HashCode("abd"));
+            Assert.Throws<ArgumentNullException>(() => SecurityUtils.HashCode(null));
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("b0b@example.org")]
+        [InlineData("Grüße ✓ and a longer text that spans several cipher blocks of sixteen bytes")]
+        public void WhatOneKeyEncryptsTheSameKeyDecrypts(string text)
+        {
+            string key = SecurityUtils.GenerateKey(Guid.NewGuid(), 1);
+            string encrypted = SecurityUtils.Encrypt(text, key);
+
+            Assert.NotEqual(encrypted, SecurityUtils.Encrypt(text, key));
+            Assert.Equal(text, SecurityUtils.Decrypt(encrypted, key));
+        }
+
+        [Fact]
+        public void DecryptRefusesWrongKeyAndBadInput()
+        {
+            string encrypted = SecurityUtils.Encrypt("secret", "key");
+            string altered = encrypted.Substring(0, 20) + (encrypted[20] == 'A' ? 'B' : 'A') + encrypted.Substring(21);
+
+            Assert.ThrowsAny<CryptographicException>(() => SecurityUtils.Decrypt(encrypted, "other key"));
+            Assert.ThrowsAny<CryptographicException>(() => SecurityUtils.Decrypt(altered, "key"));
+            Assert.ThrowsAny<CryptographicException>(() => SecurityUtils.Decrypt("c2hvcnQ=", "key"));
+            Assert.Throws<FormatException>(() => SecurityUtils.Decrypt("not base64!", "key"));
+        }
+    }
+}
