@@ -1,3 +1,5 @@
+using Silver.Security.Interfaces;
+
 namespace Silver.WebServices
 {
     /// <summary>
@@ -15,5 +17,14 @@ namespace Silver.WebServices
         public string InstanceNumber { get; set; }
 
         public string InstanceKey { get; set; }
+
+        /// <summary>
+        /// Encrypts both values in place; the service decrypts them with the same key.
+        /// </summary>
+        public void Encrypt(IEncryptor encryptor)
+        {
+            InstanceNumber = encryptor.Encrypt(InstanceNumber);
+            InstanceKey = encryptor.Encrypt(InstanceKey);
+        }
     }
 }

@@ -17,10 +17,12 @@ namespace Silver.Security.Interfaces
     }
 
     /// <summary>
-    /// Gives the session's web service tokens. Its members return SilverWebServiceToken and join
-    /// with that type.
+    /// Gives the session's web service tokens: one a solution, and the central one.
     /// </summary>
     public interface IWebServiceTokenProvider
     {
+        SilverWebServiceToken GetWebServiceToken(string solution);
+
+        SilverWebServiceToken GetSilverCentralWebServiceToken();
     }
 }
