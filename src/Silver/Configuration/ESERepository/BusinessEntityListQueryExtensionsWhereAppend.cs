@@ -1,0 +1,6 @@
+namespace Silver.Configuration.ESERepository
+{
+    public class BusinessEntityListQueryExtensionsWhereAppend : BusinessEntityListQueryExtensionsWhereAppendBase
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Silver.Configuration.OData
+{
+    public class BusinessEntityListQueryExtensionsWhereAppend : BusinessEntityListQueryExtensionsWhereAppendBase
+    {
+    }
+}
