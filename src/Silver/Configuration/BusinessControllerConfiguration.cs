@@ -1,5 +1,21 @@
 using System.Xml;
 
+// A configuration document (App_Data/EssenceCore.xml, or xml/<file> named by the solution), any
+// root element; each class's summary names its attributes:
+//   SolutionSettings                                   SilverSolutionSettings
+//   BusinessObjects/BusinessObject                     BusinessObjectConfiguration
+//   LookUps/LookUp                                     LookUpConfiguration
+//   BusinessEntities/BusinessEntity                    BusinessEntityConfiguration
+//     BaseEntity, with Property children               BaseEntityConfigurationMapping, BaseEntityConfiguration,
+//                                                      BaseEntityPropertyMapping and BusinessEntityPropertyMapping
+//     Property, Identifier                             an injected property, IdentifierInfo
+//   BusinessEntityLists/BusinessEntityList             BusinessEntityListConfiguration
+//     OleDB|OData|ESE|ESERepository/Where              the list's filters (BusinessEntityListDomains)
+//   BusinessControllers/BusinessController             BusinessControllerConfiguration
+//     MainList, Entity/LinkedList                      SilverBusinessEntityListConfiguration
+//     Entity                                           SilverBusinessEntityConfigurationMapping
+//     Role                                             BusinessControllerRole
+
 namespace Silver.Configuration
 {
     /// <summary>

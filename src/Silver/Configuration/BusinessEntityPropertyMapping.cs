@@ -4,12 +4,12 @@ namespace Silver.Configuration
 {
     /// <summary>
     /// A property of a business entity. It is read from the same Property element as its base
-    /// property (BaseEntityPropertyMapping), so one element carries both. Attributes (text
-    /// defaults to "", flags to false): propertyName (default the element's name), type
-    /// ("PROPERTY", or "Injection" for a property of no base entity), dataType (default the base
-    /// property's), ordinalPosition (0: after the ordered ones), identifierPart (default
-    /// primaryKey), labelText, required, readOnly, hideFromUI, hideFromUIFunction,
-    /// domain, identifier, listColumnField, showInService, listColumnFieldFunction, listDomain,
+    /// property (BaseEntityPropertyMapping), so one element carries both; the label, input and
+    /// look-up settings of the base property are copied. Its own attributes (text defaults to "",
+    /// flags to false): propertyName (default the element's name), type ("PROPERTY", or
+    /// "Injection" for a property of no base entity), ordinalPosition (0: after the ordered ones),
+    /// identifierPart (default primaryKey), required, hideFromUI, hideFromUIFunction, domain,
+    /// identifier, listColumnField, showInService, listColumnFieldFunction, listDomain,
     /// listIdentifier, searchField, orderField, orderDirection (OrderDirectionEnum), isSignature,
     /// isForeignKeySegment, synchMasterPropertyName, dataStorage, serverValidation,
     /// serverValidationFunction, serverValidationDomain, serverValidationDomainIdentifier,
