@@ -1,0 +1,155 @@
+using Silver.Configuration;
+using Silver.Core;
+using Silver.Security;
+
+namespace Silver.BusinessEntities
+{
+    /// <summary>
+    /// Entity security and entity methods. Each CRUD operation is allowed when the entity holds a
+    /// valid privileged action for its configuration name (PrivilegedActionSecurity), else when
+    /// the configuration's Security has no check for that operation, else by that check: its
+    /// Method or MethodBasementCall, which must evaluate to true.
+    /// </summary>
+    public partial class BusinessEntity
+    {
+        public bool ReadPermission()
+        {
+            return HasPermission("Read");
+        }
+
+        public bool CreatePermission()
+        {
+            return HasPermission("Create");
+        }
+
+        public bool UpdatePermission()
+        {
+            return HasPermission("Update");
+        }
+
+        public bool DeletePermission()
+        {
+            return HasPermission("Delete");
+        }
+
+        /// <summary>
+        /// The configured check of an operation ("Read", "Create", "Update" or "Delete"), or null
+        /// when the operation is not restricted.
+        /// </summary>
+        protected virtual SecurityConfiguration SecurityCheck(string operation)
+        {
+            return ConfigurationMember<SecurityConfiguration>(ConfigurationMember<object>(configuration, "Security"), operation);
+        }
+
+        private bool HasPermission(string operation)
+        {
+            if (configuration != null && PrivilegedActionSecurity.IsAllowed(PrivilegedActions, configuration.Name)) return true;
+            SecurityConfiguration check = SecurityCheck(operation);
+            return check == null || Evaluate(check, operation + " of [" + Name + "]", Errors);
+        }
+
+        /// <summary>
+        /// True when the check's function, else its basement call, evaluates to true. Evaluation
+        /// errors, and a check with neither, deny and are reported in errors.
+        /// </summary>
+        private bool Evaluate(SecurityConfiguration check, string what, Errors errors)
+        {
+            ValueEvaluator evaluator = new ValueEvaluator(new ValueEvaluatorContext(this));
+            if (evaluator.EvaluateBasementCall(check.Method, check.Domain, check.Identifier) || evaluator.EvaluateBasementCall(check.MethodBasementCall, check.Domain, check.Identifier))
+            {
+                if (evaluator.Errors.Count == 0) return evaluator.Value is bool allowed && allowed;
+                errors.AddRange(evaluator.Errors);
+                return false;
+            }
+            errors.Add(new Error("BusinessEntity security: basement call expected for " + what));
+            return false;
+        }
+
+        /// <summary>
+        /// Pre-validates each method: it is hidden when its visibility constraints fail and
+        /// disabled when its enable constraints or its security check fail; PreValidationResult is
+        /// true when either holds.
+        /// </summary>
+        public void PreValidateMethods()
+        {
+            foreach (BusinessEntityRuntimeMethod method in Methods)
+            {
+                method.Errors.Clear();
+                method.GuiButtonStateHide = !ConstraintsHold(method.Configuration.VisibilityConstraints, method.Errors);
+                method.GuiButtonStateDisabled = !MethodEnabled(method);
+                method.PreValidationResult = method.GuiButtonStateHide || method.GuiButtonStateDisabled;
+            }
+        }
+
+        /// <summary>
+        /// Runs the method of that name when it is enabled: each transformation sets its target
+        /// property from the property PropertyName names, or from PropertyValue (a basement call,
+        /// a function, a security property or a constant, else the literal text). True when no
+        /// error was added.
+        /// </summary>
+        public bool ExecuteMethod(string methodName)
+        {
+            BusinessEntityRuntimeMethod method = Methods.Find(m => m.Configuration.Name == methodName);
+            if (method == null)
+            {
+                Errors.Add(new Error("Method [" + methodName + "] not found in [" + Name + "]"));
+                return false;
+            }
+            method.Errors.Clear();
+            if (!MethodEnabled(method))
+            {
+                Errors.AddRange(method.Errors);
+                Errors.Add(new Error("Method [" + methodName + "] can not be executed"));
+                return false;
+            }
+            int errorCount = Errors.Count;
+            ValueEvaluatorContext context = new ValueEvaluatorContext(this);
+            foreach (SilverCopyActionTransformation transformation in method.Configuration.Transformations)
+            {
+                BusinessEntityProperty target = FindBusinessEntityProperty(transformation.TargetProperty);
+                if (target == null)
+                {
+                    Errors.Add(new Error("Method [" + methodName + "]: TargetProperty [" + transformation.TargetProperty + "] not found"));
+                }
+                else if (transformation.PropertyName.Trim().Length > 0)
+                {
+                    BusinessEntityProperty source = FindBusinessEntityProperty(transformation.PropertyName);
+                    if (source != null) target.Value = source.Value;
+                    else Errors.Add(new Error("Method [" + methodName + "]: Property [" + transformation.PropertyName + "] not found"));
+                }
+                else
+                {
+                    ValueEvaluator evaluator = new ValueEvaluator(context);
+                    object value = transformation.PropertyValue;
+                    if (evaluator.EvaluateBasementCall(transformation.PropertyValueBasementCall, transformation.Domain, transformation.Identifier)
+                        || evaluator.EvaluateBasementCall(transformation.PropertyValue, transformation.Domain, transformation.Identifier)
+                        || evaluator.EvaluateSecurityProperty(transformation.PropertyValue, false)
+                        || evaluator.EvaluateConstant(transformation.PropertyValue))
+                    {
+                        value = evaluator.Value;
+                    }
+                    if (evaluator.Errors.Count == 0) target.Value = value;
+                    else Errors.AddRange(evaluator.Errors);
+                }
+            }
+            return Errors.Count == errorCount;
+        }
+
+        private bool MethodEnabled(BusinessEntityRuntimeMethod method)
+        {
+            return ConstraintsHold(method.Configuration.EnableConstraints, method.Errors)
+                   && (method.Configuration.Security == null || Evaluate(method.Configuration.Security, "method [" + method.Name + "]", method.Errors));
+        }
+
+        private bool ConstraintsHold(List<SilverExportConstraint> constraints, Errors errors)
+        {
+            ConstraintEvaluator evaluator = new ConstraintEvaluator(constraints);
+            if (evaluator.Errors.Count > 0)
+            {
+                errors.AddRange(evaluator.Errors);
+                return false;
+            }
+            return evaluator.Evaluate(this);
+        }
+    }
+}
