@@ -37,7 +37,7 @@ namespace Silver.BusinessEntities
 
         public bool EvaluateBasementCall(BasementCallConfiguration basementCall, string domain, string identifier) => false;
 
-        public bool EvaluateSecurityProperty(string expression, bool required) => false;
+        public bool EvaluateSecurityProperty(string expression, bool required = false) => false;
 
         public bool EvaluateConstant(string expression) => false;
     }
