@@ -48,7 +48,7 @@ namespace Silver.BusinessControllers
 
                 if (this.configuration.ExtendedMethods != null)
                 {
-                    foreach (BusinessControllerExtendedMethod bcem in this.configuration.ExtendedMethods)
+                    foreach (Silver.Configuration.BusinessControllerExtendedMethod bcem in this.configuration.ExtendedMethods)
                     {
                         BusinessControllerExtendedMethod extendedMethod = new BusinessControllerExtendedMethod();
                         extendedMethod.Configuration = bcem;
@@ -648,7 +648,7 @@ namespace Silver.BusinessControllers
             this.Configuration.UiName = GetTranslation(this.Configuration.UiName);
             this.Configuration.MainListConfiguration.UiName = GetTranslation(this.Configuration.MainListConfiguration.UiName);
 
-            foreach(BusinessControllerExtendedMethod bcem in this.Configuration.ExtendedMethods)
+            foreach(Silver.Configuration.BusinessControllerExtendedMethod bcem in this.Configuration.ExtendedMethods)
             {
                 bcem.UiName = GetTranslation(bcem.UiName);
             }
