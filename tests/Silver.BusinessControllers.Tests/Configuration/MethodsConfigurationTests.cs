@@ -16,7 +16,7 @@ namespace Silver.BusinessControllers.Tests.Configuration
         [Fact]
         public void ExtendedMethodReadsReferencesSecurityAndUrls()
         {
-            List<BusinessControllerExtendedMethod> methods = BusinessControllerExtendedMethod.ParseAll(Node(
+            List<Silver.Configuration.BusinessControllerExtendedMethod> methods = Silver.Configuration.BusinessControllerExtendedMethod.ParseAll(Node(
                 "<BusinessController name='Orders'><ExtendedMethods>" +
                 "<ExtendedMethod name='Close' uiName='Close order' updatePermissionsRequired='true'>" +
                 "<MethodReferences><MethodReference origin='Order' name='Close'/><MethodReference type='export' origin='Order' name='Xml'/></MethodReferences>" +
@@ -24,7 +24,7 @@ namespace Silver.BusinessControllers.Tests.Configuration
                 "<SuccessUrl basePath='/done'><Parameter name='id' value='BusinessEntity:Order.ID'/></SuccessUrl>" +
                 "</ExtendedMethod><ExtendedMethod name='Plain'/></ExtendedMethods></BusinessController>"));
 
-            BusinessControllerExtendedMethod close = methods[0];
+            Silver.Configuration.BusinessControllerExtendedMethod close = methods[0];
             Assert.Equal(new[] { "method", "export" }, close.MethodReferences.Select(r => r.Type));
             Assert.True(close.UpdatePermissionsRequired);
             Assert.Equal("", close.Security.Method);
@@ -32,7 +32,7 @@ namespace Silver.BusinessControllers.Tests.Configuration
             Assert.Equal(("/done", "id", "BusinessEntity:Order.ID"), (close.SuccessUrl.BasePath, close.SuccessUrl.Parameters[0].Name, close.SuccessUrl.Parameters[0].Value));
             Assert.Null(close.FailureUrl);
 
-            BusinessControllerExtendedMethod plain = methods[1];
+            Silver.Configuration.BusinessControllerExtendedMethod plain = methods[1];
             Assert.Equal(("Plain", "", false), (plain.UiName, plain.ButtonState, plain.UpdatePermissionsRequired));
             Assert.Null(plain.Security);
             Assert.Empty(plain.MethodReferences);
