@@ -17,6 +17,24 @@ namespace Silver.Rules.Interfaces
 
         List<IRuleBusinessEntityProperty> SessionSecurityProperties { get; set; }
 
+        /// <summary>
+        /// The solution whose rules and locks apply to this controller.
+        /// </summary>
+        string SolutionName { get; }
+
+        /// <summary>
+        /// Another controller of the same solution and session by name (as its controller factory
+        /// makes it); null when there is none.
+        /// </summary>
+        IRuleBusinessController GetController(string controllerName);
+
+        /// <summary>
+        /// The named business entity of this controller (its main one when the name is empty): a
+        /// new one to create when keyValue is empty, otherwise the stored record with that key,
+        /// or null when there is none.
+        /// </summary>
+        IRuleBusinessEntity GetBusinessEntity(string businessEntityName, string keyValue);
+
         IRuleBusinessEntity InstantiateBusinessEntity(IRuleBusinessEntityConfiguration businessEntityConfig, bool addNew);
 
         IRuleSilverBusinessEntityList InstantiateSilverBusinessEntityList(IRuleSilverBusinessEntityListConfiguration configuration);
