@@ -1,3 +1,4 @@
+using Silver.Rules.Interfaces;
 using System.Xml;
 
 // A configuration document (App_Data/EssenceCore.xml, or xml/<file> named by the solution), any
@@ -27,7 +28,7 @@ namespace Silver.Configuration
     /// at sign-in). Business objects are those of the document (BusinessObjects/BusinessObject);
     /// the translations settings come from the application document.
     /// </summary>
-    public class BusinessControllerConfiguration
+    public class BusinessControllerConfiguration : IRuleBusinessControllerConfiguration
     {
         /// <summary>
         /// When the document has no such controller, Name stays null and the lists stay empty.
@@ -51,6 +52,7 @@ namespace Silver.Configuration
             Entities = ConfigXml.List(node, "Entity", n => new SilverBusinessEntityConfigurationMapping(n, configurationDocument));
             BusinessObjects = ConfigXml.List(configurationDocument.DocumentElement, "BusinessObjects/BusinessObject", n => new BusinessObjectConfiguration(n));
             Roles.Roles = ConfigXml.List(node, "Role", n => new BusinessControllerRole(n));
+            ExtendedMethods = BusinessControllerExtendedMethod.ParseAll(node);
         }
 
         public string Name { get; set; }
@@ -74,6 +76,8 @@ namespace Silver.Configuration
         public List<BusinessObjectConfiguration> BusinessObjects { get; set; } = new List<BusinessObjectConfiguration>();
 
         public BusinessControllerRoles Roles { get; } = new BusinessControllerRoles();
+
+        public List<BusinessControllerExtendedMethod> ExtendedMethods { get; set; } = new List<BusinessControllerExtendedMethod>();
 
         /// <summary>
         /// The translations database of the application (SilverApplication/@silverTranslationsDatabase);

@@ -1,3 +1,4 @@
+using Silver.Rules.Interfaces;
 using System.Xml;
 
 namespace Silver.Configuration
@@ -9,7 +10,7 @@ namespace Silver.Configuration
     /// properties), Property (a property of no base entity, by default of type "Injection") and
     /// Identifier (IdentifierInfo).
     /// </summary>
-    public class BusinessEntityConfiguration
+    public class BusinessEntityConfiguration : IRuleBusinessEntityConfiguration
     {
         public static BusinessEntityConfiguration GetBusinessEntityConfiguration(XmlNode node)
         {
@@ -34,6 +35,10 @@ namespace Silver.Configuration
                 PropertyMappings.Add(new BusinessEntityPropertyMapping(new BaseEntityPropertyMapping(propertyNode, ""), propertyNode));
             }
             Identifiers.IdentifierList = ConfigXml.List(node, "Identifier", n => new IdentifierInfo(n));
+            Triggers = BusinessEntityTrigger.ParseAll(node);
+            Methods = BusinessEntityMethod.ParseAll(node);
+            Security = BusinessEntitySecurityConfiguration.Parse(node);
+            BusinessRules = BusinessRuleConfiguration.ParseAll(node);
         }
 
         public string Name { get; set; }
@@ -57,6 +62,14 @@ namespace Silver.Configuration
         public BusinessEntityPropertyMappings PropertyMappings { get; } = new BusinessEntityPropertyMappings();
 
         public Identifiers Identifiers { get; } = new Identifiers();
+
+        public List<BusinessEntityTrigger> Triggers { get; }
+
+        public List<BusinessEntityMethod> Methods { get; }
+
+        public BusinessEntitySecurityConfiguration Security { get; }
+
+        public List<BusinessRuleConfiguration> BusinessRules { get; }
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using Silver.Rules.Interfaces;
 using System.Xml;
 
 namespace Silver.Configuration
@@ -21,6 +22,7 @@ namespace Silver.Configuration
             AllowExportExcel = ConfigXml.Bool(node, "allowExportExcel");
             AllowExportExcelFunction = ConfigXml.Text(node, "allowExportExcelFunction");
             Domains = new BusinessEntityListDomains(node);
+            AllowExportExcelBasementCall = BasementCallConfiguration.Parse(node, "AllowExportExcelBasementCall");
         }
 
         public string Name { get; set; }
@@ -37,6 +39,8 @@ namespace Silver.Configuration
 
         public string AllowExportExcelFunction { get; set; }
 
+        public BasementCallConfiguration AllowExportExcelBasementCall { get; set; }
+
         public BusinessEntityListDomains Domains { get; set; }
     }
 
@@ -48,7 +52,7 @@ namespace Silver.Configuration
     /// query extensions. An Entity child gives the configuration of the list's entities; without
     /// one it is the base list's business entity with no linked lists.
     /// </summary>
-    public class SilverBusinessEntityListConfiguration
+    public class SilverBusinessEntityListConfiguration : IRuleSilverBusinessEntityListConfiguration
     {
         /// <summary>
         /// A listName replaces the node's baseList; a null node with a listName is a plain view of
@@ -66,6 +70,8 @@ namespace Silver.Configuration
             Domain = ConfigXml.Text(node, "domain");
             Identifier = ConfigXml.Text(node, "identifier");
             Domains = new BusinessEntityListDomains(node);
+            CopyActions = SilverCopyAction.ParseAll(node);
+            VisibleBasementCall = BasementCallConfiguration.Parse(node, "VisibleBasementCall");
             XmlNode entityNode = node?.SelectSingleNode("Entity");
             if (entityNode != null)
             {
@@ -90,6 +96,10 @@ namespace Silver.Configuration
         public bool Visible { get; set; }
 
         public string VisibleFunction { get; set; }
+
+        public BasementCallConfiguration VisibleBasementCall { get; set; }
+
+        public List<SilverCopyAction> CopyActions { get; set; } = new List<SilverCopyAction>();
 
         public string Domain { get; set; }
 

@@ -49,6 +49,9 @@ namespace Silver.Configuration
             Input.Required = ConfigXml.Bool(node, "required");
             HideFromUI = ConfigXml.Bool(node, "hideFromUI");
             HideFromUIFunction = ConfigXml.Text(node, "hideFromUIFunction");
+            HideFromUIBasementCall = BasementCallConfiguration.Parse(node, "HideFromUIBasementCall");
+            List.ListColumnFieldBasementCall = BasementCallConfiguration.Parse(node, "ListColumnFieldBasementCall");
+            Validators.ServerValidationBasementCall = BasementCallConfiguration.Parse(node, "ServerValidationBasementCall");
             Domain = ConfigXml.Text(node, "domain");
             Identifier = ConfigXml.Text(node, "identifier");
             List.ListColumnField = ConfigXml.Bool(node, "listColumnField");
@@ -93,6 +96,8 @@ namespace Silver.Configuration
         public bool HideFromUI { get; set; }
 
         public string HideFromUIFunction { get; set; } = "";
+
+        public BasementCallConfiguration HideFromUIBasementCall { get; set; }
 
         /// <summary>
         /// The domain and identifier HideFromUIFunction is evaluated in.
@@ -230,6 +235,8 @@ namespace Silver.Configuration
 
         public string ListColumnFieldFunction { get; set; } = "";
 
+        public BasementCallConfiguration ListColumnFieldBasementCall { get; set; }
+
         public string Domain { get; set; } = "";
 
         public string Identifier { get; set; } = "";
@@ -268,5 +275,7 @@ namespace Silver.Configuration
         public string ServerValidationDomainIdentifier { get; set; } = "";
 
         public string ServerValidationErrorMessage { get; set; } = "";
+
+        public BasementCallConfiguration ServerValidationBasementCall { get; set; }
     }
 }

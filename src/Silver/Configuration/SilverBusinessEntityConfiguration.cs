@@ -24,6 +24,9 @@ namespace Silver.Configuration
             LinkedLists = ConfigXml.List(node, "LinkedList", n => new SilverBusinessEntityListConfiguration(n, document, null));
             MatrixLists = ConfigXml.List(node, "MatrixList", n => new SilverBusinessEntityMatrixList { Name = ConfigXml.Text(n, "name"), UiName = ConfigXml.Text(n, "uiName") });
             Identifiers.IdentifierList = ConfigXml.List(node, "Identifier", n => new IdentifierInfo(n));
+            CopyActions = SilverCopyAction.ParseAll(node);
+            Exports = SilverExport.ParseAll(node);
+            Prints = SilverPrint.ParseAll(node);
         }
 
         /// <summary>
@@ -47,6 +50,12 @@ namespace Silver.Configuration
         public List<SilverBusinessEntityMatrixList> MatrixLists { get; set; } = new List<SilverBusinessEntityMatrixList>();
 
         public Identifiers Identifiers { get; } = new Identifiers();
+
+        public List<SilverCopyAction> CopyActions { get; set; } = new List<SilverCopyAction>();
+
+        public List<SilverExport> Exports { get; set; } = new List<SilverExport>();
+
+        public List<SilverPrint> Prints { get; set; } = new List<SilverPrint>();
     }
 
     public class SilverBusinessEntityMatrixList
@@ -74,6 +83,7 @@ namespace Silver.Configuration
             ActiveFunction = ConfigXml.Text(node, "activeFunction");
             BasementDomain = ConfigXml.Text(node, "basementDomain");
             BasementDomainIdentifier = ConfigXml.Text(node, "basementDomainIdentifier");
+            ActiveBasementCall = BasementCallConfiguration.Parse(node, "ActiveBasementCall");
         }
 
         public SilverBusinessEntityConfiguration SilverBusinessEntityConfiguration { get; set; }
@@ -91,5 +101,7 @@ namespace Silver.Configuration
         public string BasementDomain { get; set; }
 
         public string BasementDomainIdentifier { get; set; }
+
+        public BasementCallConfiguration ActiveBasementCall { get; set; }
     }
 }

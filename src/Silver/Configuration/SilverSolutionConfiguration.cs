@@ -1,3 +1,4 @@
+using Silver.Rules.Interfaces;
 using System.Collections.Specialized;
 using System.Xml;
 
@@ -10,7 +11,7 @@ namespace Silver.Configuration
     /// smtpServerUsername, smtpServerPassword, smtpServerUserDomain, mailFromAddress and defaultUI
     /// (the theme's UI folder). Its data domains are the child elements OleDB, OData and Twilio.
     /// </summary>
-    public class SilverSolutionConfiguration
+    public class SilverSolutionConfiguration : IRuleSilverSolutionConfiguration
     {
         public SilverSolutionConfiguration()
         {
