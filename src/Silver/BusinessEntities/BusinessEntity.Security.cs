@@ -36,9 +36,17 @@ namespace Silver.BusinessEntities
         /// The configured check of an operation ("Read", "Create", "Update" or "Delete"), or null
         /// when the operation is not restricted.
         /// </summary>
-        protected virtual SecurityConfiguration SecurityCheck(string operation)
+        private SecurityConfiguration SecurityCheck(string operation)
         {
-            return ConfigurationMember<SecurityConfiguration>(ConfigurationMember<object>(configuration, "Security"), operation);
+            BusinessEntitySecurityConfiguration security = configuration != null ? configuration.Security : null;
+            if (security == null) return null;
+            switch (operation)
+            {
+                case "Read": return security.Read;
+                case "Create": return security.Create;
+                case "Update": return security.Update;
+                default: return security.Delete;
+            }
         }
 
         private bool HasPermission(string operation)

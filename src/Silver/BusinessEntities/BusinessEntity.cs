@@ -41,8 +41,7 @@ namespace Silver.BusinessEntities
                     baseEntity.SystemProperties = new BaseEntityProperties();
                     baseEntity.SystemProperties.AddRange(baseEntity.Properties.Where(b => !properties.Exists(p => p.Base == b)));
                 }
-                IEnumerable<BusinessEntityMethod> methods = ConfigurationMember<IEnumerable<BusinessEntityMethod>>(configuration, "Methods");
-                if (methods != null) Methods.AddRange(methods.Select(m => new BusinessEntityRuntimeMethod(m)));
+                Methods.AddRange(configuration.Methods.Select(m => new BusinessEntityRuntimeMethod(m)));
             }
         }
 
@@ -371,6 +370,44 @@ namespace Silver.BusinessEntities
             foreach (BusinessEntityProperty property in properties) property.NavigateUrl = "";
         }
 
+        string Rules.Interfaces.IRuleBusinessEntity.ConfigurationName
+        {
+            get { return Name; }
+        }
+
+        string Rules.Interfaces.IRuleBusinessEntity.KeyValue
+        {
+            get { return KeyProperty != null ? KeyProperty.ValueToString : ""; }
+        }
+
+        /// <summary>
+        /// Each base entity's stored record name with its key value.
+        /// </summary>
+        IEnumerable<KeyValuePair<string, string>> Rules.Interfaces.IRuleBusinessEntity.BaseEntityKeys
+        {
+            get
+            {
+                return BaseEntities.Where(b => b.Configuration != null && b.Configuration.BaseEntity != null).Select(b =>
+                {
+                    BaseEntityProperty key = b.Properties.Find(p => p.Mapping != null && p.Mapping.PrimaryKey);
+                    return new KeyValuePair<string, string>(b.Configuration.BaseEntity.Name, key != null ? key.ValueToString : "");
+                });
+            }
+        }
+
+        string Rules.Interfaces.IRuleBusinessEntity.GetPropertyValue(string propertyName)
+        {
+            BusinessEntityProperty property = FindBusinessEntityProperty(propertyName);
+            return property != null ? property.ValueToString : null;
+        }
+
+        bool Rules.Interfaces.IRuleBusinessEntity.SetPropertyValue(string propertyName, object value)
+        {
+            BusinessEntityProperty property = FindBusinessEntityProperty(propertyName);
+            if (property != null) property.Value = value;
+            return property != null;
+        }
+
         private string Name
         {
             get { return configuration != null ? configuration.Name : ""; }
@@ -424,16 +461,6 @@ namespace Silver.BusinessEntities
                 target.LookUpValue = source.LookUpValue;
                 target.LookUpCodeValue = source.LookUpCodeValue;
             }
-        }
-
-        /// <summary>
-        /// Reads a configuration member by name. BusinessEntityConfiguration does not carry its
-        /// Security and Methods yet (the action configuration is parsed but not joined to it);
-        /// INTEGRATOR: replace the calls of this with the members once it does.
-        /// </summary>
-        internal static T ConfigurationMember<T>(object owner, string name) where T : class
-        {
-            return owner == null ? null : owner.GetType().GetProperty(name)?.GetValue(owner) as T;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
             FakeBusinessObject businessObject = new FakeBusinessObject();
             Guid id = Guid.NewGuid();
             businessObject.AddRow(id, "Ann", 40);
-            BusinessEntity entity = EntityTestModel.Entity<BusinessEntity>(businessObject);
+            BusinessEntity entity = EntityTestModel.Entity(businessObject);
 
             entity.Fetch(key == "existing" ? id.ToString() : key == "missing" ? Guid.NewGuid().ToString() : "", entity.BusinessObjects);
 
@@ -49,7 +49,7 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
             XmlDocument document = new XmlDocument();
             document.LoadXml("<Method name='Copy'><Transformations><Transformation targetProperty='Name' propertyName='Age'/>" +
                              "<Transformation targetProperty='Nickname' propertyName='Name'/></Transformations></Method>");
-            BusinessEntity entity = EntityTestModel.Entity<BusinessEntity>(new FakeBusinessObject());
+            BusinessEntity entity = EntityTestModel.Entity(new FakeBusinessObject());
             entity.Methods.Add(new BusinessEntityRuntimeMethod(new BusinessEntityMethod(document.DocumentElement)));
             entity.Property("Age").Value = 40;
 
@@ -74,7 +74,7 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
             FakeBusinessObject businessObject = new FakeBusinessObject();
             Guid id = Guid.NewGuid();
             businessObject.AddRow(id, "Ann", 40);
-            SecuredEntity entity = EntityTestModel.Entity<SecuredEntity>(businessObject);
+            BusinessEntity entity = EntityTestModel.Entity(businessObject, true);
             SilverBusinessEntityList list = new SilverBusinessEntityList { Base = new BusinessEntityList(entity.Configuration) };
             if (grant != "none") (operation == "list" ? list.PrivilegedActions : entity.PrivilegedActions).Add(EntityTestModel.Grant("Customer", grant == "altered"));
 

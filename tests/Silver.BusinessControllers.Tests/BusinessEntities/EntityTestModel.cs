@@ -31,15 +31,22 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
             return document;
         }
 
-        public static BusinessEntityConfiguration Configuration()
+        /// <summary>
+        /// Secured, every operation has a check with nothing to evaluate, so that only a
+        /// privileged action allows it.
+        /// </summary>
+        public static BusinessEntityConfiguration Configuration(bool secured = false)
         {
-            return new BusinessEntityConfiguration(LoadDocument().SelectSingleNode("//BusinessEntity"));
+            XmlDocument document = LoadDocument();
+            XmlNode entityNode = document.SelectSingleNode("//BusinessEntity");
+            if (secured) entityNode.InnerXml += "<Security><Read/><Create/><Update/><Delete/></Security>";
+            return new BusinessEntityConfiguration(entityNode);
         }
 
-        public static T Entity<T>(FakeBusinessObject businessObject) where T : BusinessEntity, new()
+        public static BusinessEntity Entity(FakeBusinessObject businessObject, bool secured = false)
         {
-            BusinessEntityConfiguration configuration = Configuration();
-            T entity = new T();
+            BusinessEntityConfiguration configuration = Configuration(secured);
+            BusinessEntity entity = new BusinessEntity();
             entity.BaseEntities.Add(new BaseEntity(configuration.BaseEntityMappings[0]));
             entity.Configuration = configuration;
             entity.BusinessObjects = new SilverBusinessObjects { businessObject };
@@ -55,20 +62,6 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
             key = key.Insert(key.Length - 5, random.Substring(2, 2));
             if (altered) key = key.Substring(0, 20) + (key[20] == 'A' ? 'B' : 'A') + key.Substring(21);
             return new PrivilegedActionSecurity(entityName, "BusinessEntitySecurity:Allow", "AccessControllerFacade", key, "Shop");
-        }
-    }
-
-    /// <summary>
-    /// An entity whose every operation has a security check with nothing to evaluate, so only a
-    /// privileged action allows it.
-    /// </summary>
-    internal class SecuredEntity : BusinessEntity
-    {
-        protected override SecurityConfiguration SecurityCheck(string operation)
-        {
-            XmlDocument document = new XmlDocument();
-            document.LoadXml("<" + operation + "/>");
-            return new SecurityConfiguration(document.DocumentElement);
         }
     }
 

@@ -11,7 +11,7 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
 
         public SilverBusinessEntityListTests()
         {
-            search = new SilverBusinessEntity { Data = EntityTestModel.Entity<BusinessEntity>(businessObject) };
+            search = new SilverBusinessEntity { Data = EntityTestModel.Entity(businessObject) };
             list = new SilverBusinessEntityList { Base = new BusinessEntityList(search.Data.Configuration) };
         }
 
