@@ -173,13 +173,13 @@ namespace Silver.BusinessEntities
         /// leaves every field empty (the key null) without an error. keyProperties, when given, are
         /// the main base entity's fields the record is found by instead of its key; refresh clears
         /// the entity's caches first; prepareLookUps fills the look-up texts of the values read.
-        /// A record is read only when the entity's Read security allows it.
+        /// A record is read only when the entity's Read security allows it (a new one needs none).
         /// </summary>
         public void Fetch(string primaryKeyValue, SilverBusinessObjects businessObjects, BaseEntityProperties keyProperties, bool refresh, bool prepareLookUps)
         {
             Errors.Clear();
             if (businessObjects != null) BusinessObjects = businessObjects;
-            if (!ReadPermission())
+            if ((!string.IsNullOrEmpty(primaryKeyValue) || keyProperties != null) && !ReadPermission())
             {
                 Errors.Add(new Error("Insufficient rights to read [" + Name + "]"));
                 return;
@@ -321,7 +321,8 @@ namespace Silver.BusinessEntities
                     int maxLength = property.Mapping.Input.MaxLength;
                     if (maxLength > 0 && property.Value is string text && text.Length > maxLength) property.Value = text.Substring(0, maxLength);
                 }
-                if (property.Mapping.Base != null) property.Value = StoredBoolean(property.Value, property.Mapping.Base);
+                object stored = property.Mapping.Base != null ? StoredBoolean(property.Value, property.Mapping.Base) : property.Value;
+                if (stored != property.Value) property.Value = stored;
             }
         }
 
@@ -339,7 +340,7 @@ namespace Silver.BusinessEntities
         {
             if (baseEntity == null) return;
             baseEntity.BusinessEntity = this;
-            foreach (BaseEntityProperty property in baseEntity.Properties.Where(p => p.Mapping != null))
+            foreach (BaseEntityProperty property in baseEntity.Properties.Where(p => p.Mapping != null && p.Value is bool))
             {
                 property.Value = StoredBoolean(property.Value, property.Mapping);
             }
