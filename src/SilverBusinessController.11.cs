@@ -24,5 +24,27 @@ namespace Silver.BusinessControllers
 {
     public partial class SilverBusinessController : IRuleBusinessController, IControllerMethods
     {
+        /// <summary>
+        /// A sibling controller of the same documents and security context, for a rule that acts
+        /// on it; null without a factory.
+        /// </summary>
+        IRuleBusinessController IRuleBusinessController.GetController(string controllerName)
+        {
+            return BusinessControllerFactory?.Create(controllerName);
+        }
+
+        /// <summary>
+        /// A new record of the named entity (the main one when no name is given) when keyValue is
+        /// empty, else the stored record with that key, or null when there is none.
+        /// </summary>
+        IRuleBusinessEntity IRuleBusinessController.GetBusinessEntity(string businessEntityName, string keyValue)
+        {
+            SilverBusinessEntity sbe = string.IsNullOrEmpty(businessEntityName) ? MainBusinessEntity : GetBusinessEntityByName(businessEntityName);
+            if (sbe == null) return null;
+            IBusinessEntity businessEntity = InstantiateBusinessEntity(sbe.Configuration.Base, string.IsNullOrEmpty(keyValue));
+            if (string.IsNullOrEmpty(keyValue)) return (IRuleBusinessEntity)businessEntity;
+            businessEntity.Fetch(keyValue, BusinessObjects);
+            return businessEntity.Errors.Count == 0 && businessEntity.KeyProperty.Value != null ? (IRuleBusinessEntity)businessEntity : null;
+        }
     }
 }

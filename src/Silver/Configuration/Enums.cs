@@ -40,4 +40,13 @@ namespace Silver.Configuration
         Session,
         Controller
     }
+
+    /// <summary>
+    /// Where a controller keeps its configuration between requests.
+    /// </summary>
+    public enum ConfigurationStore
+    {
+        Application,
+        Session
+    }
 }

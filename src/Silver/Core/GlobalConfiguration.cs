@@ -16,15 +16,6 @@ namespace Silver.Core
     }
 
     /// <summary>
-    /// Where a controller keeps its configuration between requests.
-    /// </summary>
-    public enum ConfigurationStore
-    {
-        Application,
-        Session
-    }
-
-    /// <summary>
     /// The outcome of the last action a facade ran, for the page that shows it.
     /// </summary>
     public class SilverActionResult
