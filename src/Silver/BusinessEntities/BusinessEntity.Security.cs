@@ -152,12 +152,9 @@ namespace Silver.BusinessEntities
         private bool ConstraintsHold(List<SilverExportConstraint> constraints, Errors errors)
         {
             ConstraintEvaluator evaluator = new ConstraintEvaluator(constraints);
-            if (evaluator.Errors.Count > 0)
-            {
-                errors.AddRange(evaluator.Errors);
-                return false;
-            }
-            return evaluator.Evaluate(this);
+            bool holds = evaluator.Evaluate(this);
+            errors.AddRange(evaluator.Errors);
+            return holds;
         }
     }
 }
