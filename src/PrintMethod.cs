@@ -333,7 +333,7 @@ namespace Silver.BusinessControllers
 					{
 						// With no sender configured, the email of the logged-in user from the
 						// session is used.
-						from = EvaluateMailActionAttribute(context, mailAction, "SilverSession." + Silver.Security.AccessControllerFacadeConstants.COLUMNNAME_USERS_EMAIL, null);
+						from = EvaluateMailActionAttribute(context, mailAction, "SilverSession." + AccessControllerFacadeConstants.COLUMNNAME_USERS_EMAIL, null);
 					}
 
 					// A blank subject is built from translated parts, e.g. "Document |

@@ -118,10 +118,10 @@ namespace Silver.BusinessControllers
                 }
             }
             // The URLs are rebuilt for every configured extended method, not only the one just
-            // executed, using the values of the supplied entity.
+            // executed, using the values of the supplied entity, or of the main one when none is.
             if (found)
             {
-                ConstructMethodNavigateUrls(sbe.Data);
+                ConstructMethodNavigateUrls((sbe ?? MainBusinessEntity).Data);
             }
             else
             {

@@ -606,7 +606,7 @@ namespace Silver.BusinessControllers
                                 // not found is reported as invalid rather than run.
                                 if (this.ExtendedMethods.Find(p => p.Name.ToLower() == extMet.MethodName.ToLower()) != null)
                                 {
-                                    if (ExecuteExtendedMethod(extMet.MethodName))
+                                    if (ExecuteExtendedMethod(extMet.MethodName, true, null))
                                     {
                                         this.triggerNotifications.Add(new Error(GetTranslation("Method") + " " + extMet.MethodName + " " + GetTranslation("succeeded")));
                                     }
