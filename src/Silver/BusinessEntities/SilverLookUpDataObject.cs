@@ -144,11 +144,7 @@ namespace Silver.BusinessEntities
         {
             if (!string.IsNullOrEmpty(lookUp.Domains.OleDB.ConnectionString)) return lookUp.Domains.OleDB.ConnectionString;
             string identifier = lookUp.DomainIdentifier ?? "";
-            if (solutionConfiguration != null)
-            {
-                SilverSolutionDomainOleDB domain = solutionConfiguration.Domains.OleDB.Find(d => d.Identifier == identifier);
-                return domain != null ? domain.ConnectionString ?? "" : "";
-            }
+            if (solutionConfiguration != null) return SilverOleDBConnections.ConnectionString(solutionConfiguration, identifier);
             SilverApplicationConfiguration application = SilverApplicationConfiguration.StaticApplicationConfiguration;
             if (application != null && (identifier.Length == 0 || identifier == application.UserDatabaseIdentifier)) return application.UserDatabaseConnectionString ?? "";
             return "";

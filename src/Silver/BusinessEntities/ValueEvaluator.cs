@@ -312,8 +312,8 @@ namespace Silver.BusinessEntities
                 return;
             }
             SilverSolutionConfiguration solution = context.SolutionConfiguration;
-            SilverSolutionDomainOleDB oleDB = solution == null ? null : solution.Domains.OleDB.Find(d => d.Identifier == (identifier ?? ""));
-            if (oleDB == null || string.IsNullOrEmpty(oleDB.ConnectionString))
+            string connectionString = SilverOleDBConnections.ConnectionString(solution, identifier);
+            if (connectionString.Length == 0)
             {
                 item.Errors.Add(new Error(label + "no OleDB domain [" + identifier + "] in solution [" + (solution != null ? solution.Name : context.SolutionName) + "]"));
                 return;
@@ -321,7 +321,7 @@ namespace Silver.BusinessEntities
             item.Valid = true;
             try
             {
-                using (OleDbConnection connection = new OleDbConnection(oleDB.ConnectionString))
+                using (OleDbConnection connection = new OleDbConnection(connectionString))
                 {
                     connection.Open();
                     OleDbCommand command = new OleDbCommand(sql, connection);
