@@ -38,8 +38,8 @@ namespace Silver.BusinessControllers
         public AccessControllerCache(SilverApplicationConfiguration applicationConfig, string applicationDirectory)
 		{
             // Directory
-            if(0 < applicationDirectory.Length && !applicationDirectory.EndsWith(@"\"))
-                this.applicationDirectory = applicationDirectory + @"\";
+            if(0 < applicationDirectory.Length && !applicationDirectory.EndsWith(Path.DirectorySeparatorChar))
+                this.applicationDirectory = applicationDirectory + Path.DirectorySeparatorChar;
             else
                 this.applicationDirectory = applicationDirectory;
 
@@ -64,9 +64,8 @@ namespace Silver.BusinessControllers
             #region Controller Configuration
             docAccessControllers = new System.Xml.XmlDocument();
             string[] essenceCorePaths = new string[3]{
-                this.applicationDirectory +
-                "\\App_Data\\EssenceCore.xml" ,
-                System.IO.Path.Combine(applicationDirectory, @"xml\EssenceCore.xml"),
+                System.IO.Path.Combine(this.applicationDirectory, "App_Data", "EssenceCore.xml"),
+                System.IO.Path.Combine(applicationDirectory, "xml", "EssenceCore.xml"),
                 System.IO.Path.Combine(applicationDirectory, "EssenceCore.xml")
             };
             // The first existing file wins, so App_Data takes precedence over xml\ and then the

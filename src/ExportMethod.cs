@@ -162,29 +162,29 @@ namespace Silver.BusinessControllers
 			}
 
 			string exportTemplateName = Path.GetFileNameWithoutExtension(configuration.template);
-			// Template path is <appDir>\Xml\<solution>\ExportTemplates\<name>.xml; any extension
+			// Template path is <appDir>/Xml/<solution>/ExportTemplates/<name>.xml; any extension
 			// in the configured name is dropped first.
-			string exportTemplateFileName = String.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml"
-																						 , this.applicationDirectory
+			string exportTemplateFileName = Path.Combine(
+																						 this.applicationDirectory
 																						 , "Xml"
 																						 , this.solutionName
 																						 , "ExportTemplates"
-																						 , exportTemplateName);
+																						 , exportTemplateName + ".xml");
 			XmlDocument xmlExportDocument = ((XmlExportBase)xmlExport).Export(exportTemplateFileName);
 
 			string targetDefaultDirectory = "";
 			if (configuration.targetBusinessEntity != null)
 			{
-				targetDefaultDirectory = String.Format("{0}\\{1}\\{2}\\{3}\\{4}"
-				                                       , this.applicationDirectory
+				targetDefaultDirectory = Path.Combine(
+				                                       this.applicationDirectory
 				                                       , "Upload"
 				                                       , this.SolutionName
 				                                       , configuration.targetBusinessEntity
 				                                       , "Exports");
 			}
 
-			string exportLogDirectory = String.Format("{0}\\{1}\\{2}\\{3}\\{4}"
-																			 , this.applicationDirectory
+			string exportLogDirectory = Path.Combine(
+																			 this.applicationDirectory
 																			 , "Xml"
 																			 , this.SolutionName
 																			 , "ExportTemplates"
@@ -233,7 +233,7 @@ namespace Silver.BusinessControllers
 						{
 							Directory.CreateDirectory(targetDefaultDirectory);
 						}
-						xmlExportDocument.Save(targetDefaultDirectory + "\\" + exportTimestampedFileName);
+						xmlExportDocument.Save(Path.Combine(targetDefaultDirectory, exportTimestampedFileName));
 					}
 					catch (Exception exception)
 					{

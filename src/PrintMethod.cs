@@ -120,7 +120,7 @@ namespace Silver.BusinessControllers
 				}
 			}
 
-			String templateFullName = String.Format("{0}\\{1}\\{2}\\{3}\\{4}", this.applicationDirectory, "Xml", this.solutionName, "PrintingTemplates", configuration.Template);
+			String templateFullName = Path.Combine(this.applicationDirectory, "Xml", this.solutionName, "PrintingTemplates", configuration.Template);
 			// Errors left over from an earlier call on this instance also stop generation here,
 			// because the errors collection is never cleared between calls.
 			if (htmlGenerator.Generate(templateFullName) == false || errors.Count > 0)
@@ -140,9 +140,9 @@ namespace Silver.BusinessControllers
 			String uploadFilePath = "";
 			if (configuration.TargetBusinessEntity != null)
 			{
-				uploadFilePath = String.Format("{0}\\{1}\\{2}\\{3}\\{4}", this.applicationDirectory, "Upload", this.SolutionName, configuration.TargetBusinessEntity, "Binaries");
+				uploadFilePath = Path.Combine(this.applicationDirectory, "Upload", this.SolutionName, configuration.TargetBusinessEntity, "Binaries");
 			}
-			String logFilePath = String.Format("{0}\\{1}\\{2}\\{3}\\{4}", this.applicationDirectory, "Xml", this.SolutionName, "ExportTemplates", "Log");
+			String logFilePath = Path.Combine(this.applicationDirectory, "Xml", this.SolutionName, "ExportTemplates", "Log");
 
 			// The name has minute resolution, so two prints of the same configuration within one
 			// minute get the same name, e.g. "Invoice_20240105_1432". The file written to the

@@ -163,7 +163,7 @@ namespace Silver.BusinessControllers {
 				// other solution reads the file named in its solution configuration, under the
 				// "xml" folder. The same choice is repeated in each configuration query below, so
 				// the queries must change together.
-				if ( solutionConfiguration.Name == "EssenceCore" ) { configurationDocument.Load( applicationPath + "\\App_Data\\EssenceCore.xml" ); } else { configurationDocument.Load( getConfigurationFilePath( applicationPath ) ); }
+				if ( solutionConfiguration.Name == "EssenceCore" ) { configurationDocument.Load( Path.Combine( applicationPath, "App_Data", "EssenceCore.xml" ) ); } else { configurationDocument.Load( getConfigurationFilePath( applicationPath ) ); }
 
 				System.Xml.XmlNodeList configurationNodes = configurationDocument.DocumentElement.SelectNodes( "BusinessEntities/BusinessEntity" );
 				// The variable is reused for the "count" attribute, whose value is the number of
@@ -214,7 +214,7 @@ namespace Silver.BusinessControllers {
 			System.Xml.XmlAttribute xmlAttTimeStamp = xmlResponse.CreateAttribute("timeStamp");
 			xmlAttTimeStamp.Value = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
 			xmlResponse.DocumentElement.SelectSingleNode("Response").Attributes.Append(xmlAttTimeStamp);
-			if ( solutionConfiguration.Name == "EssenceCore" ) { configurationDocument.Load( applicationPath + "\\App_Data\\EssenceCore.xml" ); } else { configurationDocument.Load( getConfigurationFilePath( applicationPath ) ); }
+			if ( solutionConfiguration.Name == "EssenceCore" ) { configurationDocument.Load( Path.Combine( applicationPath, "App_Data", "EssenceCore.xml" ) ); } else { configurationDocument.Load( getConfigurationFilePath( applicationPath ) ); }
 
 			System.Xml.XmlNodeList configurationNodes = configurationDocument.DocumentElement.SelectNodes("BusinessEntityLists/BusinessEntityList");
 			xmlAttTimeStamp = xmlResponse.CreateAttribute("count");
@@ -261,7 +261,7 @@ namespace Silver.BusinessControllers {
 			xmlAttTimeStamp.Value = DateTime.Now.ToString( "yyyy-MM-ddTHH:mm:ss" );
 
 			xmlResponse.DocumentElement.SelectSingleNode( "Response" ).Attributes.Append( xmlAttTimeStamp );
-			if ( solutionConfiguration.Name == "EssenceCore" ) { configurationDocument.Load( applicationPath + "\\App_Data\\EssenceCore.xml" ); } else { configurationDocument.Load( getConfigurationFilePath( applicationPath ) ); }
+			if ( solutionConfiguration.Name == "EssenceCore" ) { configurationDocument.Load( Path.Combine( applicationPath, "App_Data", "EssenceCore.xml" ) ); } else { configurationDocument.Load( getConfigurationFilePath( applicationPath ) ); }
 			// The name goes through toXPathLiteral instead of being pasted into the expression. A
 			// name containing a quote therefore still matches, and it cannot change the shape of
 			// the query.
@@ -381,7 +381,7 @@ namespace Silver.BusinessControllers {
 			xmlResponse.DocumentElement.SelectSingleNode( "Response" ).Attributes.Append( xmlAttTimeStamp );
 
 			System.Xml.XmlDocument configurationDocument = new System.Xml.XmlDocument();
-			if ( solutionConfiguration.Name == "EssenceCore" ) { configurationDocument.Load( applicationPath + "\\App_Data\\EssenceCore.xml" ); } else { configurationDocument.Load( getConfigurationFilePath( applicationPath ) ); }
+			if ( solutionConfiguration.Name == "EssenceCore" ) { configurationDocument.Load( Path.Combine( applicationPath, "App_Data", "EssenceCore.xml" ) ); } else { configurationDocument.Load( getConfigurationFilePath( applicationPath ) ); }
 
 			System.Xml.XmlNode busEntityListNode = configurationDocument.DocumentElement.SelectSingleNode( "BusinessEntityLists/BusinessEntityList[@name=" + toXPathLiteral( businessEntityListName ) + "]" );
 			System.Xml.XmlNode entityListNode = xmlResponse.DocumentElement.SelectSingleNode( "Response/QueryString/BusinessEntityListConfiguration" );
