@@ -466,9 +466,8 @@ namespace Silver.BusinessControllers
                 //under edit.
                 controller.MainBusinessEntity.Data.Fetch(primaryKeyValue.ToString(), controller.BusinessObjects, null, false, false);
                 errors.AddRange(controller.MainBusinessEntity.Data.Errors);
-                // Local success is judged only by the entity's errors, so a fetch that finds no
-                // row but raises no error still counts as success.
-                retrieveOk = errors.Count == 0;
+                // A fetch that finds no row leaves the key empty: that is no success either.
+                retrieveOk = errors.Count == 0 && controller.MainBusinessEntity.Data.KeyProperty.Value != null;
             }
             if (retrieveOk) controller.MainBusinessEntity.Data.EditMode = editMode;
             return retrieveOk;

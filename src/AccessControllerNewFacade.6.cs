@@ -259,9 +259,9 @@ namespace Silver.BusinessControllers
                     // it off.
                     if (domainOData.ExtendedProperties.Get("trace") != null) trace = domainOData.ExtendedProperties.Get("trace").ToLower() == "true";
                     // ExactOnline domains get null client ID and secret, while every other OData
-                    // type gets the configured ones. An empty CurrentUser Guid is stored as a null
-                    // UserID instead of the all-zero string.
-                    var userAccessToken = new SilverUserAccessToken(null, null, domainOData.Domain, domainOData.Identifier, domainOData.ODataType, domainOData.BaseURL, userSession.HostBaseURL,domainOData.ODataType == "ExactOnline" ? null : domainOData.ClientID, domainOData.ODataType == "ExactOnline" ? null : domainOData.ClientSecret, null, solutionConfig.Name, trace) { AuthorizationProfileId = domainOData.AuthorizationProfileId, SolutionId = solutionConfig.ID, UserID = (userSession.CurrentUser == Guid.Empty ? null : userSession.CurrentUser.ToString()) };
+                    // type gets the configured ones. UserID stays null (not loaded yet) until
+                    // LoadUserAccessTokens or LoadSharedUserAccessTokens binds a stored token.
+                    var userAccessToken = new SilverUserAccessToken(null, null, domainOData.Domain, domainOData.Identifier, domainOData.ODataType, domainOData.BaseURL, userSession.HostBaseURL,domainOData.ODataType == "ExactOnline" ? null : domainOData.ClientID, domainOData.ODataType == "ExactOnline" ? null : domainOData.ClientSecret, null, solutionConfig.Name, trace) { AuthorizationProfileId = domainOData.AuthorizationProfileId, SolutionId = solutionConfig.ID };
                     foreach (string extendedPropertyKey in domainOData.ExtendedProperties.AllKeys)
                     {
                         // Add throws on a duplicate key, so each extended property key must appear

@@ -426,6 +426,7 @@ namespace Silver.BusinessControllers
                         be.Property(COLUMNNAME_USERACCESSTOKENS_USERID).Value = userID;
                         be.Property(COLUMNNAME_USERACCESSTOKENS_IDENTIFIER).Value = userAccessToken.Identifier;
                         be.Property(COLUMNNAME_USERACCESSTOKENS_HOSTURL).Value = userAccessToken.HostURL;
+                        be.Property(COLUMNNAME_USERACCESSTOKENS_SOLUTION).Value = userAccessToken.SolutionName;
                         be.Property(COLUMNNAME_USERACCESSTOKENS_TOKENNAME).Value = USERACCESSTOKENNAME_REFRESHTOKEN;
                         be.Property(COLUMNNAME_USERACCESSTOKENS_TOKENVALUE).Value = userAccessToken.RefreshToken;
                         be.Property(COLUMNNAME_USERACCESSTOKENS_CREATED).Value = DateTime.Now;

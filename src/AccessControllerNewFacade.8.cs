@@ -74,7 +74,7 @@ namespace Silver.BusinessControllers
 
             if (silverBusinessEntityList.Count > 0)
             {
-                var businessEntityProperty = silverBusinessController.MainBusinessEntity.Data.Properties.Find(
+                var businessEntityProperty = silverBusinessEntityList[0].Data.Properties.Find(
                     p => p.Mapping.PropertyName == COLUMNNAME_SOLUTIONS_MISMATCHDATE);
 
                 if (businessEntityProperty.Value != null)

@@ -218,6 +218,7 @@ namespace Silver.BusinessControllers
                 controller.MainBusinessEntity.Data.EditMode = Silver.BusinessEntities.EditModes.emEdit;
 
                 controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_USERS_PASSWORDRESET).Value = resetGuid;
+                controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_USERS_PASSWORDRESETDATE).Value = System.DateTime.Now;
 
                 retVal = UpdateEntity(controller, false, false);
             }//else not found
@@ -251,6 +252,7 @@ namespace Silver.BusinessControllers
                 controller.MainBusinessEntity.Data.EditMode = Silver.BusinessEntities.EditModes.emEdit;
 
                 controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_USERS_PASSWORDRESET).Value = resetGuid;
+                controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_USERS_PASSWORDRESETDATE).Value = System.DateTime.Now;
 
                 retVal = UpdateEntity(controller, false, false);
             }//else not found

@@ -701,8 +701,9 @@ namespace Silver.BusinessControllers
 
         public string GetTranslation(string englishTerm)
         {
-            // Null or blank terms are returned unchanged and no provider is created for them.
-            if (englishTerm == null) return englishTerm;
+            // Null or blank terms are returned unchanged and no provider is created for them, as
+            // are all terms of a controller without a translations cache (a central controller).
+            if (englishTerm == null || this.translationCache == null) return englishTerm;
             if (englishTerm.Trim() == "") return englishTerm;
 
             // The provider is created once, with the language code current at that moment.

@@ -862,14 +862,34 @@ SELECT s.[SolutionID], s.[SolutionName], s.[Realm], s.[MinPasswordLength],
 FROM [SilverSolution] s;
 
 -- The store numbers users and solutions (UserHID, SolutionHID), and a new user takes the type and
--- business controller of its access controller when it names none itself.
+-- business controller of its access controller when it names none itself, and is active unless it says not.
 CREATE TRIGGER [SilverUser_Insert] AFTER INSERT ON [SilverUser]
 BEGIN
     UPDATE [SilverUser] SET
         [UserHID] = COALESCE(NEW.[UserHID], NEW.rowid),
         [AccessControllerType] = COALESCE(NEW.[AccessControllerType], (SELECT [AccessControllerType] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID])),
-        [BusinessController] = COALESCE(NEW.[BusinessController], (SELECT [BusinessController] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID]))
+        [BusinessController] = COALESCE(NEW.[BusinessController], (SELECT [BusinessController] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID])),
+        [Active] = COALESCE(NEW.[Active], 1)
     WHERE rowid = NEW.rowid;
+END;
+
+-- The store hands a message to its recipients: a recipient row (the internal and/or external users of a
+-- solution, or the users of one type in the solutions of a template) gives each such user a notification
+-- that holds the message.
+CREATE TRIGGER [SilverMessageRecipient_Insert] AFTER INSERT ON [SilverMessageRecipient]
+BEGIN
+    INSERT INTO [SilverMessageNotification] ([NotificationID], [MessageRecipientID], [MessageID], [RecipientID], [MarkedAsRead],
+        [PublisherID], [MessageTypeID], [SenderID], [Subject], [MessageText], [MoreInfoURL], [SocialURL], [VideoURL],
+        [IgnoreOptOut], [AllowReplies], [AllowShare], [PublishDate], [ExpirationDate])
+    SELECT lower(hex(randomblob(4)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(6))),
+        NEW.[MessageRecipientID], m.[MessageID], u.[SilverUserID], 0,
+        m.[PublisherID], m.[MessageTypeID], m.[SenderID], m.[Subject], m.[MessageText], m.[MoreInfoURL], m.[SocialURL], m.[VideoURL],
+        m.[IgnoreOptOut], m.[AllowReplies], m.[AllowShare], m.[PublishDate], m.[ExpirationDate]
+    FROM [SilverMessage] m, [SilverUser] u
+    WHERE m.[MessageID] = NEW.[MessageID]
+        AND ((u.[Solution] = (SELECT [SolutionName] FROM [SilverSolution] WHERE [SolutionID] = NEW.[SolutionID])
+                AND ((NEW.[InternalUsers] = 1 AND u.[AccessControllerType] = 'I') OR (NEW.[ExternalUsers] = 1 AND u.[AccessControllerType] = 'E')))
+            OR (u.[UserTypeID] = NEW.[UserTypeID] AND u.[Solution] IN (SELECT [SolutionName] FROM [SilverSolution] WHERE [TemplateID] = NEW.[TemplateID])));
 END;
 
 CREATE TRIGGER [SilverSolution_Insert] AFTER INSERT ON [SilverSolution] WHEN NEW.[SolutionHID] IS NULL
