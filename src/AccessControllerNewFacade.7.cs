@@ -367,11 +367,9 @@ namespace Silver.BusinessControllers
                 // same shape so their order can change without touching the conditions.
                 if (editMode == BusinessEntities.EditModes.Undefined && userAccessToken.UserAccessTokenID != null && userAccessToken.UserAccessTokenID.Length > 0)
                 {
-                    RetrieveEntity(controller, userAccessToken.UserAccessTokenID);
-                    // A failed retrieve leaves errors on the entity, and the method then falls
-                    // through to the search by user and identifier instead of editing a row that
-                    // could not be read.
-                    if (controller.MainBusinessEntity.Errors.Count == 0)
+                    // A failed retrieve (no such row any more) falls through to the search by user
+                    // and identifier instead of editing a row that could not be read.
+                    if (RetrieveEntity(controller, userAccessToken.UserAccessTokenID))
                     {
                         editMode = BusinessEntities.EditModes.Edit;
                     }

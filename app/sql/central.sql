@@ -862,7 +862,8 @@ SELECT s.[SolutionID], s.[SolutionName], s.[Realm], s.[MinPasswordLength],
 FROM [SilverSolution] s;
 
 -- The store numbers users and solutions (UserHID, SolutionHID), and a new user takes the type and
--- business controller of its access controller when it names none itself, and is active unless it says not.
+-- business controller of its access controller when it names none itself, and is active unless it says not;
+-- a new solution is neither deleted nor locked for editing.
 CREATE TRIGGER [SilverUser_Insert] AFTER INSERT ON [SilverUser]
 BEGIN
     UPDATE [SilverUser] SET
@@ -892,9 +893,16 @@ BEGIN
             OR (u.[UserTypeID] = NEW.[UserTypeID] AND u.[Solution] IN (SELECT [SolutionName] FROM [SilverSolution] WHERE [TemplateID] = NEW.[TemplateID])));
 END;
 
-CREATE TRIGGER [SilverSolution_Insert] AFTER INSERT ON [SilverSolution] WHEN NEW.[SolutionHID] IS NULL
+CREATE TRIGGER [SilverSolution_Insert] AFTER INSERT ON [SilverSolution]
 BEGIN
-    UPDATE [SilverSolution] SET [SolutionHID] = NEW.rowid WHERE rowid = NEW.rowid;
+    UPDATE [SilverSolution] SET [SolutionHID] = COALESCE(NEW.[SolutionHID], NEW.rowid), [Deleted] = COALESCE(NEW.[Deleted], 0),
+        [InEditMode] = COALESCE(NEW.[InEditMode], 0) WHERE rowid = NEW.rowid;
+END;
+
+-- A solution's domain is found by the solution's name, which the store takes from its solution.
+CREATE TRIGGER [SilverSolutionDomain_Insert] AFTER INSERT ON [SilverSolutionDomain] WHEN NEW.[SolutionName] IS NULL
+BEGIN
+    UPDATE [SilverSolutionDomain] SET [SolutionName] = (SELECT [SolutionName] FROM [SilverSolution] WHERE [SolutionID] = NEW.[SolutionID]) WHERE rowid = NEW.rowid;
 END;
 
 -- Seed: the sample solution, its template, its access controller for internal users (the Employee

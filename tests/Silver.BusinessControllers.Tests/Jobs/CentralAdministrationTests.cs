@@ -97,9 +97,18 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.False(facade.ValidateSolution("Sample"));
 
             Guid second = (Guid)solutions.SearchEntity("Second").Data.KeyProperty.Value;
-            Assert.True(facade.UpdateSolutionDeployment(second.ToString(), Guid.Empty.ToString(), Template, "h", 0));
+            Guid instance = Guid.NewGuid(), partner = Guid.NewGuid();
+            Assert.True(facade.UpdateSolutionDeployment(second.ToString(), partner.ToString(), Template, "h", 0));
             Assert.Equal((Template, "0"), (S(solutions.RetrieveEntity(second).Data, "TemplateID"), S(solutions.RetrieveEntity(second).Data, "Active")));
-            Assert.Equal(2, facade.GetTemplateSolutions(Template, true).Count);
+            Assert.Equal(2, facade.GetTemplateSolutions(Template, false).Count);
+            Assert.Single(facade.GetPartnerSolutions(partner));
+            Assert.True(facade.UpdateSolutionLastEditor("Second", "editor2", true));
+
+            Assert.True(new SilverSolutionDomainController(facade).CreateEntity(second, "OData", "Shop", instance, "127.0.0.1"));
+            Assert.Single(new SilverSolutionDomainController(facade).SearchEntities("Second", "OData", "Shop", instance));
+            store.Seed(new SilverSolutionPartnerController(facade), ("SilverSolutionPartnerID", Guid.NewGuid()), ("SolutionID", second), ("PartnerID", partner));
+            Assert.NotNull(new SilverSolutionPartnerController(facade).SearchEntity(second, partner));
+            Assert.NotNull(facade.GetSilverSolutionPartner(partner.ToString(), second.ToString()));
 
             facade.CreateSilverSolutionBackup(second.ToString(), Guid.Empty.ToString(), "Second.xml", new byte[] { 1, 2 }, "b.xml", new byte[] { 3 }, "c.xml", new byte[] { 4 });
             Assert.Equal(new byte[] { 1, 2 }, store.Rows("SilverSolutionBackup").Single().Property("SolutionFile").Value);

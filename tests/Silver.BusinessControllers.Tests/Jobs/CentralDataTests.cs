@@ -28,6 +28,10 @@ namespace Silver.BusinessControllers.Tests.Jobs
             SilverUserSession alice = store.SignIn("alice"), bob = store.SignIn("bob");
             AccessControllerNewFacade aliceFacade = store.FacadeOf(alice), bobFacade = store.FacadeOf(bob);
             Guid type = Guid.NewGuid(), message = Guid.NewGuid();
+            store.Seed(new SilverMessageTypeController(store.Facade), ("MessageTypeID", type), ("Code", "NEWS"), ("UserCanCreate", 1));
+            store.Seed(new SilverMessageTypeController(store.Facade), ("MessageTypeID", Guid.NewGuid()), ("Code", "SYSTEM"), ("UserCanCreate", 0));
+            Assert.Equal((2, 2), (new SilverMessageTypeController(aliceFacade).AllMessageTypes().Count, aliceFacade.GetSilverMessageTypes().Count));
+            Assert.Equal("NEWS", S(Assert.Single(new SilverMessageTypeController(aliceFacade).UserMessageTypes()).Data, "Code"));
             new SilverMessageController(aliceFacade).CreateMessage(message, type, "Hello", "Welcome", null, null, null, DateTime.Now);
             new SilverMessageRecipientController(aliceFacade).CreateMessageRecipient(type, message, Sample, true, false);
             Assert.Single(new SilverMessageController(aliceFacade).GetMyMessages(type));
@@ -179,8 +183,18 @@ namespace Silver.BusinessControllers.Tests.Jobs
             facade.LoadUserAccessTokens(again);
             Assert.Equal(token.UserAccessTokenID, again.CurrentUserAccessTokens[0].UserAccessTokenID);
 
+            // A consumer session of the solution loads the stored token too.
+            SilverConsumerSession consumer = new SilverConsumerSession { HostBaseURL = "http://127.0.0.1" };
+            Assert.True(facade.SetUserAccessTokens(consumer, solution));
+            facade.LoadUserAccessTokens(consumer);
+            Assert.Equal("r1", consumer.ConsumerUserAccessTokens[0].RefreshToken);
+
+            // Once its row is gone, a save stores the token anew.
             tokens.DeleteEntity(tokenID);
             Assert.Null(tokens.RetrieveEntity(tokenID));
+            token.NewRefreshToken = "r3";
+            facade.SaveUserAccessToken(token);
+            Assert.Equal("r3", S(tokens.RetrieveEntity(Guid.Parse(token.UserAccessTokenID)).Data, "TokenValue"));
         }
     }
 }
