@@ -133,6 +133,13 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.True(new SilverTemplateBackupController(facade).MakeBackup(Guid.Parse(Template), "Sample.zip", new byte[] { 7 }));
             Assert.Single(new SilverTemplateBackupController(facade).SearchEntities(Guid.Parse(Template)));
 
+            SilverTemplatePriceController prices = new SilverTemplatePriceController(facade);
+            store.Seed(prices, ("TemplatePriceID", Guid.NewGuid()), ("TemplateID", Guid.Parse(Template)), ("PricePerMonth", 9.5), ("Active", 1));
+            store.Seed(prices, ("TemplatePriceID", Guid.NewGuid()), ("TemplateID", Guid.Parse(Template)), ("PricePerMonth", 12.0), ("Active", 0));
+            SilverTemplatePriceProxy price = new SilverTemplatePriceProxy(Assert.Single(prices.SearchEntities(Guid.Parse(Template), null, null, null, true)));
+            Assert.Equal((9.5, true), (price.PricePerMonth, price.Active));
+            Assert.Equal(2, prices.SearchEntities(Guid.Parse(Template)).Count);
+
             // The solution defaults come from the template's default user type.
             SolutionDefaultProxy defaults = new SolutionDefaultProxy(new SolutionDefaultController(facade).SearchEntity("Sample"));
             Assert.Equal((Guid.Parse(Employees), Staff, Basic), (defaults.InternalAccessControllerID, defaults.DefaultUserGroupID, defaults.DefaultUserLevelID));
