@@ -862,15 +862,16 @@ SELECT s.[SolutionID], s.[SolutionName], s.[Realm], s.[MinPasswordLength],
 FROM [SilverSolution] s;
 
 -- The store numbers users and solutions (UserHID, SolutionHID), and a new user takes the type and
--- business controller of its access controller when it names none itself, and is active unless it says not;
--- a new solution is neither deleted nor locked for editing.
+-- business controller of its access controller when it names none itself, and is active and not expired
+-- unless it says otherwise; a new solution is neither deleted nor locked for editing.
 CREATE TRIGGER [SilverUser_Insert] AFTER INSERT ON [SilverUser]
 BEGIN
     UPDATE [SilverUser] SET
         [UserHID] = COALESCE(NEW.[UserHID], NEW.rowid),
         [AccessControllerType] = COALESCE(NEW.[AccessControllerType], (SELECT [AccessControllerType] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID])),
         [BusinessController] = COALESCE(NEW.[BusinessController], (SELECT [BusinessController] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID])),
-        [Active] = COALESCE(NEW.[Active], 1)
+        [Active] = COALESCE(NEW.[Active], 1),
+        [Expired] = COALESCE(NEW.[Expired], 0)
     WHERE rowid = NEW.rowid;
 END;
 

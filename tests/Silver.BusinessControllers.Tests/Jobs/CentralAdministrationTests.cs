@@ -57,6 +57,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.True(facade.ChangeUserControllerID(id.ToString(), "43", "I", store.Sample.Solution, store.Sample.SecurityProperties));
             Assert.Equal("43", S(store.User("alice"), "UserControllerID"));
 
+            Assert.Single(new SilverUserController(facade).SearchByUserControllerID("Sample", "43", "I"));
             Assert.Equal(1, facade.CountSilverUsersPerAccessControllerID("Sample", Employees));
             Assert.Equal(1, facade.CountSilverUsersPerAccessControllerType("Sample", "I"));
             Assert.True(facade.UnlinkUserControllerFromSilverUser("Sample", Employees));
