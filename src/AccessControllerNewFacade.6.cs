@@ -360,10 +360,10 @@ namespace Silver.BusinessControllers
                 if (userRoleLinkEndDate == null || (userRoleLinkEndDate.GetType().ToString() == "System.DateTime" && (DateTime)userRoleLinkEndDate >= DateTime.Now.Date))
                 {
                     string roleCode = userRoleLink.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_ROLELINKS_CODE).ValueToString;
-                    // roleName can be null when the role type has no lookup value; both the name
-                    // and the code are added as role claims so that checks by either one succeed.
+                    // The name (when the role type has a lookup value) and the code are added as
+                    // role claims so that checks by either one succeed.
                     string roleName = userRoleLink.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_ROLELINKS_ROLETYPEID).LookUpValue?.ToString();
-                    userSession.UserClaims.Add(new Claim(ClaimTypes.Role, roleName, "SilverRoles"));
+                    if (roleName != null) userSession.UserClaims.Add(new Claim(ClaimTypes.Role, roleName, "SilverRoles"));
                     userSession.UserClaims.Add(new Claim(ClaimTypes.Role, roleCode, "SilverRoles"));
                 }
             }

@@ -906,6 +906,13 @@ BEGIN
     UPDATE [SilverSolutionDomain] SET [SolutionName] = (SELECT [SolutionName] FROM [SilverSolution] WHERE [SolutionID] = NEW.[SolutionID]) WHERE rowid = NEW.rowid;
 END;
 
+-- A user's preference carries the code and description of its preference.
+CREATE TRIGGER [SilverUserPreference_Insert] AFTER INSERT ON [SilverUserPreference] WHEN NEW.[Code] IS NULL
+BEGIN
+    UPDATE [SilverUserPreference] SET [Code] = (SELECT [Code] FROM [SilverPreference] WHERE [PreferenceID] = NEW.[PreferenceID]),
+        [Description] = (SELECT [Description] FROM [SilverPreference] WHERE [PreferenceID] = NEW.[PreferenceID]) WHERE rowid = NEW.rowid;
+END;
+
 -- Seed: the sample solution, its template, its access controller for internal users (the Employee
 -- controller of xml/Sample.xml) and a default user type with its group and level.
 INSERT INTO [SilverTemplate] ([TemplateID], [TemplateName], [Description]) VALUES

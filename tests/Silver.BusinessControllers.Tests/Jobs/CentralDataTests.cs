@@ -108,8 +108,12 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.Equal("ERP", S(Assert.Single(new SilverBusinessSystemController(facade).ActiveBusinessSystems()).Data, "Code"));
             store.Seed(new SilverLineOfBusinessController(facade), ("LineOfBusinessID", Guid.NewGuid()), ("Code", "RETAIL"), ("Active", 1));
             Assert.Single(new SilverLineOfBusinessController(facade).ActiveLinesOfBusiness());
-            store.Seed(new SilverPreferenceController(facade), ("PreferenceID", Guid.NewGuid()), ("Solution", "Sample"), ("Code", "THEME"));
+            Guid preference = Guid.NewGuid();
+            store.Seed(new SilverPreferenceController(facade), ("PreferenceID", preference), ("Solution", "Sample"), ("Code", "DARK"));
             Assert.Single(new SilverPreferenceController(facade).SearchEntities("Sample"));
+            store.Seed(new SilverCentralController(facade, "SilverUserPreference"), ("UserPreferenceID", Guid.NewGuid()), ("SilverUserID", alice.CurrentUser), ("PreferenceID", preference), ("BooleanValue", 1));
+            SilverUserSession again = store.Facade.GetUserCredentials("alice", "pw", "127.0.0.1", "Mozilla/5.0", "http://127.0.0.1");
+            Assert.True(again.GetCurrentUserPreferenceBooleanValue("dark"));
         }
 
         [Fact]
