@@ -103,6 +103,10 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.Equal((Template, "0"), (S(solutions.RetrieveEntity(second).Data, "TemplateID"), S(solutions.RetrieveEntity(second).Data, "Active")));
             Assert.Equal(2, facade.GetTemplateSolutions(Template, false).Count);
             Assert.Single(facade.GetPartnerSolutions(partner));
+            Assert.Single(solutions.SearchExpired(partner));
+            Assert.True(solutions.MarkForDeletion("Second"));
+            Assert.Empty(solutions.SearchExpired(partner));
+            Assert.Equal((0, 1), (facade.GetPartnerSolutions(partner).Count, facade.GetPartnerSolutions(partner, Template, true).Count));
             Assert.True(facade.UpdateSolutionLastEditor("Second", "editor2", true));
 
             Assert.True(new SilverSolutionDomainController(facade).CreateEntity(second, "OData", "Shop", instance, "127.0.0.1"));
