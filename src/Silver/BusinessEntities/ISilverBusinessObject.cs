@@ -238,13 +238,15 @@ namespace Silver.BusinessEntities
         /// of the above: upper case, with =, &lt;&gt;, != and the comparison signs as their names;
         /// no operator is BETWEEN with a range end, LIKE for text with % or *, else EQ; EQ and NE
         /// of null are ISNULL and ISNOTNULL; BETWEEN without a range end is GE; * in a pattern is
-        /// %; IN values are split at commas and typed as the field. Null for an unknown operator.
+        /// %; CONTAINS is LIKE of %text%; IN values are split at commas and typed as the field.
+        /// Null for an unknown operator.
         /// </summary>
         public static BusinessEntitySearchCondition Create(BaseEntityProperty field, string searchOperator, object value, object rangeEndValue, string inValues, string inLookUp)
         {
             string op = (searchOperator ?? "").Trim().ToUpperInvariant();
             if (Aliases.ContainsKey(op)) op = Aliases[op];
             string text = value as string;
+            if (op == "CONTAINS" && text != null) { op = "LIKE"; value = text = "%" + text + "%"; }
             if (op.Length == 0) op = rangeEndValue != null ? "BETWEEN" : (text != null && (text.Contains("%") || text.Contains("*")) ? "LIKE" : "EQ");
             if (op == "BETWEEN" && rangeEndValue == null) op = "GE";
             if (op == "EQ" && value == null) op = "ISNULL";

@@ -35,7 +35,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
             Assert.True(facade.ResetUserPasswordByName("alice", "Sample", "127.0.0.1", out Guid reset, out _, out _, out _, out _));
             Assert.Equal(reset, store.User("alice").Property("PasswordReset").Value);
-            Assert.True(facade.ResetUserPasswordByEmail("alice@example.com", "Sample", "", "127.0.0.1", out reset, out _, out _, out _, out _));
+            Assert.True(facade.ResetUserPasswordByEmail("alice@example.com", "Sample", "lic", "127.0.0.1", out reset, out _, out _, out _, out _));
             Assert.Equal(reset, store.User("alice").Property("PasswordReset").Value);
             Assert.True(facade.UpdateUserPasswordReset("alice", "127.0.0.1", out reset, out string email, out string userID));
             Assert.Equal(("alice@example.com", id.ToString()), (email, userID));
@@ -58,6 +58,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.Equal("43", S(store.User("alice"), "UserControllerID"));
 
             Assert.Single(new SilverUserController(facade).SearchByUserControllerID("Sample", "43", "I"));
+            Assert.Single(new SilverUserController(facade).SearchBySolution("Sample", null, null, null, "ALI", null, 0, 10));
             Assert.Equal(1, facade.CountSilverUsersPerAccessControllerID("Sample", Employees));
             Assert.Equal(1, facade.CountSilverUsersPerAccessControllerType("Sample", "I"));
             Assert.True(facade.UnlinkUserControllerFromSilverUser("Sample", Employees));
