@@ -875,6 +875,18 @@ BEGIN
     WHERE rowid = NEW.rowid;
 END;
 
+CREATE TRIGGER [SilverSolution_Insert] AFTER INSERT ON [SilverSolution]
+BEGIN
+    UPDATE [SilverSolution] SET [SolutionHID] = COALESCE(NEW.[SolutionHID], NEW.rowid), [Deleted] = COALESCE(NEW.[Deleted], 0),
+        [InEditMode] = COALESCE(NEW.[InEditMode], 0) WHERE rowid = NEW.rowid;
+END;
+
+-- A solution's domain is found by the solution's name, which the store takes from its solution.
+CREATE TRIGGER [SilverSolutionDomain_Insert] AFTER INSERT ON [SilverSolutionDomain] WHEN NEW.[SolutionName] IS NULL
+BEGIN
+    UPDATE [SilverSolutionDomain] SET [SolutionName] = (SELECT [SolutionName] FROM [SilverSolution] WHERE [SolutionID] = NEW.[SolutionID]) WHERE rowid = NEW.rowid;
+END;
+
 -- The store hands a message to its recipients: a recipient row (the internal and/or external users of a
 -- solution, or the users of one type in the solutions of a template) gives each such user a notification
 -- that holds the message.
@@ -892,18 +904,6 @@ BEGIN
         AND ((u.[Solution] = (SELECT [SolutionName] FROM [SilverSolution] WHERE [SolutionID] = NEW.[SolutionID])
                 AND ((NEW.[InternalUsers] = 1 AND u.[AccessControllerType] = 'I') OR (NEW.[ExternalUsers] = 1 AND u.[AccessControllerType] = 'E')))
             OR (u.[UserTypeID] = NEW.[UserTypeID] AND u.[Solution] IN (SELECT [SolutionName] FROM [SilverSolution] WHERE [TemplateID] = NEW.[TemplateID])));
-END;
-
-CREATE TRIGGER [SilverSolution_Insert] AFTER INSERT ON [SilverSolution]
-BEGIN
-    UPDATE [SilverSolution] SET [SolutionHID] = COALESCE(NEW.[SolutionHID], NEW.rowid), [Deleted] = COALESCE(NEW.[Deleted], 0),
-        [InEditMode] = COALESCE(NEW.[InEditMode], 0) WHERE rowid = NEW.rowid;
-END;
-
--- A solution's domain is found by the solution's name, which the store takes from its solution.
-CREATE TRIGGER [SilverSolutionDomain_Insert] AFTER INSERT ON [SilverSolutionDomain] WHEN NEW.[SolutionName] IS NULL
-BEGIN
-    UPDATE [SilverSolutionDomain] SET [SolutionName] = (SELECT [SolutionName] FROM [SilverSolution] WHERE [SolutionID] = NEW.[SolutionID]) WHERE rowid = NEW.rowid;
 END;
 
 -- A user's preference carries the code and description of its preference.
