@@ -349,12 +349,14 @@ namespace Silver.BusinessControllers
             }
         }
 
+        [XmlIgnore]
         public OleDbConnection SilverTranslationsOleDBConnection
         {
             get { return this.silverTranslationsOleDBConnection; }
             set { this.silverTranslationsOleDBConnection = value; }
         }
 
+        [XmlIgnore]
         public ITranslation Translation
         {
             get { return this.translation; }
@@ -405,12 +407,14 @@ namespace Silver.BusinessControllers
             }
         }
 
+        [XmlIgnore]
         public AccessControllerNewFacade AccessControllerFacade
         {
             get { return this.accessControllerFacade; }
             set { this.accessControllerFacade = value; }
         }
 
+        [XmlIgnore]
         public XmlDocument SettingsDocument
         {
             get { return this.settingsDocument; }
@@ -440,6 +444,7 @@ namespace Silver.BusinessControllers
             get { return this.debugMessages; }
         }
 
+        [XmlIgnore]
         public SilverSolutionConfiguration SolutionConfiguration
         {
             get
@@ -462,6 +467,7 @@ namespace Silver.BusinessControllers
             }
         }
 
+        [XmlIgnore]
         public SilverBusinessControllerFactory BusinessControllerFactory
         {
             get { return this.businessControllerFactory; }
@@ -486,23 +492,27 @@ namespace Silver.BusinessControllers
             set { this.applicationPath = value; }
         }
 
+        [XmlIgnore]
         public SilverTranslationsCache TranslationCache
         {
             set { this.translationCache = value; }
         }
 
+        [XmlIgnore]
         public SilverBasementCallCache BasementCallCache
         {
             get { return this.basementCallCache; }
             set { this.basementCallCache = value; }
         }
 
+        [XmlIgnore]
         public SilverDataObjectCacheController DataObjectCacheController
         {
             get { return this.dataObjectCacheController; }
             set { this.dataObjectCacheController = value; }
         }
 
+        [XmlIgnore]
         public ISilverUserSessionProxy UserSessionProxy
         {
             get { return this.userSessionProxy; }
@@ -524,6 +534,7 @@ namespace Silver.BusinessControllers
             }
         }
 
+        [XmlIgnore]
         public IUserAccessTokenProvider UserAccessTokenProvider
         {
             get
@@ -548,6 +559,7 @@ namespace Silver.BusinessControllers
             }
         }
 
+        [XmlIgnore]
         public PrivilegedActions PrivilegedActions
         {
             get { return privilegedActions; }
@@ -781,8 +793,8 @@ namespace Silver.BusinessControllers
             XmlSerializer xs = new XmlSerializer(theObject.GetType());
             MemoryStream m = new MemoryStream();
             xs.Serialize(m, theObject);
-            Byte[] buffer = m.GetBuffer();
-            ASCIIEncoding ae = new ASCIIEncoding();
+            Byte[] buffer = m.ToArray();
+            UTF8Encoding ae = new UTF8Encoding();
             string s = ae.GetString(buffer);
             xd.LoadXml(s);
             // Only the children of the serialized root are copied. The root element itself and the

@@ -36,6 +36,7 @@ namespace Silver.BusinessEntities
         /// <summary>
         /// The entity the property belongs to, set by that entity.
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public IBusinessEntity BusinessEntity { get; internal set; }
 
         /// <summary>

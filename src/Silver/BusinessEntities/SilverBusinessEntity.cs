@@ -14,12 +14,16 @@ namespace Silver.BusinessEntities
         private string instanceBehavior;
         private bool? active;
 
+        [System.Xml.Serialization.XmlIgnore]
         public SilverBusinessEntityConfiguration Configuration { get; set; }
 
+        [System.Xml.Serialization.XmlIgnore]
         public SilverBusinessEntityConfigurationMapping ConfigurationMapping { get; set; }
 
+        [System.Xml.Serialization.XmlIgnore]
         public IBusinessEntity Data { get; set; }
 
+        [System.Xml.Serialization.XmlIgnore]
         public SilverBusinessObjects BusinessObjects { get; set; }
 
         public SilverBusinessEntityLists LinkedLists { get; set; } = new SilverBusinessEntityLists();
@@ -69,6 +73,7 @@ namespace Silver.BusinessEntities
         /// Settings of an entity that stands in for another (a faked entity); "ReferenceToMain"
         /// holds a Dictionary&lt;string, string&gt; from its property names to the main entity's.
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public Dictionary<string, object> FakeTable { get; } = new Dictionary<string, object>();
 
         public bool IsFaked

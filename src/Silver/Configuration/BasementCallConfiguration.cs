@@ -13,6 +13,10 @@ namespace Silver.Configuration
     /// </summary>
     public class BasementCallConfiguration
     {
+        private BasementCallConfiguration()
+        {
+        }
+
         public BasementCallConfiguration(XmlNode node)
         {
             Name = Text(node, "name");

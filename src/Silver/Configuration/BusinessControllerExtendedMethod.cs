@@ -12,8 +12,13 @@ namespace Silver.Configuration
     ///   &lt;Security .../&gt;&lt;SuccessUrl .../&gt;&lt;FailureUrl .../&gt;
     /// &lt;/ExtendedMethod&gt;
     /// </summary>
+    [System.Xml.Serialization.XmlType("BusinessControllerExtendedMethodConfiguration")]
     public class BusinessControllerExtendedMethod
     {
+        private BusinessControllerExtendedMethod()
+        {
+        }
+
         public BusinessControllerExtendedMethod(XmlNode node)
         {
             Name = Text(node, "name");
@@ -69,6 +74,10 @@ namespace Silver.Configuration
     /// </summary>
     public class BusinessControllerExtendedMethodReference
     {
+        private BusinessControllerExtendedMethodReference()
+        {
+        }
+
         public BusinessControllerExtendedMethodReference(XmlNode node)
         {
             Type = Text(node, "type", "method");

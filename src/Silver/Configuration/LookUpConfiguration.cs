@@ -9,6 +9,10 @@ namespace Silver.Configuration
     /// </summary>
     public class LookUpConfiguration
     {
+        private LookUpConfiguration()
+        {
+        }
+
         public LookUpConfiguration(XmlNode node)
         {
             Name = ConfigXml.Text(node, "name");

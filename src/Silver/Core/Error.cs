@@ -14,6 +14,10 @@ namespace Silver.Core
     /// </summary>
     public class Error
     {
+        private Error()
+        {
+        }
+
         public Error(string message)
         {
             Message = message;
@@ -24,9 +28,9 @@ namespace Silver.Core
             ErrorType = errorType;
         }
 
-        public string Message { get; }
+        public string Message { get; set; }
 
-        public ErrorTypes ErrorType { get; } = ErrorTypes.Error;
+        public ErrorTypes ErrorType { get; set; } = ErrorTypes.Error;
 
         public override string ToString() => Message;
     }

@@ -1,26 +1,257 @@
+using System.Data.OleDb;
 using System.Xml;
 using Silver.BusinessEntities;
-using Silver.Configuration;
 
 namespace Silver.BusinessControllers.Tests.Controllers
 {
+    /// <summary>
+    /// The business controller's jobs on the sample solution, with controllers made the way
+    /// SilverBusinessControllerCache makes them.
+    /// </summary>
     [Collection(AppFolder.Collection)]
     public class ControllerJobsTests
     {
         [Fact]
-        public void Explore()
+        public void J1_DescribesTheConfiguredEntitiesAndLists()
         {
             using SampleSolution sample = new SampleSolution();
             SilverBusinessController controller = sample.Controller("Customer");
-            IBusinessEntity customer = sample.Create(controller, ("Name", "Ann"), ("Email", "ann@example.com"), ("Status", "NEW"));
-            string key = customer.KeyProperty.ValueToString;
-            Console.WriteLine("cerr " + SampleSolution.Messages(controller, customer)); Console.WriteLine("key " + key + " notif " + string.Join(",", customer.TriggerNotifications.Select(e => e.Message)) + " terr " + string.Join(",", customer.TriggerErrors.Select(e => e.Message)));
-            SilverBusinessController c2 = sample.Controller("Customer");
-            c2.DataBind(key);
-            Console.WriteLine("errors " + SampleSolution.Messages(c2, c2.MainBusinessEntity.Data));
-            foreach (var p in c2.MainBusinessEntity.Data.Properties) Console.WriteLine(p.Mapping.PropertyName + " = " + p.ValueToString + " / " + p.Base?.LookUpValue);
-            using (var cn = new System.Data.OleDb.OleDbConnection("Data Source=|DataDirectory|central.db")) { cn.Open(); var cmd = new System.Data.OleDb.OleDbCommand("SELECT * FROM SilverBusinessEntityAction", cn); using var r = cmd.ExecuteReader(); while (r.Read()) { var sb = ""; for (int i = 0; i < r.FieldCount; i++) sb += r.GetName(i) + "=" + r.GetValue(i) + " "; Console.WriteLine("LOG " + sb); } }
-            Console.WriteLine(c2.GetAvailableBusinessEntities(sample.App.Directory).OuterXml);
+
+            XmlDocument entities = controller.GetAvailableBusinessEntities(sample.App.Directory);
+            XmlDocument lists = controller.GetAvailableBusinessEntityLists(sample.App.Directory);
+            XmlDocument customer = controller.GetBusinessEntityConfiguration(sample.App.Directory, "Customer");
+            XmlDocument orders = controller.GetBusinessEntityListConfiguration(sample.App.Directory, "CustomerOrders");
+
+            Assert.Empty(controller.Errors);
+            Assert.Equal("5", entities.SelectSingleNode("//AvailableBusinessEntities/@count").Value);
+            Assert.Equal(5, entities.SelectNodes("//AvailableBusinessEntities/BusinessEntity").Count);
+            Assert.NotNull(lists.SelectSingleNode("//BusinessEntityList[@name='CustomerOrders']"));
+            Assert.Contains("Email", customer.OuterXml);
+            Assert.Contains("Order", orders.OuterXml);
+        }
+
+        [Fact]
+        public void J2_BuildsAControllerFromTheSolutionConfiguration()
+        {
+            using SampleSolution sample = new SampleSolution();
+
+            SilverBusinessController controller = sample.Controller("Customer");
+            SilverBusinessController sibling = controller.BusinessControllerFactory.Create("Order");
+
+            Assert.Empty(controller.Errors);
+            Assert.Equal("Customer", controller.MainBusinessEntity.Configuration.Name);
+            Assert.Equal("CustomerOrders", controller.MainBusinessEntity.LinkedLists[0].Configuration.Name);
+            Assert.Contains(controller.BusinessObjects, o => o is SilverESERepositoryBusinessObject);
+            Assert.Equal("Order", sibling.MainBusinessEntity.Configuration.Name);
+            Assert.Null(sample.Controller("NoSuchController"));
+        }
+
+        [Fact]
+        public void J3_CreatesAnEntityWithItsTriggerAndCrudLog()
+        {
+            using SampleSolution sample = new SampleSolution();
+            SilverBusinessController controller = sample.Controller("Customer");
+
+            IBusinessEntity ann = sample.Create(controller, ("Name", "Ann"), ("Status", "NEW"));
+
+            // The creation trigger runs the extended method WelcomeCustomer on the record read back.
+            Assert.Equal("1", ann.Property("Welcomed").ValueToString);
+            Assert.Equal("New", ann.Property("Status").Base.LookUpValue);
+            Assert.Contains(CrudLog(), l => l == "C " + ann.KeyProperty.ValueToString);
+        }
+
+        [Fact]
+        public void J3_RefusesADuplicateAndARecordThatFailsValidation()
+        {
+            using SampleSolution sample = new SampleSolution();
+            sample.Create(sample.Controller("Customer"), ("Name", "Ann"));
+
+            SilverBusinessController duplicate = sample.Controller("Customer");
+            IBusinessEntity again = duplicate.InstantiateBusinessEntity(duplicate.MainBusinessEntity.Configuration.Base, true);
+            again.Property("Name").Value = "Ann";
+            Assert.False(duplicate.ValidateCreate(again));
+            Assert.False(duplicate.Create(again));
+
+            SilverBusinessController order = sample.Controller("Order");
+            IBusinessEntity unnamed = order.InstantiateBusinessEntity(order.MainBusinessEntity.Configuration.Base, true);
+            order.MainBusinessEntity.Data = unnamed;
+            unnamed.Property("OrderNumber").Value = "X-1";
+            Assert.False(order.Create(unnamed));
+            Assert.Contains(order.Errors, e => e.Message == "An order number starts with O-");
+            Assert.Equal(0, sample.Controller("Order").Count());
+        }
+
+        [Fact]
+        public void J3_StoresEachComposition()
+        {
+            using SampleSolution sample = new SampleSolution();
+
+            IBusinessEntity order = sample.Create(sample.Controller("Order"), ("OrderNumber", "O-1"), ("Street", "Main 1"), ("City", "Gent"));
+            IBusinessEntity employee = sample.Create(sample.Controller("Employee"), ("Name", "Eve"), ("Skills", "C#"));
+
+            SilverBusinessController orders = sample.Controller("Order");
+            orders.DataBind(order.KeyProperty.ValueToString);
+            Assert.Equal("Gent", orders.MainBusinessEntity.Data.Property("City").ValueToString);
+            SilverBusinessController employees = sample.Controller("Employee");
+            employees.DataBind(employee.KeyProperty.ValueToString);
+            Assert.Equal("C#", employees.MainBusinessEntity.Data.Property("Skills").ValueToString);
+        }
+
+        [Fact]
+        public void J4_LoadsAnEntityAndBindsTheController()
+        {
+            using SampleSolution sample = new SampleSolution();
+            string key = sample.Create(sample.Controller("Customer"), ("Name", "Ann"), ("Status", "ACTIVE")).KeyProperty.ValueToString;
+
+            SilverBusinessController controller = sample.Controller("Customer");
+            controller.DataBind(key);
+            SilverBusinessController selective = sample.Controller("Customer");
+            selective.DataBindSelective(key, "Customer");
+            selective.PrepareRuntimeValues();
+
+            Assert.Equal("Ann", controller.MainBusinessEntity.Data.Property("Name").ValueToString);
+            Assert.Equal("Active", controller.MainBusinessEntity.Data.Property("Status").Base.LookUpValue);
+            Assert.Equal(new List<string> { key }, sample.Controller("Customer").DataBindKeys(key));
+            Assert.Equal("Ann", selective.MainBusinessEntity.Data.Property("Name").ValueToString);
+            Assert.Empty(selective.Errors);
+        }
+
+        [Fact]
+        public void J4_LeavesTheEntityEmptyForARecordThatIsNotThere()
+        {
+            using SampleSolution sample = new SampleSolution();
+            SilverBusinessController controller = sample.Controller("Customer");
+
+            controller.DataBind(Guid.NewGuid().ToString());
+
+            Assert.Null(controller.MainBusinessEntity.Data.KeyProperty.Value);
+            Assert.Null(controller.MainBusinessEntity.Data.Property("Name").Value);
+        }
+
+        [Fact]
+        public void J5_UpdatesAnEntityAndLogsIt()
+        {
+            using SampleSolution sample = new SampleSolution();
+            string key = sample.Create(sample.Controller("Customer"), ("Name", "Ann")).KeyProperty.ValueToString;
+            SilverBusinessController controller = sample.Controller("Customer");
+            controller.DataBind(key);
+
+            controller.MainBusinessEntity.Data.Property("Email").Value = "ann@example.com";
+            Assert.True(controller.Update(controller.MainBusinessEntity.Data, false, false), SampleSolution.Messages(controller));
+
+            SilverBusinessController reread = sample.Controller("Customer");
+            reread.DataBind(key);
+            Assert.Equal("ann@example.com", reread.MainBusinessEntity.Data.Property("Email").ValueToString);
+            Assert.Contains(CrudLog(), l => l == "U " + key);
+        }
+
+        [Fact]
+        public void J6_DeletesAnEntity()
+        {
+            using SampleSolution sample = new SampleSolution();
+            string key = sample.Create(sample.Controller("Order"), ("OrderNumber", "O-1"), ("City", "Gent")).KeyProperty.ValueToString;
+            SilverBusinessController controller = sample.Controller("Order");
+            controller.DataBind(key);
+
+            Assert.True(controller.Delete(controller.MainBusinessEntity.Data), SampleSolution.Messages(controller));
+
+            Assert.Equal(0, sample.Controller("Order").Count());
+            Assert.Equal(0L, Scalar("sample.db", "SELECT COUNT(*) FROM Addresses"));
+        }
+
+        [Fact]
+        public void J7_SearchesPagesAndCounts()
+        {
+            using SampleSolution sample = new SampleSolution();
+            IBusinessEntity ann = sample.Create(sample.Controller("Customer"), ("Name", "Ann"), ("Status", "NEW"));
+            sample.Create(sample.Controller("Customer"), ("Name", "Bob"), ("Status", "NEW"));
+            sample.Create(sample.Controller("Customer"), ("Name", "Cy"), ("Status", "CLOSED"));
+            sample.Create(sample.Controller("Order"), ("OrderNumber", "O-1"), ("CustomerID", ann.KeyProperty.Value));
+
+            SilverBusinessController controller = sample.Controller("Customer");
+            SilverBusinessEntity search = controller.MainBusinessEntity.MakeSearchEntity();
+            search.Data.Property("Status").Value = "CLOSED";
+            search.Data.Property("Status").SearchOperator = "NE";
+            SilverBusinessEntityList page = controller.GetMainEntitiesList(search, 1);
+
+            Assert.Equal(1, page.Count);
+            Assert.Equal(2, page.Base.SelectCount);
+            Assert.Equal("Ann", page[0].Data.Property("Name").ValueToString);
+            Assert.Contains("<>", page.Base.SqlStatement);
+
+            SilverBusinessController bound = sample.Controller("Customer");
+            bound.DataBind(ann.KeyProperty.ValueToString);
+            bound.SetLinkedListsVisibility(bound.MainBusinessEntity);
+            bound.DataBindLinkedList(ann.KeyProperty.ValueToString, "Customer", 0, 10);
+            Assert.Equal(1, bound.MainBusinessEntity.LinkedLists[0].Count);
+            Assert.Equal(3, sample.Controller("Customer").Count());
+        }
+
+        [Fact]
+        public void J8_SerializesTheControllerAndItsMainList()
+        {
+            using SampleSolution sample = new SampleSolution();
+            string key = sample.Create(sample.Controller("Customer"), ("Name", "Ann")).KeyProperty.ValueToString;
+            SilverBusinessController controller = sample.Controller("Customer");
+            controller.MainList.GetEntities(controller.MainBusinessEntity.MakeSearchEntity(), controller.BusinessObjects, 0, 10);
+            controller.DataBind(key);
+
+            XmlDocument serialized = controller.Serialize();
+            XmlDocument mainList = controller.SerializeMainList();
+            XmlDocument dataSource = controller.SerializeDataSource();
+
+            Assert.Equal(key, serialized.SelectSingleNode("//BusinessEntity[@name='Customer']/@id").Value);
+            Assert.Equal("Ann", serialized.SelectSingleNode("//Property[@name='Name']/@value").Value);
+            Assert.Equal("1", mainList.SelectSingleNode("//MainList/@selectCount").Value);
+            Assert.Equal("Customer", dataSource.SelectSingleNode("/SilverBusinessController/SelectedBusinessEntity").InnerText);
+        }
+
+        [Fact]
+        public void J9_RunsAnExtendedMethod()
+        {
+            using SampleSolution sample = new SampleSolution();
+            string key = sample.Create(sample.Controller("Customer"), ("Name", "Ann")).KeyProperty.ValueToString;
+            SilverBusinessController controller = sample.Controller("Customer");
+            controller.DataBind(key);
+
+            controller.PreValidateExtendedMethods();
+            Assert.True(controller.PreValidateExtendedMethod(controller.MainBusinessEntity, "BlockCustomer"));
+            Assert.True(controller.ExtendedMethodEvaluateConstraints("BlockCustomer", controller.MainBusinessEntity));
+            Assert.True(controller.ExecuteExtendedMethod("BlockCustomer", false, controller.MainBusinessEntity), SampleSolution.Messages(controller));
+            Assert.False(controller.ExecuteExtendedMethod("NoSuchMethod", false, controller.MainBusinessEntity));
+
+            SilverBusinessController reread = sample.Controller("Customer");
+            reread.DataBind(key);
+            Assert.Equal("1", reread.MainBusinessEntity.Data.Property("Blocked").ValueToString);
+        }
+
+        [Fact]
+        public void J16_StoresEntitiesInTheRepositoryDomains()
+        {
+            using SampleSolution sample = new SampleSolution();
+
+            sample.Create(sample.Controller("Product"), ("Code", "P1"), ("Name", "Pen"));
+            sample.Create(sample.Controller("Employee"), ("Name", "Eve"), ("Skills", "C#"));
+
+            Assert.Equal(1L, Scalar("escrepository.db", "SELECT COUNT(*) FROM Products WHERE Name = 'Pen'"));
+            Assert.Equal(1L, Scalar("eserepository.db", "SELECT COUNT(*) FROM EmployeeProfiles WHERE Skills = 'C#'"));
+        }
+
+        private static long Scalar(string database, string sql)
+        {
+            using OleDbConnection connection = new OleDbConnection("Data Source=|DataDirectory|" + database);
+            connection.Open();
+            return Convert.ToInt64(new OleDbCommand(sql, connection).ExecuteScalar());
+        }
+
+        private static List<string> CrudLog()
+        {
+            using OleDbConnection connection = new OleDbConnection("Data Source=|DataDirectory|central.db");
+            connection.Open();
+            using OleDbDataReader reader = new OleDbCommand("SELECT CrudAction, ID FROM SilverBusinessEntityAction", connection).ExecuteReader();
+            List<string> log = new List<string>();
+            while (reader.Read()) log.Add(reader.GetString(0) + " " + reader.GetString(1));
+            return log;
         }
     }
 }

@@ -47,6 +47,7 @@ namespace Silver.BusinessControllers.Tests.Controllers
                 BusinessEntityProperties properties = new BusinessEntityProperties();
                 properties.Add(new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_SOLUTIONID, DataType = "guid" }) { Value = SolutionID });
                 properties.Add(new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = AccessControllerFacadeConstants.COLUMNNAME_USERS_USERID, DataType = "guid" }) { Value = UserID });
+                properties.Add(new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = AccessControllerFacadeConstants.COLUMNNAME_USERS_SOLUTION }) { Value = "Sample" });
                 return properties;
             }
         }
