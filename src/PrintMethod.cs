@@ -120,6 +120,10 @@ namespace Silver.BusinessControllers
 				}
 			}
 
+			// The generator's rows come from the controller, as an export's do (PrepareXmlExport).
+			htmlGenerator.InitialDataSourceType = "SilverBusinessEntity";
+			htmlGenerator.InitialDataSourceName = silverBusinessEntity.Configuration.Name;
+			htmlGenerator.OnGetDataSource += silverBusinessController.xmlExport_OnGetDataSource;
 			String templateFullName = Path.Combine(this.applicationDirectory, "Xml", this.solutionName, "PrintingTemplates", configuration.Template);
 			// Errors left over from an earlier call on this instance also stop generation here,
 			// because the errors collection is never cleared between calls.

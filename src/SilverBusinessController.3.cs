@@ -155,7 +155,7 @@ namespace Silver.BusinessControllers
         /// <summary>
         /// Handles the OnGetDataSource of an XmlExport.
         /// </summary>
-        void xmlExport_OnGetDataSource(object sender, BusinessEntities.SilverRepeaterEventArgs e)
+        internal void xmlExport_OnGetDataSource(object sender, BusinessEntities.SilverRepeaterEventArgs e)
         {
             var xmlExport = (Silver.BusinessEntities.XmlExport)sender;
 

@@ -8,16 +8,17 @@ namespace Silver.BusinessEntities
 {
     /// <summary>
     /// Fills the HTML template of a print (PrintMethod) the way XmlExport fills an XML one (see
-    /// TemplateGenerator); values are HTML-encoded.
+    /// TemplateGenerator); values are HTML-encoded. It is an XmlExport so that the controller's
+    /// data source handler, which serves XmlExports, serves it too (PrintMethod.PrintHtml).
     /// </summary>
-    public class HtmlGenerator : TemplateGenerator<HtmlNode>
+    public class HtmlGenerator : XmlExport
     {
-        public HtmlGenerator(SilverPrint configuration)
+        public HtmlGenerator(SilverPrint configuration) : base(null)
         {
             Configuration = configuration;
         }
 
-        public SilverPrint Configuration { get; }
+        public new SilverPrint Configuration { get; }
 
         /// <summary>
         /// The filled document of the last Generate.
@@ -68,33 +69,36 @@ namespace Silver.BusinessEntities
             }
         }
 
-        protected override IEnumerable<HtmlNode> Children(HtmlNode node)
+        protected override IEnumerable<object> Children(object node)
         {
-            return node.ChildNodes;
+            return ((HtmlNode)node).ChildNodes;
         }
 
-        protected override bool IsRepeater(HtmlNode node)
+        protected override bool IsRepeater(object value)
         {
+            HtmlNode node = (HtmlNode)value;
             return node.NodeType == HtmlNodeType.Element && string.Equals(node.Name, "SilverRepeater", StringComparison.OrdinalIgnoreCase);
         }
 
-        protected override string Attribute(HtmlNode node, string name)
+        protected override string Attribute(object node, string name)
         {
-            return node.GetAttributeValue(name, "");
+            return ((HtmlNode)node).GetAttributeValue(name, "");
         }
 
-        protected override HtmlNode CopyBefore(HtmlNode node, HtmlNode reference)
+        protected override object CopyBefore(object node, object reference)
         {
-            return reference.ParentNode.InsertBefore(node.CloneNode(true), reference);
+            HtmlNode referenceNode = (HtmlNode)reference;
+            return referenceNode.ParentNode.InsertBefore(((HtmlNode)node).CloneNode(true), referenceNode);
         }
 
-        protected override void Remove(HtmlNode node)
+        protected override void Remove(object node)
         {
-            node.Remove();
+            ((HtmlNode)node).Remove();
         }
 
-        protected override void FillValues(HtmlNode node)
+        protected override void FillValues(object value)
         {
+            HtmlNode node = (HtmlNode)value;
             // Text and attribute values are raw HTML here, so the values are encoded.
             if (node is HtmlTextNode text)
             {

@@ -4,9 +4,11 @@ using Silver.Configuration;
 namespace Silver.BusinessEntities
 {
     /// <summary>
-    /// Fills an XML template (see TemplateGenerator); values are escaped by the document.
+    /// Fills an XML template (see TemplateGenerator); values are escaped by the document. Its
+    /// nodes are typed object so that HtmlGenerator, an XmlExport over HTML nodes, can share the
+    /// controller's data source handler.
     /// </summary>
-    public class XmlExportBase : TemplateGenerator<XmlNode>
+    public class XmlExportBase : TemplateGenerator<object>
     {
         /// <summary>
         /// The filled template; throws FileNotFoundException when the template is missing.
@@ -23,33 +25,35 @@ namespace Silver.BusinessEntities
             return document;
         }
 
-        protected override IEnumerable<XmlNode> Children(XmlNode node)
+        protected override IEnumerable<object> Children(object node)
         {
-            return node.ChildNodes.Cast<XmlNode>();
+            return ((XmlNode)node).ChildNodes.Cast<XmlNode>();
         }
 
-        protected override bool IsRepeater(XmlNode node)
+        protected override bool IsRepeater(object node)
         {
-            return node is XmlElement && node.LocalName == "SilverRepeater";
+            return node is XmlElement element && element.LocalName == "SilverRepeater";
         }
 
-        protected override string Attribute(XmlNode node, string name)
+        protected override string Attribute(object node, string name)
         {
             return ((XmlElement)node).GetAttribute(name);
         }
 
-        protected override XmlNode CopyBefore(XmlNode node, XmlNode reference)
+        protected override object CopyBefore(object node, object reference)
         {
-            return reference.ParentNode.InsertBefore(node.CloneNode(true), reference);
+            XmlNode referenceNode = (XmlNode)reference;
+            return referenceNode.ParentNode.InsertBefore(((XmlNode)node).CloneNode(true), referenceNode);
         }
 
-        protected override void Remove(XmlNode node)
+        protected override void Remove(object node)
         {
-            node.ParentNode.RemoveChild(node);
+            ((XmlNode)node).ParentNode.RemoveChild((XmlNode)node);
         }
 
-        protected override void FillValues(XmlNode node)
+        protected override void FillValues(object value)
         {
+            XmlNode node = (XmlNode)value;
             if (node is XmlText || node is XmlCDataSection)
             {
                 node.Value = Replace(node.Value, v => v);
