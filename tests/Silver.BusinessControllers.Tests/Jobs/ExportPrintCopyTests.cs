@@ -108,7 +108,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             XmlElement export = (XmlElement)sample.ConfigurationDocument.SelectSingleNode("//Export[@name='CustomerXml']");
             export.InnerXml += "<Constraints><Constraint propertyName=\"Status\" propertyValue=\"ACTIVE\" /></Constraints>";
             SilverBusinessController controller = sample.Controller("Customer");
-            controller.DataBind(CustomerWithOrder(sample));
+            controller.DataBind(CustomerWithOrder(sample, "Bob", "O-2"));
             File.Delete(Path.Combine(sample.App.Directory, "Xml", "Sample", "PrintingTemplates", "CustomerCard.html"));
             PrintMethod print = CustomerCard(sample, out HtmlGenerator generator);
 
@@ -140,12 +140,12 @@ namespace Silver.BusinessControllers.Tests.Jobs
         }
 
         /// <summary>
-        /// A customer Ann with one order O-1; returns the customer's key.
+        /// A customer (Ann unless named) with one order (O-1 unless numbered); returns the customer's key.
         /// </summary>
-        private static string CustomerWithOrder(SampleSolution sample)
+        private static string CustomerWithOrder(SampleSolution sample, string name = "Ann", string orderNumber = "O-1")
         {
-            IBusinessEntity customer = sample.Create(sample.Controller("Customer"), ("Name", "Ann"), ("Email", "ann@example.com"), ("Status", "NEW"));
-            sample.Create(sample.Controller("Order"), ("OrderNumber", "O-1"), ("CustomerID", customer.KeyProperty.Value), ("Amount", 12.5), ("OrderDate", new DateTime(2024, 1, 2)));
+            IBusinessEntity customer = sample.Create(sample.Controller("Customer"), ("Name", name), ("Email", "ann@example.com"), ("Status", "NEW"));
+            sample.Create(sample.Controller("Order"), ("OrderNumber", orderNumber), ("CustomerID", customer.KeyProperty.Value), ("Amount", 12.5), ("OrderDate", new DateTime(2024, 1, 2)));
             return customer.KeyProperty.ValueToString;
         }
 
