@@ -21,6 +21,7 @@ public class UiSetting
     public UiSetting(String userAgent)
     {
         ClientDeviceType clientDeviceType = UiSettingUtility.ClientDeviceDetection(userAgent);
+        ClientDeviceType = clientDeviceType;
         DefaultUiPriority = UiSettingUtility.ChooseDefaultUiPriority(clientDeviceType);
         SetUiPriorityToDefault();
 

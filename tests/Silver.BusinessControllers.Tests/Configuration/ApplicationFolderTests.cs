@@ -15,7 +15,7 @@ namespace Silver.BusinessControllers.Tests.Configuration
 
         /// <summary>
         /// Every controller of App_Data/EssenceCore.xml and of the sample solution's document parses,
-        /// and each base entity and look-up names a table of the database its domain opens, with a
+        /// and each base entity (but those of an OData service) and look-up names a table of the database its domain opens, with a
         /// column of a matching type for each property.
         /// </summary>
         [Fact]
@@ -46,7 +46,7 @@ namespace Silver.BusinessControllers.Tests.Configuration
                             problems.Add(controller.Name + ": an entity or list names no business entity of the document");
                             continue;
                         }
-                        foreach (BaseEntityConfiguration table in entity.BaseEntityMappings.Select(m => m.BaseEntity))
+                        foreach (BaseEntityConfiguration table in entity.BaseEntityMappings.Select(m => m.BaseEntity).Where(t => t.Domain != "OData"))
                         {
                             string connection = table.Domain == "OleDB"
                                 ? domains.GetValueOrDefault(table.DomainIdentifier)
