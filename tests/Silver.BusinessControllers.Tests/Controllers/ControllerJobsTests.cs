@@ -23,8 +23,8 @@ namespace Silver.BusinessControllers.Tests.Controllers
             XmlDocument orders = controller.GetBusinessEntityListConfiguration(sample.App.Directory, "CustomerOrders");
 
             Assert.Empty(controller.Errors);
-            Assert.Equal("5", entities.SelectSingleNode("//AvailableBusinessEntities/@count").Value);
-            Assert.Equal(5, entities.SelectNodes("//AvailableBusinessEntities/BusinessEntity").Count);
+            Assert.Equal("6", entities.SelectSingleNode("//AvailableBusinessEntities/@count").Value);
+            Assert.Equal(6, entities.SelectNodes("//AvailableBusinessEntities/BusinessEntity").Count);
             Assert.NotNull(lists.SelectSingleNode("//BusinessEntityList[@name='CustomerOrders']"));
             Assert.Contains("Email", customer.OuterXml);
             Assert.Contains("Order", orders.OuterXml);
