@@ -200,6 +200,7 @@ namespace Silver.BusinessControllers
                 silverUserSession.CurrentUser = consumerUserID;
                 silverUserSession.UserManagementWebServiceToken = null;
                 session = new SilverWebServiceUserSession(silverUserSession);
+                session.ConsumerUserID = consumerUserID;
                 session.ConsumerUserName = consumerUserName;
                 session.ImpersonatedUserName = consumerUserName;
                 session.ConsumerRefreshToken = consumerRefreshTokenGUID;
@@ -400,7 +401,7 @@ namespace Silver.BusinessControllers
                 if (BE_ConsumerUser != null && errors.Count == 0)
                 {
                     Guid userName = (Guid)BE_ConsumerUser.Data.KeyProperty.Value;
-                    String profileUserName = BE_ConsumerUser.Data.Property(COLUMNNAME_USERS_USERNAME).ValueToString;
+                    String profileUserName = (BE_ConsumerUser.Data.Property(COLUMNNAME_PROFILE_PROFILENAME) ?? BE_ConsumerUser.Data.Property(COLUMNNAME_USERS_USERNAME)).ValueToString;
                     String refreshToken = BE_ConsumerUser.Data.Property(COLUMNNAME_USERS_REFRESHTOKEN).ValueToString;
 
                     SilverProfileSession silverProfileSession = new SilverProfileSession();

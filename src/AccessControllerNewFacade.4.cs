@@ -23,6 +23,8 @@ namespace Silver.BusinessControllers
             SilverBusinessEntity consumerKeyBusinessEntity = null;
             SilverBusinessEntity consumerUserBusinessEntity = null;
             SilverBusinessEntity impersonatedUserBusinessEntity = null;
+            // The user look-ups below clear the facade's errors, so these checks collect apart.
+            Errors keyErrors = new Errors();
 
             errors.Clear();
 
@@ -62,12 +64,12 @@ namespace Silver.BusinessControllers
 
                         if (username.Length > 0 && String.Compare(username, consumerKeyBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_CONSUMERUSERNAME).ValueToString, true) != 0)
                         {
-                            errors.Add(new Error("Consumer user name does not match the consumer user linked to the consumerkey."));
+                            keyErrors.Add(new Error("Consumer user name does not match the consumer user linked to the consumerkey."));
                         }
 
                         if (impersonationUserName.Length > 0 && impersonateUserID.HasValue && String.Compare(impersonationUserName, consumerKeyBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_IMPERSONATEUSERNAME).ValueToString, true) != 0)
                         {
-                            errors.Add(new Error("Impersonate user name does not match the user linked to the consumerkey."));
+                            keyErrors.Add(new Error("Impersonate user name does not match the user linked to the consumerkey."));
                         }
 
                         SilverUserController sucController = new SilverUserController(this);
@@ -78,12 +80,12 @@ namespace Silver.BusinessControllers
                         {
                             if (consumerUserBusinessEntity.Data.Property(COLUMNNAME_USERS_ACTIVE).ValueToString != "1")
                             {
-                                errors.Add(new Error("Consumeruser is not active."));
+                                keyErrors.Add(new Error("Consumeruser is not active."));
                             }
                         }
                         else
                         {
-                            errors.Add(new Error("Consumeruser not found"));
+                            keyErrors.Add(new Error("Consumeruser not found"));
                         }
 
                         if (impersonateUserID.HasValue)
@@ -147,6 +149,7 @@ namespace Silver.BusinessControllers
                 }
             }
 
+            errors.AddRange(keyErrors);
             if (errors.Count > 0) return null;
 
             SilverWebServiceSessionBase foundSession = webServiceSessions.GetSession(impersonationToken);

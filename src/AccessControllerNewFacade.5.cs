@@ -197,9 +197,8 @@ namespace Silver.BusinessControllers
                 if (profileProperty != null && profileProperty.ValueToString.Length > 0)
                 {
                     SilverProfileController silverUserProfileController = new SilverProfileController(this);
-                    // The returned entity is the profile found through the profile id, not the
-                    // user record.
-                    return silverUserProfileController.GetProfileByUserID((Guid)profileProperty.Value);
+                    // The returned entity is the user's profile, not the user record.
+                    return silverUserProfileController.GetProfileByUserID(userID);
                 }
             }
             return null;

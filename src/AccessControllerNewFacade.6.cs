@@ -360,11 +360,12 @@ namespace Silver.BusinessControllers
                 if (userRoleLinkEndDate == null || (userRoleLinkEndDate.GetType().ToString() == "System.DateTime" && (DateTime)userRoleLinkEndDate >= DateTime.Now.Date))
                 {
                     string roleCode = userRoleLink.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_ROLELINKS_CODE).ValueToString;
-                    // roleName can be null when the role type has no lookup value; both the name
-                    // and the code are added as role claims so that checks by either one succeed.
+                    // roleName is null when the role type has no lookup value, and then only the
+                    // code is added as a role claim; the role type Guid goes to CurrentUserRoles.
                     string roleName = userRoleLink.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_ROLELINKS_ROLETYPEID).LookUpValue?.ToString();
-                    userSession.UserClaims.Add(new Claim(ClaimTypes.Role, roleName, "SilverRoles"));
+                    if (roleName != null) userSession.UserClaims.Add(new Claim(ClaimTypes.Role, roleName, "SilverRoles"));
                     userSession.UserClaims.Add(new Claim(ClaimTypes.Role, roleCode, "SilverRoles"));
+                    userSession.CurrentUserRoles.Add((Guid)userRoleLink.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_ROLELINKS_ROLETYPEID).Value);
                 }
             }
         }
@@ -381,7 +382,7 @@ namespace Silver.BusinessControllers
                 var userRoleLinkEndDate = userRoleLink.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_ROLELINKS_ENDDATE).Value;
                 if (userRoleLinkEndDate == null || (userRoleLinkEndDate.GetType().ToString() == "System.DateTime" && (DateTime)userRoleLinkEndDate >= DateTime.Now.Date))
                 {
-                    // Unlike user roles, this stores the role type Guid and not claims. The cast
+                    // Like user roles, this stores the role type Guid, but adds no claims. The cast
                     // throws if the role type value is not a Guid.
                     partnerSession.CurrentPartnerRoles.Add((Guid)userRoleLink.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_ROLELINKS_ROLETYPEID).Value);
                 }

@@ -152,21 +152,18 @@ namespace Silver.BusinessControllers
         {
             get
             {
-                // If only one dictionary has an entry, that stored list itself is returned, not a
-                // copy.
+                // If only the co solutions have an entry, that stored list itself is returned,
+                // not a copy.
                 List<string> solutions = null;
                 if (MainPartnerSolutionsDictionary != null && MainPartnerSolutionsDictionary.ContainsKey(CurrentPartner))
                 {
-                    // solutions is always null at this point, so the main solutions list itself is
-                    // taken.
+                    // solutions is always null at this point, so a copy of the main solutions is
+                    // taken, which the co solutions below are appended to.
                     if (solutions != null) solutions.AddRange(MainPartnerSolutionsDictionary[CurrentPartner]);
-                    else solutions = MainPartnerSolutionsDictionary[CurrentPartner];
+                    else solutions = new List<string>(MainPartnerSolutionsDictionary[CurrentPartner]);
                 }
                 if (CoPartnerSolutionsDictionary != null && CoPartnerSolutionsDictionary.ContainsKey(CurrentPartner))
                 {
-                    // When both main and co solutions exist, this AddRange appends into the list
-                    // stored in MainPartnerSolutionsDictionary. Each read therefore grows that
-                    // stored list again and duplicates co solutions in it.
                     if (solutions != null) solutions.AddRange(CoPartnerSolutionsDictionary[CurrentPartner]);
                     else solutions = CoPartnerSolutionsDictionary[CurrentPartner];
                 }

@@ -862,7 +862,8 @@ SELECT s.[SolutionID], s.[SolutionName], s.[Realm], s.[MinPasswordLength],
 FROM [SilverSolution] s;
 
 -- The store numbers users and solutions (UserHID, SolutionHID), and a new user takes the type and
--- business controller of its access controller when it names none itself.
+-- business controller of its access controller when it names none itself. A new user that names no
+-- Expired or Active is Expired when its ExpirationDate has passed, Active when neither blocked nor expired.
 CREATE TRIGGER [SilverUser_Insert] AFTER INSERT ON [SilverUser]
 BEGIN
     UPDATE [SilverUser] SET
@@ -870,6 +871,8 @@ BEGIN
         [AccessControllerType] = COALESCE(NEW.[AccessControllerType], (SELECT [AccessControllerType] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID])),
         [BusinessController] = COALESCE(NEW.[BusinessController], (SELECT [BusinessController] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID]))
     WHERE rowid = NEW.rowid;
+    UPDATE [SilverUser] SET [Expired] = COALESCE(NEW.[Expired], [ExpirationDate] <= datetime('now', 'localtime'), 0) WHERE rowid = NEW.rowid;
+    UPDATE [SilverUser] SET [Active] = COALESCE(NEW.[Active], COALESCE([Blocked], 0) = 0 AND [Expired] = 0) WHERE rowid = NEW.rowid;
 END;
 
 CREATE TRIGGER [SilverSolution_Insert] AFTER INSERT ON [SilverSolution] WHEN NEW.[SolutionHID] IS NULL
