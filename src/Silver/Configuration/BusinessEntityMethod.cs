@@ -1,5 +1,5 @@
 using System.Xml;
-using static Silver.Configuration.ActionConfigurationXml;
+using static Silver.Configuration.ConfigXml;
 
 namespace Silver.Configuration
 {

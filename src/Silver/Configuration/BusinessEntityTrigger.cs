@@ -1,5 +1,5 @@
 using System.Xml;
-using static Silver.Configuration.ActionConfigurationXml;
+using static Silver.Configuration.ConfigXml;
 
 namespace Silver.Configuration
 {
@@ -34,7 +34,7 @@ namespace Silver.Configuration
         /// </summary>
         public BusinessEntityTrigger(XmlNode node)
         {
-            CrudAction = Enum.Parse<BusinessEntityTriggerCrudAction>(Text(node, "crudAction"), true);
+            CrudAction = System.Enum.Parse<BusinessEntityTriggerCrudAction>(Text(node, "crudAction"), true);
             BusinessController = Text(node, "businessController");
             BasePath = Text(node, "basePath");
             EmailRecipients = List(node, "EmailRecipients/EmailRecipient", n => new BusinessEntityTriggerEmailRecipient(n));

@@ -21,6 +21,19 @@ namespace Silver.Configuration
             return attribute != null ? XmlConvert.ToBoolean(attribute.Value.Trim().ToLowerInvariant()) : fallback;
         }
 
+        /// <summary>
+        /// "true" or "1" (any case) is true; a missing or blank attribute gives the default; any
+        /// other text is false. The action sections (methods, triggers, exports, prints, copy
+        /// actions, security, rules) read their flags so.
+        /// </summary>
+        public static bool Flag(XmlNode node, string name, bool fallback = false)
+        {
+            string value = Text(node, name, null);
+            if (string.IsNullOrWhiteSpace(value)) return fallback;
+            value = value.Trim().ToLowerInvariant();
+            return value == "true" || value == "1";
+        }
+
         public static int Int(XmlNode node, string name, int fallback = 0)
         {
             XmlAttribute attribute = node?.Attributes?[name];
@@ -41,6 +54,15 @@ namespace Silver.Configuration
         public static List<T> List<T>(XmlNode node, string xpath, Func<XmlNode, T> make)
         {
             return Nodes(node, xpath).Select(make).ToList();
+        }
+
+        /// <summary>
+        /// The child element parsed, or null when the parent has no such child.
+        /// </summary>
+        public static T Optional<T>(XmlNode parent, string xpath, Func<XmlNode, T> parse) where T : class
+        {
+            XmlNode node = parent?.SelectSingleNode(xpath);
+            return node == null ? null : parse(node);
         }
 
         /// <summary>
