@@ -1,0 +1,115 @@
+using Silver.BusinessControllers;
+using Silver.BusinessEntities;
+using Silver.Core;
+
+namespace Silver.Service
+{
+    /// <summary>
+    /// The special functions, on the central store's controllers. Input values come encoded as
+    /// the requests write them (Utils.XmlEncode), and output values go back the same way.
+    /// </summary>
+    public static class SilverCentralFunctions
+    {
+        /// <summary>
+        /// A user of the solution under its default access controller; answers SilverUserID,
+        /// UserHID and AccessControllerType of the stored record.
+        /// </summary>
+        public static bool CreateUser(AccessControllerNewFacade facade, Dictionary<string, string> input, Dictionary<string, string> output, Errors errors)
+        {
+            string solution = Value<string>(input, "Solution", "string");
+            SilverBusinessEntity accessController = facade.GetSilverAccessControllers(solution).Find(a => a.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_USEASDEFAULT).ValueToString == "1");
+            if (accessController == null)
+            {
+                errors.Add(new Error("Solution '" + solution + "' has no default access controller."));
+                return false;
+            }
+
+            Guid userID = Value<Guid?>(input, "SilverUserID", "guid") ?? Guid.Empty;
+            if (userID == Guid.Empty) userID = Guid.NewGuid();
+            SilverUserController users = new SilverUserController(facade);
+            bool result = users.CreateEntity(userID, solution, Value<string>(input, "UserName", "string"), Value<string>(input, "Password", "string"), Value<string>(input, "Email", "string"),
+                (Guid)accessController.Data.KeyProperty.Value, null, Value<Guid?>(input, "UserTypeID", "guid"), null, null, Value<DateTime?>(input, "ExpirationDate", "date"),
+                Value<string>(input, "UserControllerID", "string"));
+            SilverBusinessEntity user = result ? users.RetrieveEntity(userID) : null;
+            errors.AddRange(users.Errors);
+            if (user == null || errors.Count > 0) return false;
+
+            output.Add("SilverUserID", Utils.XmlEncode(userID, "guid"));
+            output.Add("UserHID", user.Data.Property("UserHID").ValueToString);
+            output.Add("AccessControllerType", user.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_ACCESSCONTROLLERTYPE).ValueToString);
+            return true;
+        }
+
+        public static bool ExpireUser(AccessControllerNewFacade facade, Dictionary<string, string> input, Errors errors)
+        {
+            Guid userID = Value<Guid?>(input, "UserID", "guid") ?? Guid.Empty;
+            SilverUserController users = new SilverUserController(facade);
+            SilverBusinessEntity user = users.RetrieveEntity(userID);
+            bool result = user != null && user.Data.KeyProperty.Value != null;
+            if (result)
+            {
+                user.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_EXPIRATIONDATE).Value = Value<DateTime?>(input, "ExpirationDate", "date");
+                result = users.UpdateEntity(user.Data);
+            }
+            else if (users.Errors.Count == 0)
+            {
+                errors.Add(new Error("No user " + userID + "."));
+            }
+            errors.AddRange(users.Errors);
+            return result && errors.Count == 0;
+        }
+
+        /// <summary>
+        /// Each domain sent ("solution|domain|identifier", see DomainRegistration) becomes a
+        /// domain record of its solution; the answer for each is "true", or why it is not
+        /// registered.
+        /// </summary>
+        public static bool RegisterDomains(AccessControllerNewFacade facade, SilverWebServiceSessionBase session, Dictionary<string, string> input, Dictionary<string, string> output)
+        {
+            foreach (string key in input.Keys)
+            {
+                string[] parts = key.Split('|');
+                SilverBusinessEntity solution = parts.Length == 3 ? new SilverSolutionController(facade).SearchEntity(parts[0]) : null;
+                if (solution == null)
+                {
+                    output.Add(key, "unknown solution or no domain key");
+                    continue;
+                }
+                SilverSolutionDomainController domains = new SilverSolutionDomainController(facade);
+                bool registered = domains.CreateEntity((Guid)solution.Data.KeyProperty.Value, parts[1], parts[2], session.InstanceID, null);
+                output.Add(key, registered ? "true" : string.Join("; ", domains.Errors.Select(e => e.Message)));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// A new password-reset key for the user found by e-mail address (or by name without
+        /// one), within the solution when one is named.
+        /// </summary>
+        public static bool ResetUserPassword(AccessControllerNewFacade facade, Dictionary<string, string> input, Dictionary<string, string> output, Errors errors)
+        {
+            string email = Value<string>(input, "EmailAddress", "string") ?? "";
+            string userName = Value<string>(input, "UserName", "string") ?? "";
+            string solution = Value<string>(input, "SolutionName", "string") ?? "";
+            Guid passwordReset;
+            string userID, foundName, foundEmail, foundSolution;
+            bool result = email.Length > 0
+                ? facade.ResetUserPasswordByEmail(email, solution, userName, "", out passwordReset, out userID, out foundName, out foundEmail, out foundSolution)
+                : facade.ResetUserPasswordByName(userName, solution, "", out passwordReset, out userID, out foundName, out foundEmail, out foundSolution);
+            errors.AddRange(facade.Errors);
+            if (!result) return false;
+
+            output.Add("PasswordReset", Utils.XmlEncode(passwordReset, "guid"));
+            output.Add("UserID", userID);
+            output.Add("UserName", foundName);
+            output.Add("EmailAddress", foundEmail);
+            output.Add("SolutionName", foundSolution);
+            return true;
+        }
+
+        private static T Value<T>(Dictionary<string, string> input, string name, string dataType)
+        {
+            return input.TryGetValue(name, out string text) ? (T)Utils.XmlDecode(text, dataType) : default(T);
+        }
+    }
+}
