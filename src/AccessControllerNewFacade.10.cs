@@ -386,8 +386,10 @@ namespace Silver.BusinessControllers
             {
                 if (webService != null && webService.WebServiceToken != null)
                 {
+                    webService.Errors.Clear();
                     webService.WebrequestContext = WebRequestContext;
                     webService.GetEntities(list, controller, startRowIndex, pageSize);
+                    errors.AddRange(webService.Errors);
                 }
                 else
                 {

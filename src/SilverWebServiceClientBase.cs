@@ -187,7 +187,7 @@ namespace Silver.BusinessControllers
         {
             // Only these three controllers may be deleted through this client; any other
             // controller returns false without calling the service.
-            if (controller.Configuration.Name != "SilverMessages" && controller.Configuration.Name != "SilverMessageRecipients" && controller.Configuration.Name != "SilverUserAccessTokens")
+            if (controller.Configuration.Name != "SilverMessage" && controller.Configuration.Name != "SilverMessageRecipient" && controller.Configuration.Name != "SilverUserAccessToken")
                 return false;
             else
             return Execute(
@@ -229,7 +229,7 @@ namespace Silver.BusinessControllers
         }
         public bool ResetUserPasswordByEmail(string email, string filterSolutionName, string filterUserName, string ipAddress, out Guid passwordReset, out string userID, out string userName, out string emailAddress, out string solutionName)
         {
-            ResetUserPasswordWebServiceRequest resetRequest = new ResetUserPasswordWebServiceRequest(email, filterSolutionName, filterUserName);
+            ResetUserPasswordWebServiceRequest resetRequest = new ResetUserPasswordWebServiceRequest(email, filterUserName, filterSolutionName);
             ResetUserPasswordWebServiceResponse resetResponse = new ResetUserPasswordWebServiceResponse();
             bool result = Execute(resetRequest, resetResponse);
 

@@ -75,5 +75,103 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.NotEmpty(session.UserManagementWebServiceToken.SessionToken);
             Assert.True(Remote(session).Authenticate(session, true));
         }
+
+        [Fact]
+        public void TheFacadeCreatesRetrievesUpdatesSearchesAndDeletesCentralRecordsRemotely()
+        {
+            AccessControllerNewFacade facade = Remote(SignIn());
+            SilverBusinessController messages = facade.GetSilverController(AccessControllerFacadeConstants.CONFIGURATIONNAME_MESSAGE);
+            IBusinessEntity message = messages.InstantiateBusinessEntity(messages.MainBusinessEntity.Configuration.Base, true);
+            Guid id = Guid.NewGuid();
+            message.Property(AccessControllerFacadeConstants.COLUMNNAME_MESSAGE_MESSAGEID).Value = id;
+            message.Property(AccessControllerFacadeConstants.COLUMNNAME_MESSAGE_SUBJECT).Value = "Hello";
+            Assert.True(facade.CreateEntity(messages, message), Messages(facade));
+            Assert.Equal(id, message.KeyProperty.Value);
+
+            messages = facade.GetSilverController(AccessControllerFacadeConstants.CONFIGURATIONNAME_MESSAGE);
+            Assert.True(facade.RetrieveEntity(messages, id, EditModes.Update), Messages(facade));
+            Assert.Equal("Hello", messages.MainBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_MESSAGE_SUBJECT).Value);
+            messages.MainBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_MESSAGE_SUBJECT).Value = "Hello again";
+            Assert.True(facade.UpdateEntity(messages, false, false), Messages(facade));
+
+            messages.MainBusinessEntity.MakeSearchEntity().Data.Property(AccessControllerFacadeConstants.COLUMNNAME_MESSAGE_SUBJECT).Value = "Hello again";
+            SilverBusinessEntityList found = facade.SearchEntities(messages, 0, 10);
+            Assert.True(found.Count == 1, Messages(facade));
+            Assert.Equal(id, found[0].Data.KeyProperty.Value);
+
+            messages.MainBusinessEntity.Data = found[0].Data;
+            Assert.True(facade.DeleteEntity(messages), Messages(facade));
+            messages.MainBusinessEntity.MakeSearchEntity();
+            Assert.Empty(facade.SearchEntities(messages, 0, 10));
+        }
+
+        [Fact]
+        public void LookUpRetrieveSetReadsTheCentralLookUpRemotely()
+        {
+            AccessControllerNewFacade facade = Remote(SignIn());
+            DataSet set = facade.LookUpRetrieveSet(new LookUpConfiguration(remoteCache.GetLookUpNode("SilverUserTypes")), new SilverLookUpFilters { new SilverLookUpFilter { PropertyName = "Description", PropertyValue = "Employee" } });
+            DataTable table = Assert.Single(set.Tables.Cast<DataTable>());
+            Assert.Equal("SilverUserTypes", table.TableName);
+            Assert.Equal(new object[] { "f3a8c9d9-b744-4022-998e-3d1971eb53c0", "Employee" }, Assert.Single(table.Rows.Cast<DataRow>()).ItemArray);
+        }
+
+        [Fact]
+        public void CreateUserAndExpireUserRunOnTheCentralStore()
+        {
+            AccessControllerNewFacade facade = Remote(SignIn());
+            Guid userType = Guid.Parse("f3a8c9d9-b744-4022-998e-3d1971eb53c0");
+            Assert.True(facade.CreateUser(Guid.Empty, "Sample", "bob", "pw-bob-1", "bob@example.com", userType, DateTime.Today.AddYears(1), "", out Guid bobID, out string bobHID), Messages(facade));
+            Assert.NotEqual(Guid.Empty, bobID);
+            Assert.NotEmpty(bobHID);
+
+            Assert.True(facade.ExpireUser(bobID, DateTime.Today.AddDays(-1)), Messages(facade));
+            SilverBusinessEntity bob = new SilverUserController(facade).RetrieveEntity(bobID);
+            Assert.Equal(userType, bob.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_USERTYPEID).Value);
+            Assert.Equal(DateTime.Today.AddDays(-1), bob.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_EXPIRATIONDATE).Value);
+        }
+
+        [Fact]
+        public void RegisterDomainsRecordsTheSolutionsDomainsCentrally()
+        {
+            AccessControllerNewFacade facade = Remote(SignIn());
+            DomainRegistration registration = new DomainRegistration(new SilverApplicationConfiguration(remoteDocument, app.Directory).Solutions);
+            int domains = registration.GetUnregisteredDomains("Sample").Count;
+            Assert.True(facade.RegisterDomains(registration, "Sample"), Messages(facade));
+            Assert.Empty(registration.GetUnregisteredDomains("Sample"));
+            SilverBusinessController solutionDomains = facade.GetSilverController(AccessControllerFacadeConstants.CONFIGURATIONNAME_SOLUTIONDOMAIN);
+            solutionDomains.MainBusinessEntity.MakeSearchEntity().Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONDOMAIN_SOLUTIONID).Value = Guid.Parse("de7fc6a3-e71d-4c73-9588-998d67bf38a2");
+            Assert.Equal(domains, facade.SearchEntities(solutionDomains, 0, 100).Count);
+        }
+
+        [Fact]
+        public void ResetUserPasswordRunsOnTheCentralStore()
+        {
+            AccessControllerNewFacade facade = Remote(SignIn());
+            Assert.True(facade.ResetUserPasswordByEmail("ann@example.com", "Sample", "", "127.0.0.1", out Guid reset, out string userID, out string userName, out string email, out string solution), Messages(facade));
+            string key = SecurityUtils.GenerateKey(reset, 1);
+            Assert.Equal(new[] { annID.ToString(), "ann", "Sample" }, new[] { userID, userName, solution }.Select(v => SecurityUtils.Decrypt(v, key)));
+        }
+
+        [Fact]
+        public void TheServicesRefusalsReachTheCaller()
+        {
+            AccessControllerNewFacade facade = Remote();
+            Assert.Null(facade.GetUserCredentials("ann", "wrong", "127.0.0.1", "xunit", "http://127.0.0.1"));
+            Assert.Contains("Wrong username or password", Messages(facade));
+
+            SilverUserSession session = SignIn();
+            AccessControllerWebServiceFacade client = new AccessControllerWebServiceFacade(session.UserManagementWebServiceToken);
+            BusinessEntityProperty key = new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = "ID", DataType = "guid" }) { Value = Guid.NewGuid() };
+            Assert.False(client.RetrieveEntity("NoSuchController", "NoSuchEntity", key, new List<BusinessEntityProperty>()));
+            Assert.Contains("Unknown controller 'NoSuchController'", string.Join("; ", client.Errors.Select(e => e.Message)));
+
+            session.UserManagementWebServiceToken.SessionToken = Guid.NewGuid().ToString();
+            facade = Remote(session);
+            Assert.False(facade.Authenticate());
+            SilverBusinessController users = facade.GetSilverUserController();
+            users.MainBusinessEntity.MakeSearchEntity();
+            Assert.Empty(facade.SearchEntities(users, 0, 10));
+            Assert.Contains("session token is not valid", Messages(facade));
+        }
     }
 }
