@@ -229,6 +229,9 @@ namespace Silver.Service
             }
             else
             {
+                // As a solution's own service signs its users in: the solution's data joins the
+                // session's security properties.
+                if (session is SilverWebServiceUserSession userSession) facade.SetSolutionData(userSession.SilverUserSession, solution);
                 controller = host.BusinessControllerCache.Controller(controllerName, host.ConfigurationDocument(solution), host.ApplicationDocument, session.SecurityProperties,
                     host.TranslationsCache, solution, host.AccessControllerCache, (IUserAccessTokenProvider)null);
             }

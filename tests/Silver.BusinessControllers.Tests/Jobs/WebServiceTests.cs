@@ -31,7 +31,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             service = SilverServiceProgram.Build(new[] { "--urls", "http://127.0.0.1:0", "--AppFolder", app.Directory });
             await service.StartAsync();
 
-            AccessControllerNewFacade local = new AccessControllerNewFacade(new AccessControllerCache(new SilverApplicationConfiguration(app.ApplicationDocument, app.Directory), app.Directory), app.ApplicationDocument, app.Directory);
+            AccessControllerNewFacade local = Local();
             local.CreateSilverUser("ann", Password, "ann@example.com", 0, "Sample", 30);
             using (var c = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(app.DataDirectory, "central.db"))) { c.Open(); var cmd = c.CreateCommand(); cmd.CommandText = "UPDATE SilverUser SET Active = 1, Expired = 0"; cmd.ExecuteNonQuery(); } // TEMP until jsign
             annID = (Guid)local.GetSilverUserByUsername("ann")[0].Data.KeyProperty.Value;
@@ -47,6 +47,14 @@ namespace Silver.BusinessControllers.Tests.Jobs
             await service.StopAsync();
             await service.DisposeAsync();
             app.Dispose();
+        }
+
+        /// <summary>
+        /// A facade on the service's own central store (this machine's database).
+        /// </summary>
+        private AccessControllerNewFacade Local()
+        {
+            return new AccessControllerNewFacade(new AccessControllerCache(new SilverApplicationConfiguration(app.ApplicationDocument, app.Directory), app.Directory), app.ApplicationDocument, app.Directory);
         }
 
         private AccessControllerNewFacade Remote(SilverUserSession session = null)
@@ -159,6 +167,13 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.Null(facade.GetUserCredentials("ann", "wrong", "127.0.0.1", "xunit", "http://127.0.0.1"));
             Assert.Contains("Wrong username or password", Messages(facade));
 
+            AccessControllerNewFacade local = Local();
+            local.CreateSilverUser("pat", Password, "pat@example.com", 0, "Silver", 30);
+            Assert.True(local.MakePartnerByUserName("pat", Guid.NewGuid().ToString(), "Silver"), Messages(local));
+            using (var c = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(app.DataDirectory, "central.db"))) { c.Open(); var cmd = c.CreateCommand(); cmd.CommandText = "UPDATE SilverUser SET Active = 1, Expired = 0"; cmd.ExecuteNonQuery(); } // TEMP until jsign
+            Assert.Null(facade.GetPartnerCredentials("pat", Password, "127.0.0.1", "xunit"));
+            Assert.Equal("Partner has no valid editor license.", Messages(facade));
+
             SilverUserSession session = SignIn();
             AccessControllerWebServiceFacade client = new AccessControllerWebServiceFacade(session.UserManagementWebServiceToken);
             BusinessEntityProperty key = new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = "ID", DataType = "guid" }) { Value = Guid.NewGuid() };
@@ -172,6 +187,45 @@ namespace Silver.BusinessControllers.Tests.Jobs
             users.MainBusinessEntity.MakeSearchEntity();
             Assert.Empty(facade.SearchEntities(users, 0, 10));
             Assert.Contains("session token is not valid", Messages(facade));
+        }
+
+        [Theory]
+        [InlineData("anonymous")]
+        [InlineData("userID")]
+        [InlineData("email")]
+        public void TheOtherSignInsRunThroughTheService(string kind)
+        {
+            Guid reset = (Guid)Local().GetSilverUserByUsername("ann")[0].Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_PASSWORDRESET).Value;
+            AccessControllerNewFacade facade = Remote();
+            SilverUserSession session = kind == "anonymous" ? facade.GetAnonymousCredentials("127.0.0.1", "xunit", "http://127.0.0.1")
+                : kind == "userID" ? facade.GetUserCredentialsByUserID(annID, reset, "127.0.0.1", "xunit", "http://127.0.0.1")
+                : facade.GetUserCredentialsByEmail("ann@example.com", reset, "127.0.0.1", "xunit", "http://127.0.0.1");
+            Assert.True(session != null, Messages(facade));
+            Assert.Equal(kind == "anonymous" ? SilverUserSession.ANONYMOUS_USER : annID, session.CurrentUser);
+            Assert.True(Remote(session).Authenticate(session, false));
+        }
+
+        [Fact]
+        public void ASolutionsControllerServesTheClientBaseUnderTheSession()
+        {
+            SilverUserSession session = SignIn();
+            SilverWebServiceToken token = session.UserManagementWebServiceToken;
+            token.Solution = "Sample";
+            AccessControllerWebServiceFacade client = new AccessControllerWebServiceFacade(token);
+            SilverApplicationConfiguration configuration = new SilverApplicationConfiguration(remoteDocument, app.Directory);
+            SilverBusinessController customers = new SilverBusinessControllerCache(app.Directory).Controller("Customer", app.ConfigurationDocument("Sample.xml"), remoteDocument, session.GetSecurityProperties(),
+                new SilverTranslationsCache(remoteDocument.DocumentElement.GetAttribute("silverTranslationsConnectionString")), configuration.Solutions.Single(s => s.Name == "Sample"), remoteCache, null);
+            IBusinessEntity customer = customers.InstantiateBusinessEntity(customers.MainBusinessEntity.Configuration.Base, true);
+            customers.MainBusinessEntity.Data = customer;
+            customer.Property("Name").Value = "Ann";
+            customer.Property("Email").Value = "ann@example.com";
+            Assert.True(client.CreateEntity(customers), string.Join("; ", client.Errors.Select(e => e.Message)));
+            object key = Assert.IsType<Guid>(customer.KeyProperty.Value);
+
+            SilverBusinessEntityList list = customers.InstantiateSilverBusinessEntityList(customers.MainList.Configuration);
+            customers.MainBusinessEntity.MakeSearchEntity().Data.Property("Name").Value = "Ann";
+            Assert.True(client.GetEntities(list, customers, 0, 10), string.Join("; ", client.Errors.Select(e => e.Message)));
+            Assert.Equal(key, Assert.Single(list).Data.KeyProperty.Value);
         }
     }
 }
