@@ -33,7 +33,6 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
             AccessControllerNewFacade local = Local();
             local.CreateSilverUser("ann", Password, "ann@example.com", 0, "Sample", 30);
-            using (var c = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(app.DataDirectory, "central.db"))) { c.Open(); var cmd = c.CreateCommand(); cmd.CommandText = "UPDATE SilverUser SET Active = 1, Expired = 0"; cmd.ExecuteNonQuery(); } // TEMP until jsign
             annID = (Guid)local.GetSilverUserByUsername("ann")[0].Data.KeyProperty.Value;
 
             remoteDocument = app.ApplicationDocument;
@@ -170,7 +169,6 @@ namespace Silver.BusinessControllers.Tests.Jobs
             AccessControllerNewFacade local = Local();
             local.CreateSilverUser("pat", Password, "pat@example.com", 0, "Silver", 30);
             Assert.True(local.MakePartnerByUserName("pat", Guid.NewGuid().ToString(), "Silver"), Messages(local));
-            using (var c = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(app.DataDirectory, "central.db"))) { c.Open(); var cmd = c.CreateCommand(); cmd.CommandText = "UPDATE SilverUser SET Active = 1, Expired = 0"; cmd.ExecuteNonQuery(); } // TEMP until jsign
             Assert.Null(facade.GetPartnerCredentials("pat", Password, "127.0.0.1", "xunit"));
             Assert.Equal("Partner has no valid editor license.", Messages(facade));
 
