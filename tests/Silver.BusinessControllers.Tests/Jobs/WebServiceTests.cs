@@ -65,7 +65,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
         {
             AccessControllerNewFacade facade = Remote();
             SilverUserSession session = facade.GetUserCredentials("ann", Password, "127.0.0.1", "xunit", "http://127.0.0.1");
-            Assert.True(session != null, string.Join("; ", facade.Errors.Select(e => e.Message)));
+            Assert.True(session != null, Messages(facade));
             return session;
         }
 
