@@ -862,17 +862,18 @@ SELECT s.[SolutionID], s.[SolutionName], s.[Realm], s.[MinPasswordLength],
 FROM [SilverSolution] s;
 
 -- The store numbers users and solutions (UserHID, SolutionHID), and a new user takes the type and
--- business controller of its access controller when it names none itself, and is active and not expired
--- unless it says otherwise; a new solution is neither deleted nor locked for editing.
+-- business controller of its access controller when it names none itself. A new user that names no
+-- Expired or Active is Expired when its ExpirationDate has passed, Active when neither blocked nor expired.
+-- A new solution is neither deleted nor locked for editing.
 CREATE TRIGGER [SilverUser_Insert] AFTER INSERT ON [SilverUser]
 BEGIN
     UPDATE [SilverUser] SET
         [UserHID] = COALESCE(NEW.[UserHID], NEW.rowid),
         [AccessControllerType] = COALESCE(NEW.[AccessControllerType], (SELECT [AccessControllerType] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID])),
-        [BusinessController] = COALESCE(NEW.[BusinessController], (SELECT [BusinessController] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID])),
-        [Active] = COALESCE(NEW.[Active], 1),
-        [Expired] = COALESCE(NEW.[Expired], 0)
+        [BusinessController] = COALESCE(NEW.[BusinessController], (SELECT [BusinessController] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID]))
     WHERE rowid = NEW.rowid;
+    UPDATE [SilverUser] SET [Expired] = COALESCE(NEW.[Expired], [ExpirationDate] <= datetime('now', 'localtime'), 0) WHERE rowid = NEW.rowid;
+    UPDATE [SilverUser] SET [Active] = COALESCE(NEW.[Active], COALESCE([Blocked], 0) = 0 AND [Expired] = 0) WHERE rowid = NEW.rowid;
 END;
 
 CREATE TRIGGER [SilverSolution_Insert] AFTER INSERT ON [SilverSolution]

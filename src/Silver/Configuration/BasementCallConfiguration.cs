@@ -1,5 +1,5 @@
 using System.Xml;
-using static Silver.Configuration.ActionConfigurationXml;
+using static Silver.Configuration.ConfigXml;
 
 namespace Silver.Configuration
 {
@@ -13,6 +13,10 @@ namespace Silver.Configuration
     /// </summary>
     public class BasementCallConfiguration
     {
+        private BasementCallConfiguration()
+        {
+        }
+
         public BasementCallConfiguration(XmlNode node)
         {
             Name = Text(node, "name");

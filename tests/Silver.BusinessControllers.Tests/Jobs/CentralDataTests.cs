@@ -1,4 +1,3 @@
-using System.Xml;
 using Silver.BusinessEntities;
 using Silver.Configuration;
 using Silver.Security;
@@ -142,10 +141,8 @@ namespace Silver.BusinessControllers.Tests.Jobs
         public void J25_UserAccessTokens()
         {
             using CentralStore store = new CentralStore();
-            XmlDocument domain = new XmlDocument();
-            domain.LoadXml("<OData identifier='Shop' baseURL='http://127.0.0.1:1/odata' clientID='c' clientSecret='s' />");
+            // The sample solution's OData domain (Crm) gives each session one token.
             SilverSolutionConfiguration solution = store.Sample.Solution;
-            solution.Domains.OData.Add(new SilverSolutionDomainOData(domain.DocumentElement));
 
             SilverUserSession alice = store.SignIn("alice");
             AccessControllerNewFacade facade = store.FacadeOf(alice);
