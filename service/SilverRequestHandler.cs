@@ -133,8 +133,21 @@ namespace Silver.Service
             if (Text(consumer, "ConsumerKey").Length > 0) return facade.GetConsumerUserCredentialsForServiceConsumer(sessions, username, Id(consumer, "ConsumerKey"), "", "", sessionToken);
             if (passwordReset != Guid.Empty && email.Length > 0) return facade.GetUserCredentialsForServiceConsumer(sessions, email, passwordReset, "", "", sessionToken);
             if (passwordReset != Guid.Empty) return facade.GetUserCredentialsForServiceConsumer(sessions, userID, passwordReset, "", "", sessionToken);
+            if (userType == "Partner" && logID != Guid.Empty && !HasEditorLicense(facade, userID)) return null;
             if (logID != Guid.Empty) return facade.GetUserCredentialsForServiceConsumer(sessions, userID, logID, logDate, "", "", sessionToken);
             return facade.GetUserCredentialsForServiceConsumer(sessions, username, password, userType, "", "", sessionToken);
+        }
+
+        /// <summary>
+        /// A partner's redirect passes the same editor licence check as its sign-in by name and
+        /// password.
+        /// </summary>
+        private static bool HasEditorLicense(AccessControllerNewFacade facade, Guid userID)
+        {
+            SilverBusinessEntity partner = new SilverUserController(facade).RetrieveEntity(userID);
+            if (partner != null && partner.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_HASEDITORLICENSE).ValueToString == "1") return true;
+            facade.Errors.Add(new Error("Partner has no valid editor license."));
+            return false;
         }
 
         /// <summary>

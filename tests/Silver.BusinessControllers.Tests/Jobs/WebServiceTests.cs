@@ -171,6 +171,9 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.True(local.MakePartnerByUserName("pat", Guid.NewGuid().ToString(), "Silver"), Messages(local));
             Assert.Null(facade.GetPartnerCredentials("pat", Password, "127.0.0.1", "xunit"));
             Assert.Equal("Partner has no valid editor license.", Messages(facade));
+            Guid partnerID = (Guid)new SilverUserController(local).SearchByUsername("pat").Data.KeyProperty.Value;
+            Assert.Null(facade.GetPartnerCredentialsByUserLog(partnerID, Guid.NewGuid(), "127.0.0.1", "xunit", "http://127.0.0.1"));
+            Assert.Equal("Partner has no valid editor license.", Messages(facade));
 
             SilverUserSession session = SignIn();
             AccessControllerWebServiceFacade client = new AccessControllerWebServiceFacade(session.UserManagementWebServiceToken);
