@@ -1,5 +1,6 @@
 using System.Data.OleDb;
 using System.Xml;
+using Silver.BusinessControllers.Tests.Controllers;
 using Silver.Configuration;
 
 namespace Silver.BusinessControllers.Tests.Jobs
@@ -15,19 +16,14 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
         public CentralStoreForSignIn()
         {
-            App = new AppFolder();
-            ApplicationDocument = App.ApplicationDocument;
-            Application = new SilverApplicationConfiguration(ApplicationDocument, App.Directory);
-            SilverApplicationConfiguration.StaticApplicationConfiguration = Application;
-            Solution = Application.Solutions.Single(s => s.Name == "Sample");
-            Cache = new AccessControllerCache(Application, App.Directory);
+            Sample = new SampleSolution();
         }
 
-        public AppFolder App { get; }
-        public XmlDocument ApplicationDocument { get; }
-        public SilverApplicationConfiguration Application { get; }
-        public SilverSolutionConfiguration Solution { get; }
-        public AccessControllerCache Cache { get; }
+        public SampleSolution Sample { get; }
+        public AppFolder App => Sample.App;
+        public XmlDocument ApplicationDocument => Sample.ApplicationDocument;
+        public SilverSolutionConfiguration Solution => Sample.Solution;
+        public AccessControllerCache Cache => Sample.AccessControllerCache;
 
         public AccessControllerNewFacade Facade(SilverUserSession session = null)
         {
@@ -56,7 +52,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
         public void Dispose()
         {
-            App.Dispose();
+            Sample.Dispose();
         }
     }
 }
