@@ -61,7 +61,7 @@ namespace Silver.BusinessControllers.Tests.Controllers
         }
 
         [Fact]
-        public void J3_RefusesADuplicateAndARecordThatFailsValidation()
+        public void J3_RefusesADuplicateARecordThatFailsValidationAndOneARuleRefuses()
         {
             using SampleSolution sample = new SampleSolution();
             sample.Create(sample.Controller("Customer"), ("Name", "Ann"));
@@ -78,6 +78,13 @@ namespace Silver.BusinessControllers.Tests.Controllers
             unnamed.Property("OrderNumber").Value = "X-1";
             Assert.False(order.Create(unnamed));
             Assert.Contains(order.Errors, e => e.Message == "An order number starts with O-");
+
+            SilverBusinessController reserved = sample.Controller("Order");
+            IBusinessEntity zero = reserved.InstantiateBusinessEntity(reserved.MainBusinessEntity.Configuration.Base, true);
+            reserved.MainBusinessEntity.Data = zero;
+            zero.Property("OrderNumber").Value = "O-0";
+            Assert.False(reserved.Create(zero));
+            Assert.Contains(reserved.Errors, e => e.Message == "The order number O-0 is reserved");
             Assert.Equal(0, sample.Controller("Order").Count());
         }
 
