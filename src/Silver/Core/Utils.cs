@@ -5,7 +5,8 @@ namespace Silver.Core
 {
     /// <summary>
     /// Turns values into the text that XML documents carry and back, by data-type token
-    /// ("guid", "string", "date", "datetime", "int", "boolean", "decimal", ...). A null value is
+    /// ("guid", "string", "date", "datetime", "int", "boolean", "decimal", "binary" as base64, ...).
+    /// A null value is
     /// written as empty text, and empty text reads back as null.
     /// </summary>
     public static class Utils
@@ -22,6 +23,7 @@ namespace Silver.Core
                 case "boolean": return XmlConvert.ToString(value is bool b ? b : XmlConvert.ToBoolean(value.ToString().ToLowerInvariant()));
                 case "decimal": return XmlConvert.ToString(Convert.ToDecimal(value, CultureInfo.InvariantCulture));
                 case "double": return XmlConvert.ToString(Convert.ToDouble(value, CultureInfo.InvariantCulture));
+                case "binary": return Convert.ToBase64String((byte[])value);
                 default: return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
         }
@@ -39,6 +41,7 @@ namespace Silver.Core
                 case "boolean": return XmlConvert.ToBoolean(value.ToLowerInvariant());
                 case "decimal": return XmlConvert.ToDecimal(value);
                 case "double": return XmlConvert.ToDouble(value);
+                case "binary": return Convert.FromBase64String(value);
                 default: return value;
             }
         }
@@ -58,6 +61,7 @@ namespace Silver.Core
                 case "integer": case "int32": case "int64": case "long": case "smallint": return "int";
                 case "money": case "numeric": return "decimal";
                 case "float": case "real": return "double";
+                case "varbinary": case "image": return "binary";
                 case "smalldatetime": case "datetime2": return "datetime";
                 default: return token;
             }

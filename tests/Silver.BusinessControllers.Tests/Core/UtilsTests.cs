@@ -12,6 +12,7 @@ namespace Silver.BusinessControllers.Tests.Core
             yield return new object[] { new DateTime(2024, 2, 29, 13, 5, 9, 120), "datetime", "2024-02-29T13:05:09.120" };
             yield return new object[] { 42, "int", "42" };
             yield return new object[] { true, "boolean", "true" };
+            yield return new object[] { new byte[] { 1, 2, 255 }, "binary", "AQL/" };
         }
 
         [Theory]
