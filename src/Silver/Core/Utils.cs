@@ -6,8 +6,7 @@ namespace Silver.Core
     /// <summary>
     /// Turns values into the text that XML documents carry and back, by data-type token
     /// ("guid", "string", "date", "datetime", "int", "boolean", "decimal", "binary" as base64, ...).
-    /// A null value is
-    /// written as empty text, and empty text reads back as null.
+    /// A null value is written as empty text, and empty text reads back as null.
     /// </summary>
     public static class Utils
     {
