@@ -13,7 +13,6 @@ namespace Silver.Configuration
     {
         public BusinessEntityListConfiguration(XmlNode node)
         {
-            Name = ConfigXml.Text(node, "name");
             UiName = ConfigXml.Text(node, "uiName");
             XmlNode entityNode = ConfigXml.Named(node.OwnerDocument, "BusinessEntities/BusinessEntity", ConfigXml.Text(node, "businessEntityName", null));
             EntityConfiguration = entityNode == null ? null : BusinessEntityConfiguration.GetBusinessEntityConfiguration(entityNode);
@@ -24,8 +23,6 @@ namespace Silver.Configuration
             Domains = new BusinessEntityListDomains(node);
             AllowExportExcelBasementCall = BasementCallConfiguration.Parse(node, "AllowExportExcelBasementCall");
         }
-
-        public string Name { get; set; }
 
         public string UiName { get; set; }
 

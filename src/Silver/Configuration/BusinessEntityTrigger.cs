@@ -4,17 +4,15 @@ using static Silver.Configuration.ConfigXml;
 namespace Silver.Configuration
 {
     /// <summary>
-    /// The CRUD action a trigger fires on, written C, U or D (or Create, Update, Delete) in the
-    /// configuration, as the CRUD log writes them.
+    /// The CRUD action a trigger fires on, written C, U (or Update) or D in the configuration, as
+    /// the CRUD log writes them.
     /// </summary>
     public enum BusinessEntityTriggerCrudAction
     {
         C,
         U,
         D,
-        Create = C,
-        Update = U,
-        Delete = D
+        Update = U
     }
 
     /// <summary>

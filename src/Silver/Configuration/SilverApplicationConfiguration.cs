@@ -19,10 +19,6 @@ namespace Silver.Configuration
         /// </summary>
         public static SilverApplicationConfiguration StaticApplicationConfiguration { get; set; }
 
-        public SilverApplicationConfiguration()
-        {
-        }
-
         public SilverApplicationConfiguration(XmlDocument applicationDocument, string applicationDirectory)
         {
             XmlNode node = applicationDocument.SelectSingleNode("SilverApplication");

@@ -6,7 +6,7 @@ namespace Silver.Configuration
     /// An entity as a controller shows it, from an Entity element: businessEntity (a
     /// BusinessEntities/BusinessEntity of the document, the Base), name (default businessEntity),
     /// uiName (default the business entity's), and the children LinkedList
-    /// (SilverBusinessEntityListConfiguration), MatrixList (name, uiName) and Identifier
+    /// (SilverBusinessEntityListConfiguration), MatrixList (uiName) and Identifier
     /// (IdentifierInfo, owned by the controller level).
     /// </summary>
     public class SilverBusinessEntityConfiguration
@@ -22,7 +22,7 @@ namespace Silver.Configuration
             Name = ConfigXml.Text(node, "name", businessEntityName);
             UiName = ConfigXml.Text(node, "uiName", Base?.UiName ?? "");
             LinkedLists = ConfigXml.List(node, "LinkedList", n => new SilverBusinessEntityListConfiguration(n, document, null));
-            MatrixLists = ConfigXml.List(node, "MatrixList", n => new SilverBusinessEntityMatrixList { Name = ConfigXml.Text(n, "name"), UiName = ConfigXml.Text(n, "uiName") });
+            MatrixLists = ConfigXml.List(node, "MatrixList", n => new SilverBusinessEntityMatrixList { UiName = ConfigXml.Text(n, "uiName") });
             Identifiers.IdentifierList = ConfigXml.List(node, "Identifier", n => new IdentifierInfo(n));
             CopyActions = SilverCopyAction.ParseAll(node);
             Exports = SilverExport.ParseAll(node);
@@ -60,8 +60,6 @@ namespace Silver.Configuration
 
     public class SilverBusinessEntityMatrixList
     {
-        public string Name { get; set; } = "";
-
         public string UiName { get; set; } = "";
     }
 

@@ -85,7 +85,7 @@ namespace Silver.Configuration
     }
 
     /// <summary>
-    /// An OleDB element: identifier, oleDBType, connectionString.
+    /// An OleDB element: identifier, connectionString.
     /// </summary>
     public class SilverSolutionDomainOleDB
     {
@@ -96,7 +96,6 @@ namespace Silver.Configuration
         public SilverSolutionDomainOleDB(XmlNode node)
         {
             Identifier = ConfigXml.Text(node, "identifier");
-            OleDBType = ConfigXml.Text(node, "oleDBType");
             ConnectionString = ConfigXml.Text(node, "connectionString");
         }
 
@@ -147,18 +146,15 @@ namespace Silver.Configuration
     }
 
     /// <summary>
-    /// A Twilio element: identifier, main (default false; a solution verifies users only when one
+    /// A Twilio element: main (default false; a solution verifies users only when one
     /// of its Twilio domains is main).
     /// </summary>
     public class SilverSolutionDomainTwilio
     {
         public SilverSolutionDomainTwilio(XmlNode node)
         {
-            Identifier = ConfigXml.Text(node, "identifier");
             Main = ConfigXml.Bool(node, "main");
         }
-
-        public string Identifier { get; set; }
 
         public bool Main { get; set; }
     }

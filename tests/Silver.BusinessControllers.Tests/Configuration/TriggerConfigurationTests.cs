@@ -9,7 +9,7 @@ namespace Silver.BusinessControllers.Tests.Configuration
         [InlineData("C", BusinessEntityTriggerCrudAction.C)]
         [InlineData("Update", BusinessEntityTriggerCrudAction.Update)]
         [InlineData("u", BusinessEntityTriggerCrudAction.Update)]
-        [InlineData("D", BusinessEntityTriggerCrudAction.Delete)]
+        [InlineData("D", BusinessEntityTriggerCrudAction.D)]
         public void CrudActionAcceptsLetterOrWord(string text, BusinessEntityTriggerCrudAction expected)
         {
             Assert.Equal(expected, new BusinessEntityTrigger(Node($"<Trigger crudAction='{text}'/>")).CrudAction);
