@@ -5,8 +5,7 @@ namespace Silver.Core
     /// </summary>
     public enum ErrorTypes
     {
-        Error,
-        Warning
+        Error
     }
 
     /// <summary>
@@ -21,11 +20,6 @@ namespace Silver.Core
         public Error(string message)
         {
             Message = message;
-        }
-
-        public Error(string message, ErrorTypes errorType) : this(message)
-        {
-            ErrorType = errorType;
         }
 
         public string Message { get; set; }

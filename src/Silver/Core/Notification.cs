@@ -7,16 +7,8 @@ namespace Silver.Core
     {
         enum NotificationType
         {
-            Information,
-            Warning,
             Error
         }
-
-        string Message { get; }
-
-        string Title { get; }
-
-        NotificationType TypeOfNotification { get; }
     }
 
     public class Notification : INotification

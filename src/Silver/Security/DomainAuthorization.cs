@@ -11,10 +11,5 @@ namespace Silver.Security
         {
             if (!string.IsNullOrEmpty(identifier)) identifiers.Add(identifier);
         }
-
-        public bool IsAuthorized(string identifier)
-        {
-            return identifier != null && identifiers.Contains(identifier);
-        }
     }
 }

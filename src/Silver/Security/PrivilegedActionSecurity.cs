@@ -13,7 +13,6 @@ namespace Silver.Security
         {
             EntityName = entityName;
             Action = action;
-            GrantedBy = grantedBy;
             PrivilegedKey = privilegedKey;
             SolutionName = solutionName;
         }
@@ -21,8 +20,6 @@ namespace Silver.Security
         public string EntityName { get; }
 
         public string Action { get; }
-
-        public string GrantedBy { get; }
 
         public string PrivilegedKey { get; }
 

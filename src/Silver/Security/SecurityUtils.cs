@@ -49,10 +49,5 @@ namespace Silver.Security
         {
             return new Encryptor(key).Encrypt(plainText);
         }
-
-        public static string Decrypt(string encryptedText, string key)
-        {
-            return new Decryptor(key).Decrypt(encryptedText);
-        }
     }
 }

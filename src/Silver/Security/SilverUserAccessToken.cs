@@ -6,10 +6,6 @@ namespace Silver.Security
     [Serializable]
     public class SilverUserAccessTokenBase
     {
-        public SilverUserAccessTokenBase()
-        {
-        }
-
         public SilverUserAccessTokenBase(string userAccessTokenID, string userID, string domain, string identifier)
         {
             UserAccessTokenID = userAccessTokenID;

@@ -156,7 +156,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             AccessControllerNewFacade facade = Remote(SignIn());
             Assert.True(facade.ResetUserPasswordByEmail("ann@example.com", "Sample", "", "127.0.0.1", out Guid reset, out string userID, out string userName, out string email, out string solution), Messages(facade));
             string key = SecurityUtils.GenerateKey(reset, 1);
-            Assert.Equal(new[] { annID.ToString(), "ann", "Sample" }, new[] { userID, userName, solution }.Select(v => SecurityUtils.Decrypt(v, key)));
+            Assert.Equal(new[] { annID.ToString(), "ann", "Sample" }, new[] { userID, userName, solution }.Select(v => new Decryptor(key).Decrypt(v)));
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace Silver.BusinessControllers.Tests.Security
             string encrypted = SecurityUtils.Encrypt(text, key);
 
             Assert.NotEqual(encrypted, SecurityUtils.Encrypt(text, key));
-            Assert.Equal(text, SecurityUtils.Decrypt(encrypted, key));
+            Assert.Equal(text, new Decryptor(key).Decrypt(encrypted));
         }
 
         [Fact]
@@ -32,10 +32,10 @@ namespace Silver.BusinessControllers.Tests.Security
             string encrypted = SecurityUtils.Encrypt("secret", "key");
             string altered = encrypted.Substring(0, 20) + (encrypted[20] == 'A' ? 'B' : 'A') + encrypted.Substring(21);
 
-            Assert.ThrowsAny<CryptographicException>(() => SecurityUtils.Decrypt(encrypted, "other key"));
-            Assert.ThrowsAny<CryptographicException>(() => SecurityUtils.Decrypt(altered, "key"));
-            Assert.ThrowsAny<CryptographicException>(() => SecurityUtils.Decrypt("c2hvcnQ=", "key"));
-            Assert.Throws<FormatException>(() => SecurityUtils.Decrypt("not base64!", "key"));
+            Assert.ThrowsAny<CryptographicException>(() => new Decryptor("other key").Decrypt(encrypted));
+            Assert.ThrowsAny<CryptographicException>(() => new Decryptor("key").Decrypt(altered));
+            Assert.ThrowsAny<CryptographicException>(() => new Decryptor("key").Decrypt("c2hvcnQ="));
+            Assert.Throws<FormatException>(() => new Decryptor("key").Decrypt("not base64!"));
         }
     }
 }
