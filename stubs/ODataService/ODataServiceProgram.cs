@@ -32,11 +32,6 @@ namespace ODataService
         public string Name { get; set; }
 
         public string Key { get; set; } = "ID";
-
-        /// <summary>
-        /// "guid" or "int": what a key the service gives a new record is.
-        /// </summary>
-        public string KeyType { get; set; } = "guid";
     }
 
     public class ClientSettings
@@ -124,7 +119,7 @@ namespace ODataService
 
         /// <summary>
         /// {RootPath}[...]/{set} and {RootPath}[...]/{set}({key}): GET one or a list ($filter,
-        /// $orderby, $skip, $top, $count=true, $select), POST, PUT, PATCH or MERGE, DELETE.
+        /// $orderby, $skip, $top, $count=true, $select), POST, PATCH, DELETE.
         /// </summary>
         public async Task<IResult> Handle(HttpContext context)
         {
@@ -171,16 +166,13 @@ namespace ODataService
                         return row != null ? Results.Json(row) : Error(404, "No record " + key);
                     case "POST":
                         if (key != null || body == null) return Error(400, "POST a JSON object to the entity set");
-                        if (body[set.Key] == null) body[set.Key] = set.KeyType == "int" ? rows.Count == 0 ? 1 : rows.Max(r => (int)r[set.Key]) + 1 : Guid.NewGuid().ToString();
+                        if (body[set.Key] == null) body[set.Key] = Guid.NewGuid().ToString();
                         if (rows.Exists(r => Matches(r[set.Key], ODataFilter.Text(body[set.Key])))) return Error(409, "Key exists");
                         rows.Add(body);
                         return Results.Json(body, statusCode: 201);
-                    case "PUT":
                     case "PATCH":
-                    case "MERGE":
                         if (row == null) return Error(404, "No record " + key);
                         if (body == null) return Error(400, "Send a JSON object");
-                        if (request.Method == "PUT") foreach (string name in row.Select(p => p.Key).Where(n => n != set.Key).ToList()) row.Remove(name);
                         foreach (KeyValuePair<string, JsonNode> field in body.ToList().Where(p => p.Key != set.Key)) row[field.Key] = field.Value?.DeepClone();
                         return Results.NoContent();
                     case "DELETE":
@@ -236,11 +228,10 @@ namespace ODataService
         }
 
         /// <summary>
-        /// A key as 'text' (with '' for '), guid'...' or bare.
+        /// A key as 'text' (with '' for ') or bare.
         /// </summary>
         private static string KeyText(string literal)
         {
-            if (literal.StartsWith("guid'")) literal = literal.Substring(4);
             return literal.Length > 1 && literal.StartsWith("'") && literal.EndsWith("'") ? literal.Substring(1, literal.Length - 2).Replace("''", "'") : literal;
         }
 

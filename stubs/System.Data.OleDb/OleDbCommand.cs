@@ -14,10 +14,6 @@ namespace System.Data.OleDb
     {
         private readonly OleDbParameterCollection parameters = new OleDbParameterCollection();
 
-        public OleDbCommand()
-        {
-        }
-
         public OleDbCommand(string cmdText, OleDbConnection connection)
         {
             CommandText = cmdText;

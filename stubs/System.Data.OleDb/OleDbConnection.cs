@@ -15,10 +15,6 @@ namespace System.Data.OleDb
 
         internal SqliteConnection Inner { get; } = new SqliteConnection();
 
-        public OleDbConnection()
-        {
-        }
-
         public OleDbConnection(string connectionString)
         {
             ConnectionString = connectionString;
