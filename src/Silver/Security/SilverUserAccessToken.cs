@@ -44,14 +44,12 @@ namespace Silver.Security
                                      string hostURL, string clientID, string clientSecret, string refreshToken, string solutionName, bool trace)
             : base(userAccessTokenID, userID, domain, identifier)
         {
-            ODataType = oDataType;
             BaseURL = baseURL;
             HostURL = hostURL;
             ClientID = clientID;
             ClientSecret = clientSecret;
             RefreshToken = refreshToken;
             SolutionName = solutionName;
-            Trace = trace;
         }
 
         /// <summary>
@@ -61,7 +59,6 @@ namespace Silver.Security
         {
             if (source is SilverUserAccessToken token)
             {
-                ODataType = token.ODataType;
                 BaseURL = token.BaseURL;
                 HostURL = token.HostURL;
                 ClientID = token.ClientID;
@@ -73,12 +70,9 @@ namespace Silver.Security
                 SolutionName = token.SolutionName;
                 SolutionId = token.SolutionId;
                 AuthorizationProfileId = token.AuthorizationProfileId;
-                Trace = token.Trace;
                 Properties = new Dictionary<string, string>(token.Properties);
             }
         }
-
-        public string ODataType { get; set; }
 
         public string BaseURL { get; set; }
 
@@ -93,8 +87,6 @@ namespace Silver.Security
         public string SolutionId { get; set; }
 
         public string AuthorizationProfileId { get; set; }
-
-        public bool Trace { get; set; }
 
         /// <summary>
         /// The domain's extended properties.
