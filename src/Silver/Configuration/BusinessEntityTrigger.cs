@@ -66,9 +66,9 @@ namespace Silver.Configuration
     ///   emailBodyIsHtml="false" showUserNotifications="false" successMessage="" showUserErrors="false"
     ///   failureMessage=""&gt;&lt;EmailAddressBasementCall .../&gt;&lt;/EmailRecipient&gt;
     /// </summary>
-    public class BusinessEntityTriggerEmailRecipient
+    public class BusinessEntityTriggerEmailRecipient : BusinessEntityTriggerActionBase
     {
-        public BusinessEntityTriggerEmailRecipient(XmlNode node)
+        public BusinessEntityTriggerEmailRecipient(XmlNode node) : base(node)
         {
             EmailAddress = Text(node, "emailAddress");
             EmailAddressBasementCall = BasementCallConfiguration.Parse(node, "EmailAddressBasementCall");
@@ -77,10 +77,6 @@ namespace Silver.Configuration
             EmailSubject = Text(node, "emailSubject");
             EmailBody = Text(node, "emailBody");
             EmailBodyIsHtml = Flag(node, "emailBodyIsHtml");
-            ShowUserNotifications = Flag(node, "showUserNotifications");
-            SuccessMessage = Text(node, "successMessage");
-            ShowUserErrors = Flag(node, "showUserErrors");
-            FailureMessage = Text(node, "failureMessage");
         }
 
         public string EmailAddress { get; }
@@ -96,14 +92,6 @@ namespace Silver.Configuration
         public string EmailBody { get; }
 
         public bool EmailBodyIsHtml { get; }
-
-        public bool ShowUserNotifications { get; }
-
-        public string SuccessMessage { get; }
-
-        public bool ShowUserErrors { get; }
-
-        public string FailureMessage { get; }
     }
 
     /// <summary>
@@ -111,18 +99,29 @@ namespace Silver.Configuration
     /// XML: &lt;ExtendedMethod methodName="" showUserNotifications="false" successMessage=""
     ///   showUserErrors="false" failureMessage=""/&gt;
     /// </summary>
-    public class BusinessEntityTriggerExtendedMethod
+    public class BusinessEntityTriggerExtendedMethod : BusinessEntityTriggerActionBase
     {
-        public BusinessEntityTriggerExtendedMethod(XmlNode node)
+        public BusinessEntityTriggerExtendedMethod(XmlNode node) : base(node)
         {
             MethodName = Text(node, "methodName");
+        }
+
+        public string MethodName { get; }
+    }
+
+    /// <summary>
+    /// What a trigger's mails and methods read alike: whether the user is told of their success
+    /// and of their errors, and with which messages.
+    /// </summary>
+    public abstract class BusinessEntityTriggerActionBase
+    {
+        protected BusinessEntityTriggerActionBase(XmlNode node)
+        {
             ShowUserNotifications = Flag(node, "showUserNotifications");
             SuccessMessage = Text(node, "successMessage");
             ShowUserErrors = Flag(node, "showUserErrors");
             FailureMessage = Text(node, "failureMessage");
         }
-
-        public string MethodName { get; }
 
         public bool ShowUserNotifications { get; }
 

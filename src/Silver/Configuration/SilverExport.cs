@@ -13,9 +13,9 @@ namespace Silver.Configuration
     ///   &lt;PreMethods .../&gt;&lt;PostMethods .../&gt;&lt;Transformations .../&gt;
     /// &lt;/Export&gt;
     /// </summary>
-    public class SilverExport
+    public class SilverExport : SilverTemplateActionBase
     {
-        public SilverExport(XmlNode node)
+        public SilverExport(XmlNode node) : base(node)
         {
             name = Text(node, "name");
             template = Text(node, "template");
@@ -23,14 +23,8 @@ namespace Silver.Configuration
             targetBusinessEntity = Text(node, "targetBusinessEntity", null);
             fileUploader = Text(node, "fileUploader");
             visible = Flag(node, "visible", true);
-            visibleFunction = Text(node, "visibleFunction");
-            visibleBasementCall = BasementCallConfiguration.Parse(node, "VisibleBasementCall");
             basementDomain = Text(node, "basementDomain");
             basementIdentifier = Text(node, "basementIdentifier");
-            Constraints = SilverExportConstraint.ParseAll(node, "Constraints");
-            PreMethods = List(node, "PreMethods/PreMethod", n => new SilverCopyActionPreMethod(n));
-            PostMethods = List(node, "PostMethods/PostMethod", n => new SilverCopyActionPostMethod(n));
-            Transformations = SilverCopyActionTransformations.Parse(node);
         }
 
         public string name { get; }
@@ -51,21 +45,9 @@ namespace Silver.Configuration
         /// </summary>
         public bool visible { get; }
 
-        public string visibleFunction { get; }
-
-        public BasementCallConfiguration visibleBasementCall { get; }
-
         public string basementDomain { get; }
 
         public string basementIdentifier { get; }
-
-        public List<SilverExportConstraint> Constraints { get; }
-
-        public List<SilverCopyActionPreMethod> PreMethods { get; }
-
-        public List<SilverCopyActionPostMethod> PostMethods { get; }
-
-        public SilverCopyActionTransformations Transformations { get; }
 
         /// <summary>
         /// The exports of an entity configuration node.
@@ -74,6 +56,36 @@ namespace Silver.Configuration
         {
             return List(parent, "Exports/Export", n => new SilverExport(n));
         }
+    }
+
+    /// <summary>
+    /// What an export and a print read alike: the function or basement call that decides their
+    /// visibility, the constraints on the entity, the entity methods run before and after, and
+    /// the transformations that fill the target record.
+    /// </summary>
+    public abstract class SilverTemplateActionBase
+    {
+        protected SilverTemplateActionBase(XmlNode node)
+        {
+            visibleFunction = Text(node, "visibleFunction");
+            visibleBasementCall = BasementCallConfiguration.Parse(node, "VisibleBasementCall");
+            Constraints = SilverExportConstraint.ParseAll(node, "Constraints");
+            PreMethods = List(node, "PreMethods/PreMethod", n => new SilverCopyActionPreMethod(n));
+            PostMethods = List(node, "PostMethods/PostMethod", n => new SilverCopyActionPostMethod(n));
+            Transformations = SilverCopyActionTransformations.Parse(node);
+        }
+
+        public string visibleFunction { get; }
+
+        public BasementCallConfiguration visibleBasementCall { get; }
+
+        public List<SilverExportConstraint> Constraints { get; }
+
+        public List<SilverCopyActionPreMethod> PreMethods { get; }
+
+        public List<SilverCopyActionPostMethod> PostMethods { get; }
+
+        public SilverCopyActionTransformations Transformations { get; }
     }
 
     /// <summary>

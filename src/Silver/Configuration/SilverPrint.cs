@@ -13,9 +13,9 @@ namespace Silver.Configuration
     ///   &lt;MailAction .../&gt;
     /// &lt;/Print&gt;
     /// </summary>
-    public class SilverPrint
+    public class SilverPrint : SilverTemplateActionBase
     {
-        public SilverPrint(XmlNode node)
+        public SilverPrint(XmlNode node) : base(node)
         {
             Name = Text(node, "name");
             UiName = Text(node, "uiName", Name);
@@ -25,14 +25,8 @@ namespace Silver.Configuration
             FileUploader = Text(node, "fileUploader");
             PrintToPDF = Flag(node, "printToPDF");
             Visible = Flag(node, "visible", true);
-            visibleFunction = Text(node, "visibleFunction");
-            visibleBasementCall = BasementCallConfiguration.Parse(node, "VisibleBasementCall");
             BasementDomain = Text(node, "basementDomain");
             BasementIdentifier = Text(node, "basementIdentifier");
-            Constraints = SilverExportConstraint.ParseAll(node, "Constraints");
-            PreMethods = List(node, "PreMethods/PreMethod", n => new SilverCopyActionPreMethod(n));
-            PostMethods = List(node, "PostMethods/PostMethod", n => new SilverCopyActionPostMethod(n));
-            Transformations = SilverCopyActionTransformations.Parse(node);
             MailAction = Optional(node, "MailAction", n => new SilverPrintMailAction(n));
         }
 
@@ -58,21 +52,9 @@ namespace Silver.Configuration
         /// </summary>
         public bool Visible { get; }
 
-        public string visibleFunction { get; }
-
-        public BasementCallConfiguration visibleBasementCall { get; }
-
         public string BasementDomain { get; }
 
         public string BasementIdentifier { get; }
-
-        public List<SilverExportConstraint> Constraints { get; }
-
-        public List<SilverCopyActionPreMethod> PreMethods { get; }
-
-        public List<SilverCopyActionPostMethod> PostMethods { get; }
-
-        public SilverCopyActionTransformations Transformations { get; }
 
         /// <summary>
         /// Null when the print is not mailed.

@@ -1,24 +1,9 @@
-using System.Xml;
-
 namespace Silver.Configuration.ESE
 {
-    public class BusinessEntityListQueryExtensionsWhereAppend : BusinessEntityListQueryExtensionsWhereAppendBase
+    /// <summary>
+    /// An ESE filter reads as an OleDB filter does, with its IN values and look-up.
+    /// </summary>
+    public class BusinessEntityListQueryExtensionsWhereAppend : OleDB.BusinessEntityListQueryExtensionsWhereAppend
     {
-        /// <summary>
-        /// The values an IN or NOTIN operator compares with.
-        /// </summary>
-        public string InValues { get; set; } = "";
-
-        /// <summary>
-        /// A look-up whose values an IN or NOTIN operator compares with.
-        /// </summary>
-        public string InLookUp { get; set; } = "";
-
-        internal override void Read(XmlNode node)
-        {
-            base.Read(node);
-            InValues = ConfigXml.Text(node, "inValues");
-            InLookUp = ConfigXml.Text(node, "inLookUp");
-        }
     }
 }
