@@ -14,32 +14,11 @@ namespace Silver.Configuration
     /// &lt;Method name="" uiName=""&gt;&lt;Security .../&gt;&lt;VisibilityConstraints&gt;&lt;Constraint .../&gt;&lt;/VisibilityConstraints&gt;
     ///   &lt;EnableConstraints&gt;...&lt;/EnableConstraints&gt;&lt;Transformations&gt;&lt;Transformation .../&gt;&lt;/Transformations&gt;&lt;/Method&gt;
     /// </summary>
-    public class BusinessEntityMethod
+    public class BusinessEntityMethod : SilverConstrainedActionBase
     {
-        public BusinessEntityMethod(XmlNode node)
+        public BusinessEntityMethod(XmlNode node) : base(node)
         {
-            Name = Text(node, "name");
-            UiName = Text(node, "uiName", Name);
-            Security = SecurityConfiguration.Parse(node);
-            VisibilityConstraints = SilverExportConstraint.ParseAll(node, "VisibilityConstraints");
-            EnableConstraints = SilverExportConstraint.ParseAll(node, "EnableConstraints");
-            Transformations = SilverCopyActionTransformations.Parse(node);
         }
-
-        public string Name { get; }
-
-        /// <summary>
-        /// The name shown to the user; the name when absent.
-        /// </summary>
-        public string UiName { get; set; }
-
-        public SecurityConfiguration Security { get; }
-
-        public List<SilverExportConstraint> VisibilityConstraints { get; }
-
-        public List<SilverExportConstraint> EnableConstraints { get; }
-
-        public SilverCopyActionTransformations Transformations { get; }
 
         /// <summary>
         /// The methods of a BusinessEntity node.

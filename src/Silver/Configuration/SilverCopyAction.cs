@@ -13,29 +13,16 @@ namespace Silver.Configuration
     ///   &lt;UrlConstruction basePath=""&gt;&lt;Parameter name="" value=""/&gt;&lt;/UrlConstruction&gt;
     /// &lt;/CopyAction&gt;
     /// </summary>
-    public class SilverCopyAction
+    public class SilverCopyAction : SilverConstrainedActionBase
     {
-        public SilverCopyAction(XmlNode node)
+        public SilverCopyAction(XmlNode node) : base(node)
         {
-            Name = Text(node, "name");
-            UiName = Text(node, "uiName", Name);
             Target = Text(node, "target");
             SourceType = Text(node, "sourceType", "single");
-            Security = SecurityConfiguration.Parse(node);
-            VisibilityConstraints = SilverExportConstraint.ParseAll(node, "VisibilityConstraints");
-            EnableConstraints = SilverExportConstraint.ParseAll(node, "EnableConstraints");
-            Transformations = SilverCopyActionTransformations.Parse(node);
             PreMethods = List(node, "PreMethods/PreMethod", n => new SilverCopyActionPreMethod(n));
             PostMethods = List(node, "PostMethods/PostMethod", n => new SilverCopyActionPostMethod(n));
             UrlConstruction = UrlConstruction.Parse(node, "UrlConstruction");
         }
-
-        public string Name { get; }
-
-        /// <summary>
-        /// The name shown to the user; the name when absent.
-        /// </summary>
-        public string UiName { get; set; }
 
         /// <summary>
         /// The name of the controller that receives the copy.
@@ -46,14 +33,6 @@ namespace Silver.Configuration
         /// "single" (one source record, the default) or the kind of source the action copies from.
         /// </summary>
         public string SourceType { get; }
-
-        public SecurityConfiguration Security { get; }
-
-        public List<SilverExportConstraint> VisibilityConstraints { get; }
-
-        public List<SilverExportConstraint> EnableConstraints { get; }
-
-        public SilverCopyActionTransformations Transformations { get; }
 
         public List<SilverCopyActionPreMethod> PreMethods { get; }
 
@@ -71,6 +50,36 @@ namespace Silver.Configuration
         {
             return List(parent, "CopyActions/CopyAction", n => new SilverCopyAction(n));
         }
+    }
+
+    /// <summary>
+    /// What a copy action and an entity method read alike: the name, the name shown to the user
+    /// (the name when absent; SetSilverTranslations translates it), the security check, the
+    /// constraints that show and enable it, and the transformations it performs.
+    /// </summary>
+    public abstract class SilverConstrainedActionBase
+    {
+        protected SilverConstrainedActionBase(XmlNode node)
+        {
+            Name = Text(node, "name");
+            UiName = Text(node, "uiName", Name);
+            Security = SecurityConfiguration.Parse(node);
+            VisibilityConstraints = SilverExportConstraint.ParseAll(node, "VisibilityConstraints");
+            EnableConstraints = SilverExportConstraint.ParseAll(node, "EnableConstraints");
+            Transformations = SilverCopyActionTransformations.Parse(node);
+        }
+
+        public string Name { get; }
+
+        public string UiName { get; set; }
+
+        public SecurityConfiguration Security { get; }
+
+        public List<SilverExportConstraint> VisibilityConstraints { get; }
+
+        public List<SilverExportConstraint> EnableConstraints { get; }
+
+        public SilverCopyActionTransformations Transformations { get; }
     }
 
     /// <summary>
