@@ -78,7 +78,10 @@ namespace Silver.Service
             throw new DirectoryNotFoundException("No app folder with SilverApplication.xml; set AppFolder.");
         }
 
-        private static void CreateDatabases(string scriptDirectory, string dataDirectory)
+        /// <summary>
+        /// Makes each missing database of the data directory from its script (name.db from name.sql).
+        /// </summary>
+        public static void CreateDatabases(string scriptDirectory, string dataDirectory)
         {
             if (!Directory.Exists(scriptDirectory)) return;
             foreach (string script in Directory.GetFiles(scriptDirectory, "*.sql"))

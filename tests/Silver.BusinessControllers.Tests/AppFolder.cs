@@ -4,8 +4,9 @@ using Microsoft.Data.Sqlite;
 namespace Silver.BusinessControllers.Tests
 {
     /// <summary>
-    /// A copy of the shipped application folder (app/) in a new temporary directory, with a SQLite
-    /// database made from each script of its sql folder (App_Data/{script name}.db) and the
+    /// A copy of the shipped application folder (app/, found as the service finds it) in a new
+    /// temporary directory, with a SQLite database made from each script of its sql folder
+    /// (App_Data/{script name}.db, made as the service makes them) and the
     /// process's DataDirectory set to that App_Data, which the shipped connection strings name.
     /// DataDirectory belongs to the whole process: tests that use an AppFolder go in the
     /// collection named Collection, which runs alone.
@@ -17,36 +18,10 @@ namespace Silver.BusinessControllers.Tests
         public AppFolder()
         {
             Directory = Path.Combine(Path.GetTempPath(), "silver-app-" + Guid.NewGuid().ToString("N"));
-            CopyDirectory(Source, Directory);
+            CopyDirectory(Silver.Service.SilverServiceHost.FindAppFolder(), Directory);
             DataDirectory = Path.Combine(Directory, "App_Data");
-            foreach (string script in System.IO.Directory.GetFiles(Path.Combine(Directory, "sql"), "*.sql"))
-            {
-                string database = Path.Combine(DataDirectory, Path.GetFileNameWithoutExtension(script) + ".db");
-                using (SqliteConnection connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = database }.ConnectionString))
-                {
-                    connection.Open();
-                    SqliteCommand command = connection.CreateCommand();
-                    command.CommandText = File.ReadAllText(script);
-                    command.ExecuteNonQuery();
-                }
-            }
+            Silver.Service.SilverServiceHost.CreateDatabases(Path.Combine(Directory, "sql"), DataDirectory);
             AppDomain.CurrentDomain.SetData("DataDirectory", DataDirectory);
-        }
-
-        /// <summary>
-        /// The app folder of the repository, found upwards from the test binaries.
-        /// </summary>
-        public static string Source
-        {
-            get
-            {
-                for (DirectoryInfo directory = new DirectoryInfo(AppContext.BaseDirectory); directory != null; directory = directory.Parent)
-                {
-                    string candidate = Path.Combine(directory.FullName, "app");
-                    if (File.Exists(Path.Combine(candidate, "SilverApplication.xml"))) return candidate;
-                }
-                throw new DirectoryNotFoundException("No app folder with SilverApplication.xml above " + AppContext.BaseDirectory);
-            }
         }
 
         /// <summary>
@@ -90,7 +65,8 @@ namespace Silver.BusinessControllers.Tests
         private static void CopyDirectory(string source, string target)
         {
             System.IO.Directory.CreateDirectory(target);
-            foreach (string file in System.IO.Directory.GetFiles(source)) File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+            // Databases a run of the service or the example left in app/App_Data are not copied: each copy makes its own.
+            foreach (string file in System.IO.Directory.GetFiles(source).Where(f => Path.GetExtension(f) != ".db")) File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
             foreach (string directory in System.IO.Directory.GetDirectories(source)) CopyDirectory(directory, Path.Combine(target, Path.GetFileName(directory)));
         }
     }
