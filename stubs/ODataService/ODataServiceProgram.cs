@@ -39,11 +39,6 @@ namespace ODataService
         public string ClientId { get; set; }
 
         public string ClientSecret { get; set; }
-
-        /// <summary>
-        /// A refresh token the client may start with.
-        /// </summary>
-        public string RefreshToken { get; set; }
     }
 
     public static class ODataServiceProgram
@@ -84,7 +79,6 @@ namespace ODataService
         {
             this.settings = settings;
             foreach (EntitySetSettings set in settings.EntitySets) sets[set.Name] = new List<JsonObject>();
-            foreach (ClientSettings client in settings.Clients.Where(c => !string.IsNullOrEmpty(c.RefreshToken))) refreshTokens[client.RefreshToken] = client.ClientId;
         }
 
         /// <summary>
