@@ -6,10 +6,6 @@ namespace Silver.Security
     [Serializable]
     public class SilverUserAccessTokenBase
     {
-        public SilverUserAccessTokenBase()
-        {
-        }
-
         public SilverUserAccessTokenBase(string userAccessTokenID, string userID, string domain, string identifier)
         {
             UserAccessTokenID = userAccessTokenID;
@@ -48,14 +44,12 @@ namespace Silver.Security
                                      string hostURL, string clientID, string clientSecret, string refreshToken, string solutionName, bool trace)
             : base(userAccessTokenID, userID, domain, identifier)
         {
-            ODataType = oDataType;
             BaseURL = baseURL;
             HostURL = hostURL;
             ClientID = clientID;
             ClientSecret = clientSecret;
             RefreshToken = refreshToken;
             SolutionName = solutionName;
-            Trace = trace;
         }
 
         /// <summary>
@@ -65,7 +59,6 @@ namespace Silver.Security
         {
             if (source is SilverUserAccessToken token)
             {
-                ODataType = token.ODataType;
                 BaseURL = token.BaseURL;
                 HostURL = token.HostURL;
                 ClientID = token.ClientID;
@@ -77,12 +70,9 @@ namespace Silver.Security
                 SolutionName = token.SolutionName;
                 SolutionId = token.SolutionId;
                 AuthorizationProfileId = token.AuthorizationProfileId;
-                Trace = token.Trace;
                 Properties = new Dictionary<string, string>(token.Properties);
             }
         }
-
-        public string ODataType { get; set; }
 
         public string BaseURL { get; set; }
 
@@ -97,8 +87,6 @@ namespace Silver.Security
         public string SolutionId { get; set; }
 
         public string AuthorizationProfileId { get; set; }
-
-        public bool Trace { get; set; }
 
         /// <summary>
         /// The domain's extended properties.
