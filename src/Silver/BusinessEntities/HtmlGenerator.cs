@@ -1,7 +1,6 @@
 using System.Net;
 using System.Text;
 using HtmlAgilityPack;
-using Silver.Configuration;
 using Silver.Core;
 
 namespace Silver.BusinessEntities
@@ -13,12 +12,9 @@ namespace Silver.BusinessEntities
     /// </summary>
     public class HtmlGenerator : XmlExport
     {
-        public HtmlGenerator(SilverPrint configuration) : base(null)
+        public HtmlGenerator() : base(null)
         {
-            Configuration = configuration;
         }
-
-        public new SilverPrint Configuration { get; }
 
         /// <summary>
         /// The filled document of the last Generate.

@@ -31,10 +31,7 @@ namespace Silver.BusinessEntities
             this.securityProperties = securityProperties;
             this.solutionConfiguration = solutionConfiguration;
             this.dataObjectCacheController = dataObjectCacheController;
-            WebClientExceptionHandler = webClientExceptionHandler;
         }
-
-        public IWebClientExceptionHandler WebClientExceptionHandler { get; }
 
         public Errors Errors { get; } = new Errors();
 

@@ -25,11 +25,8 @@ namespace Silver.BusinessEntities
         public SilverOleDBBusinessObject(BusinessObjectConfiguration configuration, SilverDataObjectCacheController dataObjectCacheController, IUserAccessTokenProvider userAccessTokenProvider)
             : base(configuration)
         {
-            DataObjectCacheController = dataObjectCacheController;
             UserAccessTokenProvider = userAccessTokenProvider;
         }
-
-        public SilverDataObjectCacheController DataObjectCacheController { get; set; }
 
         public override IBaseEntity Retrieve(IBaseEntity baseEntity, IBusinessEntity businessEntity, BaseEntityProperties keyProperties)
         {

@@ -28,9 +28,7 @@ namespace Silver.BusinessEntities
             SolutionName = businessEntity.Configuration != null ? businessEntity.Configuration.SolutionName : "";
             solutionConfiguration = businessEntity.SolutionConfiguration;
             SecurityProperties = businessEntity.SessionSecurityProperties ?? (businessEntity.UserSessionProxy != null ? businessEntity.UserSessionProxy.SecurityProperties : null);
-            UserAccessTokenProvider = businessEntity.UserAccessTokenProvider ?? businessEntity.UserSessionProxy;
             PersistentBasementCallCache = businessEntity.UserSessionProxy;
-            DataObjectCacheController = businessEntity.DataObjectCacheController;
             EntityBasementCallCache = businessEntity.EntityBasementCallCache;
             GlobalBasementCallCache = businessEntity.GlobalBasementCallCache ?? EntityBasementCallCache;
             IBaseEntity mainEntity = businessEntity.BaseEntities.Find(b => b.Behaviour == "Main") ?? businessEntity.BaseEntities.FirstOrDefault();
@@ -49,8 +47,6 @@ namespace Silver.BusinessEntities
             Domain = domain ?? "";
             Identifier = identifier ?? "";
             SecurityProperties = securityProperties;
-            UserAccessTokenProvider = userAccessTokenProvider;
-            DataObjectCacheController = dataObjectCacheController;
         }
 
         /// <summary>
@@ -77,10 +73,6 @@ namespace Silver.BusinessEntities
         public string Identifier { get; } = "";
 
         public BusinessEntityProperties SecurityProperties { get; set; }
-
-        public IUserAccessTokenProvider UserAccessTokenProvider { get; }
-
-        public SilverDataObjectCacheController DataObjectCacheController { get; }
 
         /// <summary>
         /// Where a named call that reads nothing of the entity keeps its result for the session;

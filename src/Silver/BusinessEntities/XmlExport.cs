@@ -70,15 +70,12 @@ namespace Silver.BusinessEntities
 
     /// <summary>
     /// The XML template of an export (ExportMethod), filled from the entity that the controller
-    /// hands to its repeaters.
+    /// hands to its repeaters. Nothing reads the export's configuration that the controller gives.
     /// </summary>
     public class XmlExport : XmlExportBase
     {
         public XmlExport(SilverExport configuration)
         {
-            Configuration = configuration;
         }
-
-        public SilverExport Configuration { get; }
     }
 }

@@ -41,7 +41,7 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
             }
             else
             {
-                HtmlGenerator generator = new HtmlGenerator(null);
+                HtmlGenerator generator = new HtmlGenerator();
                 Prepare(generator);
                 Assert.True(generator.Generate(templatePath));
                 MemoryStream stream = new MemoryStream();
@@ -57,7 +57,7 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
         public void AMissingTemplateIsAnError()
         {
             string missing = templatePath + ".missing";
-            HtmlGenerator generator = new HtmlGenerator(null);
+            HtmlGenerator generator = new HtmlGenerator();
 
             Assert.Throws<FileNotFoundException>(() => new XmlExport(null).Export(missing));
             Assert.False(generator.Generate(missing));

@@ -165,7 +165,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
                 ApplicationDirectory = sample.App.Directory,
                 SolutionName = sample.Solution.Name
             };
-            generator = new HtmlGenerator(print.Configuration);
+            generator = new HtmlGenerator();
             return print;
         }
 
