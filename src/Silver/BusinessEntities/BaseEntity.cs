@@ -78,10 +78,27 @@ namespace Silver.BusinessEntities
             if (baseEntity == null || baseEntity.Configuration == null || string.IsNullOrEmpty(name)) return false;
             return baseEntity.Configuration.Name == name || (baseEntity.Configuration.BaseEntity != null && baseEntity.Configuration.BaseEntity.Name == name);
         }
+
+        /// <summary>
+        /// The field "{base entity}.{field}" of one of the base entities, or null.
+        /// </summary>
+        internal static BaseEntityProperty FindField(BaseEntities baseEntities, string path)
+        {
+            int dot = path.IndexOf('.');
+            IBaseEntity baseEntity = dot > 0 ? baseEntities.Find(b => IsNamed(b, path.Substring(0, dot))) : null;
+            return baseEntity == null ? null : baseEntity.Properties.Find(p => p.Name == path.Substring(dot + 1));
+        }
     }
 
     public class BaseEntities : List<IBaseEntity>
     {
+        /// <summary>
+        /// The base entity whose Behaviour is "Main", else the first; null when there is none.
+        /// </summary>
+        public IBaseEntity Main
+        {
+            get { return Find(b => b.Behaviour == "Main") ?? this.FirstOrDefault(); }
+        }
     }
 
     /// <summary>

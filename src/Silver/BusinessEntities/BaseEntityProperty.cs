@@ -127,6 +127,13 @@ namespace Silver.BusinessEntities
 
     public class BaseEntityProperties : List<BaseEntityProperty>
     {
+        /// <summary>
+        /// The primary key field, or null.
+        /// </summary>
+        public BaseEntityProperty KeyProperty
+        {
+            get { return Find(p => p.Mapping != null && p.Mapping.PrimaryKey); }
+        }
     }
 
     /// <summary>

@@ -56,21 +56,9 @@ namespace Silver.BusinessEntities
             return check == null || Evaluate(check, operation + " of [" + Name + "]", Errors);
         }
 
-        /// <summary>
-        /// True when the check's function, else its basement call, evaluates to true. Evaluation
-        /// errors, and a check with neither, deny and are reported in errors.
-        /// </summary>
         private bool Evaluate(SecurityConfiguration check, string what, Errors errors)
         {
-            ValueEvaluator evaluator = new ValueEvaluator(new ValueEvaluatorContext(this));
-            if (evaluator.EvaluateBasementCall(check.Method, check.Domain, check.Identifier) || evaluator.EvaluateBasementCall(check.MethodBasementCall, check.Domain, check.Identifier))
-            {
-                if (evaluator.Errors.Count == 0) return evaluator.Value is bool allowed && allowed;
-                errors.AddRange(evaluator.Errors);
-                return false;
-            }
-            errors.Add(new Error("BusinessEntity security: basement call expected for " + what));
-            return false;
+            return new ValueEvaluator(new ValueEvaluatorContext(this)).EvaluateSecurityCheck(check, errors, "BusinessEntity security: basement call expected for " + what);
         }
 
         /// <summary>

@@ -120,7 +120,7 @@ namespace Silver.BusinessEntities
         /// </summary>
         public IBaseEntity MainBaseEntity
         {
-            get { return BaseEntities.Find(b => b.Behaviour == "Main") ?? BaseEntities.FirstOrDefault(); }
+            get { return BaseEntities.Main; }
         }
 
         /// <summary>
@@ -242,8 +242,8 @@ namespace Silver.BusinessEntities
         /// </summary>
         private void RetrieveRelated(IBaseEntity baseEntity, IBaseEntity main)
         {
-            BaseEntityProperty ownKey = baseEntity.Properties.Find(p => p.Mapping != null && p.Mapping.PrimaryKey);
-            BaseEntityProperty mainKey = main.Properties.Find(p => p.Mapping != null && p.Mapping.PrimaryKey);
+            BaseEntityProperty ownKey = baseEntity.Properties.KeyProperty;
+            BaseEntityProperty mainKey = main.Properties.KeyProperty;
             if (baseEntity.Behaviour == "Link" && ownKey != null && mainKey != null)
             {
                 ownKey.Value = mainKey.Value;
@@ -291,15 +291,20 @@ namespace Silver.BusinessEntities
         /// </summary>
         internal ISilverBusinessObject FindBusinessObject(IBaseEntity baseEntity)
         {
-            BaseEntityConfiguration stored = baseEntity.Configuration != null ? baseEntity.Configuration.BaseEntity : null;
-            ISilverBusinessObject businessObject = null;
-            if (stored != null && BusinessObjects != null)
-            {
-                businessObject = BusinessObjects.Find(b => b.Name == stored.BusinessObjectName && b.Configuration != null && b.Configuration.Domain == stored.Domain)
-                                 ?? BusinessObjects.Find(b => b.Name == stored.BusinessObjectName);
-            }
-            if (businessObject == null) Errors.Add(new Error("BusinessObject [" + (stored != null ? stored.BusinessObjectName : "") + "] not found for [" + Name + "]"));
+            ISilverBusinessObject businessObject = FindBusinessObject(BusinessObjects, baseEntity);
+            if (businessObject == null) Errors.Add(new Error("BusinessObject [" + (baseEntity.Configuration?.BaseEntity?.BusinessObjectName ?? "") + "] not found for [" + Name + "]"));
             return businessObject;
+        }
+
+        /// <summary>
+        /// The business object of that name and domain, else of that name; null when none is.
+        /// </summary>
+        internal static ISilverBusinessObject FindBusinessObject(SilverBusinessObjects businessObjects, IBaseEntity baseEntity)
+        {
+            BaseEntityConfiguration stored = baseEntity.Configuration != null ? baseEntity.Configuration.BaseEntity : null;
+            if (stored == null || businessObjects == null) return null;
+            return businessObjects.Find(b => b.Name == stored.BusinessObjectName && b.Configuration != null && b.Configuration.Domain == stored.Domain)
+                   ?? businessObjects.Find(b => b.Name == stored.BusinessObjectName);
         }
 
         /// <summary>
@@ -390,7 +395,7 @@ namespace Silver.BusinessEntities
             {
                 return BaseEntities.Where(b => b.Configuration != null && b.Configuration.BaseEntity != null).Select(b =>
                 {
-                    BaseEntityProperty key = b.Properties.Find(p => p.Mapping != null && p.Mapping.PrimaryKey);
+                    BaseEntityProperty key = b.Properties.KeyProperty;
                     return new KeyValuePair<string, string>(b.Configuration.BaseEntity.Name, key != null ? key.ValueToString : "");
                 });
             }

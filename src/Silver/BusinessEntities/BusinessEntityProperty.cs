@@ -136,15 +136,8 @@ namespace Silver.BusinessEntities
             get
             {
                 string identifier = Mapping != null ? Mapping.Source.Identifier : "";
-                if (BusinessEntity != null && identifier.StartsWith("BaseEntity:") && identifier.Contains("."))
-                {
-                    string expression = identifier.Substring("BaseEntity:".Length);
-                    int dot = expression.IndexOf('.');
-                    IBaseEntity baseEntity = BusinessEntity.BaseEntities.Find(p => BaseEntity.IsNamed(p, expression.Substring(0, dot)));
-                    BaseEntityProperty source = baseEntity == null ? null : baseEntity.Properties.Find(p => p.Name == expression.Substring(dot + 1));
-                    if (source != null) return source.Value;
-                }
-                return Value;
+                BaseEntityProperty source = BusinessEntity != null && identifier.StartsWith("BaseEntity:") ? BaseEntity.FindField(BusinessEntity.BaseEntities, identifier.Substring("BaseEntity:".Length)) : null;
+                return source != null ? source.Value : Value;
             }
         }
 

@@ -40,10 +40,7 @@ namespace Silver.BusinessEntities
             ValueEvaluatorContext context = new ValueEvaluatorContext(null, configuration.SolutionName, stored != null ? stored.Domain : "", stored != null ? stored.DomainIdentifier : "", securityProperties, null, null);
             if (SolutionConfiguration != null) context.SolutionConfiguration = SolutionConfiguration;
             ValueEvaluator evaluator = new ValueEvaluator(context, "BusinessEntitySecurity [" + configuration.Name + "]: ");
-            bool applies = evaluator.EvaluateBasementCall(check.Method, check.Domain, check.Identifier) || evaluator.EvaluateBasementCall(check.MethodBasementCall, check.Domain, check.Identifier);
-            Errors.AddRange(evaluator.Errors);
-            if (!applies) Errors.Add(new Error("BusinessEntitySecurity [" + configuration.Name + "]: basement call expected"));
-            return applies && evaluator.Errors.Count == 0 && evaluator.Value is bool allowed && allowed ? EntityVisibility.Visible : EntityVisibility.Hidden;
+            return evaluator.EvaluateSecurityCheck(check, Errors, "BusinessEntitySecurity [" + configuration.Name + "]: basement call expected") ? EntityVisibility.Visible : EntityVisibility.Hidden;
         }
     }
 }

@@ -14,12 +14,7 @@ namespace Silver.BusinessEntities
     /// </summary>
     public class ConstraintEvaluator
     {
-        private static readonly Dictionary<string, string> Operators = new Dictionary<string, string>
-        {
-            { "", "EQ" }, { "EQ", "EQ" }, { "=", "EQ" }, { "NE", "NE" }, { "<>", "NE" }, { "!=", "NE" }, { "GT", "GT" }, { ">", "GT" },
-            { "GE", "GE" }, { ">=", "GE" }, { "LT", "LT" }, { "<", "LT" }, { "LE", "LE" }, { "<=", "LE" },
-            { "IN", "IN" }, { "NOTIN", "NOTIN" }, { "ISNULL", "ISNULL" }, { "ISNOTNULL", "ISNOTNULL" }
-        };
+        private static readonly string[] Operators = { "EQ", "NE", "GT", "GE", "LT", "LE", "IN", "NOTIN", "ISNULL", "ISNOTNULL" };
 
         private readonly List<SilverExportConstraint> constraints;
 
@@ -29,7 +24,7 @@ namespace Silver.BusinessEntities
             foreach (SilverExportConstraint constraint in this.constraints)
             {
                 if (string.IsNullOrEmpty(constraint.PropertyName)) Errors.Add(new Error("Constraint without propertyName"));
-                if (!Operators.ContainsKey(OperatorText(constraint))) Errors.Add(new Error("Constraint on [" + constraint.PropertyName + "]: unknown operator [" + constraint.Operator + "]"));
+                if (!Operators.Contains(OperatorText(constraint))) Errors.Add(new Error("Constraint on [" + constraint.PropertyName + "]: unknown operator [" + constraint.Operator + "]"));
             }
         }
 
@@ -68,7 +63,7 @@ namespace Silver.BusinessEntities
                     Errors.AddRange(evaluator.Errors);
                     holds = false;
                 }
-                else if (!Holds(Operators[OperatorText(constraint)], property.Value, expected, property.Mapping != null ? property.Mapping.DataType : null))
+                else if (!Holds(OperatorText(constraint), property.Value, expected, property.Mapping != null ? property.Mapping.DataType : null))
                 {
                     holds = false;
                 }
@@ -78,7 +73,8 @@ namespace Silver.BusinessEntities
 
         private static string OperatorText(SilverExportConstraint constraint)
         {
-            return (constraint.Operator ?? "").Trim().ToUpperInvariant();
+            string op = BusinessEntitySearchCondition.OperatorName(constraint.Operator);
+            return op.Length == 0 ? "EQ" : op;
         }
 
         private static bool Holds(string op, object actual, object expected, string dataType)

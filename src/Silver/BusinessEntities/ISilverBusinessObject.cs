@@ -243,8 +243,7 @@ namespace Silver.BusinessEntities
         /// </summary>
         public static BusinessEntitySearchCondition Create(BaseEntityProperty field, string searchOperator, object value, object rangeEndValue, string inValues, string inLookUp)
         {
-            string op = (searchOperator ?? "").Trim().ToUpperInvariant();
-            if (Aliases.ContainsKey(op)) op = Aliases[op];
+            string op = OperatorName(searchOperator);
             string text = value as string;
             if (op == "CONTAINS" && text != null) { op = "LIKE"; value = text = "%" + text + "%"; }
             if (op.Length == 0) op = rangeEndValue != null ? "BETWEEN" : (text != null && (text.Contains("%") || text.Contains("*")) ? "LIKE" : "EQ");
@@ -266,6 +265,15 @@ namespace Silver.BusinessEntities
                 if (op == "BETWEEN") condition.RangeEndValue = rangeEndValue;
             }
             return condition;
+        }
+
+        /// <summary>
+        /// The operator in upper case, with =, &lt;&gt;, != and the comparison signs as their names.
+        /// </summary>
+        internal static string OperatorName(string searchOperator)
+        {
+            string op = (searchOperator ?? "").Trim().ToUpperInvariant();
+            return Aliases.ContainsKey(op) ? Aliases[op] : op;
         }
     }
 }

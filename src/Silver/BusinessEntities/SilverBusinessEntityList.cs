@@ -98,10 +98,8 @@ namespace Silver.BusinessEntities
                 return;
             }
 
-            IBaseEntity main = search.BaseEntities.Find(b => b.Behaviour == "Main") ?? search.BaseEntities.FirstOrDefault();
-            ISilverBusinessObject businessObject = main == null || businessObjects == null ? null
-                : businessObjects.Find(b => b.Name == main.Configuration.BaseEntity.BusinessObjectName && b.Configuration != null && b.Configuration.Domain == main.Configuration.BaseEntity.Domain)
-                  ?? businessObjects.Find(b => b.Name == main.Configuration.BaseEntity.BusinessObjectName);
+            IBaseEntity main = search.BaseEntities.Main;
+            ISilverBusinessObject businessObject = main == null ? null : BusinessEntity.FindBusinessObject(businessObjects, main);
             if (businessObject == null)
             {
                 Base.Errors.Add(new Error("SilverBusinessEntityList.GetEntities: BusinessObject not found for [" + entityName + "]"));

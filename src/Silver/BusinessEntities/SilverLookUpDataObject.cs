@@ -13,12 +13,6 @@ namespace Silver.BusinessEntities
     /// </summary>
     public class SilverLookUpDataObject
     {
-        private static readonly Dictionary<string, string> Comparisons = new Dictionary<string, string>
-        {
-            { "", "=" }, { "EQ", "=" }, { "=", "=" }, { "NE", "<>" }, { "<>", "<>" }, { "!=", "<>" }, { "GT", ">" }, { ">", ">" },
-            { "GE", ">=" }, { ">=", ">=" }, { "LT", "<" }, { "<", "<" }, { "LE", "<=" }, { "<=", "<=" }, { "LIKE", "LIKE" }, { "NOTLIKE", "NOT LIKE" }
-        };
-
         private readonly BusinessEntityProperties securityProperties;
         private readonly SilverSolutionConfiguration solutionConfiguration;
         private readonly SilverDataObjectCacheController dataObjectCacheController;
@@ -102,19 +96,9 @@ namespace Silver.BusinessEntities
         /// </summary>
         private string Condition(SilverLookUpFilter filter, List<object> values)
         {
-            string op = (filter.Operator ?? "").Trim().ToUpperInvariant();
-            string field = Quote(filter.PropertyName);
-            if (op == "ISNULL" || op == "ISNOTNULL") return field + (op == "ISNULL" ? " IS NULL" : " IS NOT NULL");
-            if (op == "IN" || op == "NOTIN")
-            {
-                List<string> items = (filter.PropertyValue ?? "").Split(',').Select(v => v.Trim()).Where(v => v.Length > 0).ToList();
-                values.AddRange(items.Select(Value));
-                if (items.Count == 0) return op == "IN" ? "1 = 0" : "1 = 1";
-                return field + (op == "IN" ? " IN (" : " NOT IN (") + string.Join(", ", items.Select(v => "?")) + ")";
-            }
-            if (!Comparisons.ContainsKey(op)) return null;
-            values.Add(Value(filter.PropertyValue));
-            return field + " " + Comparisons[op] + " ?";
+            string op = BusinessEntitySearchCondition.OperatorName(filter.Operator);
+            return SilverOleDBBusinessObject.Comparison(Quote(filter.PropertyName), op.Length == 0 ? "EQ" : op, () => Value(filter.PropertyValue),
+                                                        () => (filter.PropertyValue ?? "").Split(',').Select(v => v.Trim()).Where(v => v.Length > 0).Select(Value).ToList(), values);
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace Silver.BusinessEntities
         {
             if (uniqueProperties == null || uniqueProperties.Count == 0) return true;
             List<string> filters = uniqueProperties.Select(p => Compare(p, "eq", p.Value)).ToList();
-            BaseEntityProperty key = KeyField(baseEntity);
+            BaseEntityProperty key = baseEntity.Properties.KeyProperty;
             if (crudMethod == "update" && key != null && key.Value != null) filters.Add(Compare(key, "ne", key.Value));
             string url = SetUrl(baseEntity) + "?$top=1&$filter=" + Uri.EscapeDataString(string.Join(" and ", filters));
             return Request(HttpMethod.Get, url, baseEntity, null, false, out JsonElement result) == HttpStatusCode.OK && !Rows(result).Any();
@@ -88,7 +88,7 @@ namespace Silver.BusinessEntities
             }
             List<string> options = new List<string> { "$count=true" };
             if (filters.Count > 0) options.Add("$filter=" + Uri.EscapeDataString(string.Join(" and ", filters)));
-            BaseEntityProperty order = query.OrderField ?? KeyField(baseEntity);
+            BaseEntityProperty order = query.OrderField ?? baseEntity.Properties.KeyProperty;
             if (order != null) options.Add("$orderby=" + Uri.EscapeDataString(order.Name + (query.OrderDescending ? " desc" : " asc")));
             if (query.StartRowIndex > 0) options.Add("$skip=" + query.StartRowIndex);
             if (query.PageSize > 0) options.Add("$top=" + query.PageSize);
@@ -165,7 +165,7 @@ namespace Silver.BusinessEntities
         /// </summary>
         private string RecordUrl(IBaseEntity baseEntity)
         {
-            BaseEntityProperty key = KeyField(baseEntity);
+            BaseEntityProperty key = baseEntity.Properties.KeyProperty;
             return key == null || key.Value == null ? null : SetUrl(baseEntity) + "(" + Uri.EscapeDataString(Literal(key.Value, key)) + ")";
         }
 
@@ -176,11 +176,6 @@ namespace Silver.BusinessEntities
             if (right.Length == 0) return left;
             if (left.Length == 0) return right;
             return left.TrimEnd('/') + "/" + right.TrimStart('/');
-        }
-
-        private static BaseEntityProperty KeyField(IBaseEntity baseEntity)
-        {
-            return baseEntity.Properties.Find(p => p.Mapping != null && p.Mapping.PrimaryKey);
         }
 
         /// <summary>

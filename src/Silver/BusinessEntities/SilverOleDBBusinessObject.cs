@@ -56,7 +56,7 @@ namespace Silver.BusinessEntities
             if (unique.Count == 0) return true;
             List<object> values = new List<object>();
             string sql = "SELECT COUNT(*) FROM " + Table(baseEntity) + Where(unique, values);
-            BaseEntityProperty key = Key(baseEntity);
+            BaseEntityProperty key = baseEntity.Properties.KeyProperty;
             if (string.Equals(crudMethod, "update", StringComparison.OrdinalIgnoreCase) && key != null && key.Value != null)
             {
                 sql += " AND " + Name(key.Name) + " <> ?";
@@ -71,7 +71,7 @@ namespace Silver.BusinessEntities
         {
             IBaseEntity baseEntity = query.BaseEntity;
             List<string> columns = baseEntity.Properties.Where(p => p.Mapping.PrimaryKey || query.ExcludeProperties == null || !query.ExcludeProperties.Contains(p.Name)).Select(p => p.Name).ToList();
-            BaseEntityProperty order = query.OrderField ?? Key(baseEntity);
+            BaseEntityProperty order = query.OrderField ?? baseEntity.Properties.KeyProperty;
             return Run(baseEntity, query.SearchEntity, "RetrieveList", false, c =>
             {
                 List<object> values = new List<object>();
@@ -106,7 +106,7 @@ namespace Silver.BusinessEntities
         /// </summary>
         protected override bool CreateBaseEntity(IBaseEntity baseEntity, IBusinessEntity businessEntity)
         {
-            BaseEntityProperty key = Key(baseEntity);
+            BaseEntityProperty key = baseEntity.Properties.KeyProperty;
             if (key != null && key.Value == null && BaseEntityProperty.Token(key.Mapping.DataType) == "guid") key.Value = Guid.NewGuid();
             bool identity = key != null && key.Value == null && BaseEntityProperty.Token(key.Mapping.DataType) == "int";
             List<BaseEntityProperty> fields = baseEntity.Properties.FindAll(p => p.Value != null);
@@ -209,23 +209,38 @@ namespace Silver.BusinessEntities
         private string Term(BusinessEntitySearchCondition condition, List<object> values, BusinessEntityListQuery query, Connections connections)
         {
             string field = Name(condition.Field.Name);
-            switch (condition.Operator)
+            if (condition.Operator == "BETWEEN")
+            {
+                values.Add(condition.Value);
+                values.Add(condition.RangeEndValue);
+                return field + " BETWEEN ? AND ?";
+            }
+            return Comparison(field, condition.Operator, () => condition.Value,
+                              () => condition.InValues.Count > 0 || string.IsNullOrEmpty(condition.InLookUp) ? condition.InValues : LookUpValues(condition, query, connections), values);
+        }
+
+        /// <summary>
+        /// The field compared by a named operator other than BETWEEN (see
+        /// BusinessEntitySearchCondition) with the value, or with the list for IN and NOTIN, as
+        /// SQL, the values added; each is asked for only when the operator takes it. Null for an
+        /// unknown operator.
+        /// </summary>
+        internal static string Comparison(string field, string op, Func<object> value, Func<List<object>> list, List<object> values)
+        {
+            switch (op)
             {
                 case "ISNULL": return field + " IS NULL";
                 case "ISNOTNULL": return field + " IS NOT NULL";
-                case "BETWEEN":
-                    values.Add(condition.Value);
-                    values.Add(condition.RangeEndValue);
-                    return field + " BETWEEN ? AND ?";
                 case "IN":
                 case "NOTIN":
-                    List<object> list = condition.InValues.Count > 0 || string.IsNullOrEmpty(condition.InLookUp) ? condition.InValues : LookUpValues(condition, query, connections);
-                    if (list.Count == 0) return condition.Operator == "IN" ? "1 = 0" : "1 = 1";
-                    values.AddRange(list);
-                    return field + (condition.Operator == "IN" ? " IN (" : " NOT IN (") + string.Join(", ", list.Select(v => "?")) + ")";
+                    List<object> items = list();
+                    if (items.Count == 0) return op == "IN" ? "1 = 0" : "1 = 1";
+                    values.AddRange(items);
+                    return field + (op == "IN" ? " IN (" : " NOT IN (") + string.Join(", ", items.Select(v => "?")) + ")";
             }
-            values.Add(condition.Value);
-            return field + Comparisons[condition.Operator];
+            if (!Comparisons.ContainsKey(op)) return null;
+            values.Add(value());
+            return field + Comparisons[op];
         }
 
         /// <summary>
@@ -319,7 +334,7 @@ namespace Silver.BusinessEntities
         /// </summary>
         private List<BaseEntityProperty> KeyFields(IBaseEntity baseEntity, string what)
         {
-            BaseEntityProperty key = Key(baseEntity);
+            BaseEntityProperty key = baseEntity.Properties.KeyProperty;
             if (key != null && key.Value != null) return new List<BaseEntityProperty> { key };
             Errors.Add(new Error(what + " [" + TableName(baseEntity) + "]: " + (key == null ? "no primary key configured" : "missing key value [" + key.Name + "]")));
             return null;
@@ -327,14 +342,9 @@ namespace Silver.BusinessEntities
 
         private bool NotFound(IBaseEntity baseEntity, string what)
         {
-            BaseEntityProperty key = Key(baseEntity);
+            BaseEntityProperty key = baseEntity.Properties.KeyProperty;
             Errors.Add(new Error(what + " [" + TableName(baseEntity) + "]: no record with key [" + key.Name + "] = " + key.ValueToString));
             return false;
-        }
-
-        private static BaseEntityProperty Key(IBaseEntity baseEntity)
-        {
-            return baseEntity.Properties.Find(p => p.Mapping != null && p.Mapping.PrimaryKey);
         }
 
         private static string TableName(IBaseEntity baseEntity)

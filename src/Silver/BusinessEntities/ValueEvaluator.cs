@@ -133,6 +133,18 @@ namespace Silver.BusinessEntities
             return true;
         }
 
+        /// <summary>
+        /// True when the check's function (Method), else its basement call, evaluates to true.
+        /// Evaluation errors deny and go to errors, and so does a check with neither (missing).
+        /// </summary>
+        internal bool EvaluateSecurityCheck(SecurityConfiguration check, Errors errors, string missing)
+        {
+            bool applies = EvaluateBasementCall(check.Method, check.Domain, check.Identifier) || EvaluateBasementCall(check.MethodBasementCall, check.Domain, check.Identifier);
+            errors.AddRange(Errors);
+            if (!applies) errors.Add(new Error(missing));
+            return applies && Errors.Count == 0 && Value is bool allowed && allowed;
+        }
+
         private bool Evaluate(string expression, string prefix, Func<string, Errors, object> evaluate)
         {
             string text = (expression ?? "").Trim();
@@ -179,10 +191,7 @@ namespace Silver.BusinessEntities
             }
             else
             {
-                string path = expression.Substring(BaseFieldPrefix.Length);
-                int dot = path.IndexOf('.');
-                IBaseEntity baseEntity = dot > 0 ? entity.BaseEntities.Find(b => BaseEntity.IsNamed(b, path.Substring(0, dot))) : null;
-                BaseEntityProperty field = baseEntity == null ? null : baseEntity.Properties.Find(p => p.Name == path.Substring(dot + 1));
+                BaseEntityProperty field = BaseEntity.FindField(entity.BaseEntities, expression.Substring(BaseFieldPrefix.Length));
                 if (field != null) return field.Value;
             }
             errors.Add(new Error("Property [" + expression + "] not found"));

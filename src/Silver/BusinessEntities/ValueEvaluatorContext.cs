@@ -31,7 +31,7 @@ namespace Silver.BusinessEntities
             PersistentBasementCallCache = businessEntity.UserSessionProxy;
             EntityBasementCallCache = businessEntity.EntityBasementCallCache;
             GlobalBasementCallCache = businessEntity.GlobalBasementCallCache ?? EntityBasementCallCache;
-            IBaseEntity mainEntity = businessEntity.BaseEntities.Find(b => b.Behaviour == "Main") ?? businessEntity.BaseEntities.FirstOrDefault();
+            IBaseEntity mainEntity = businessEntity.BaseEntities.Main;
             BaseEntityConfiguration main = mainEntity != null && mainEntity.Configuration != null ? mainEntity.Configuration.BaseEntity : null;
             if (main != null)
             {
