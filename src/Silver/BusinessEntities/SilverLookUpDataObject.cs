@@ -75,8 +75,7 @@ namespace Silver.BusinessEntities
             {
                 using (OleDbConnection connection = new OleDbConnection(connectionString))
                 {
-                    OleDbCommand command = new OleDbCommand(sql, connection);
-                    foreach (object value in values) command.Parameters.AddWithValue("?", value);
+                    OleDbCommand command = SilverOleDBBusinessObject.Command(connection, sql, values);
                     DataTable table = new DataTable(lookUp.Name);
                     new OleDbDataAdapter(command).Fill(table);
                     dataSet.Tables.Add(table);

@@ -381,7 +381,10 @@ namespace Silver.BusinessEntities
             return terms.Count == 0 ? "" : " WHERE " + string.Join(" AND ", terms);
         }
 
-        private static OleDbCommand Command(OleDbConnection connection, string sql, IEnumerable<object> values)
+        /// <summary>
+        /// The statement with its ? markers bound to the values in order, null as DBNull.
+        /// </summary>
+        internal static OleDbCommand Command(OleDbConnection connection, string sql, IEnumerable<object> values)
         {
             OleDbCommand command = new OleDbCommand(sql, connection);
             foreach (object value in values) command.Parameters.AddWithValue("?", value ?? DBNull.Value);

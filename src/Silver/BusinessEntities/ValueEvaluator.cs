@@ -333,8 +333,7 @@ namespace Silver.BusinessEntities
                 using (OleDbConnection connection = new OleDbConnection(connectionString))
                 {
                     connection.Open();
-                    OleDbCommand command = new OleDbCommand(sql, connection);
-                    foreach (object value in values) command.Parameters.AddWithValue("?", value ?? DBNull.Value);
+                    OleDbCommand command = SilverOleDBBusinessObject.Command(connection, sql, values);
                     item.Value = Convert(command.ExecuteScalar(), dataType, label, item.Errors);
                 }
             }
