@@ -64,12 +64,13 @@ namespace Silver.BusinessEntities
         }
 
         /// <summary>
-        /// False also when the service could not be asked (the reason is in Errors).
+        /// Fields without a value take no part: they cannot collide. False also when the service
+        /// could not be asked (the reason is in Errors).
         /// </summary>
         public override bool Validate(IBaseEntity baseEntity, BaseEntityProperties uniqueProperties, string crudMethod)
         {
-            if (uniqueProperties == null || uniqueProperties.Count == 0) return true;
-            List<string> filters = uniqueProperties.Select(p => Compare(p, "eq", p.Value)).ToList();
+            List<string> filters = uniqueProperties == null ? new List<string>() : uniqueProperties.Where(p => p.Value != null).Select(p => Compare(p, "eq", p.Value)).ToList();
+            if (filters.Count == 0) return true;
             BaseEntityProperty key = baseEntity.Properties.KeyProperty;
             if (crudMethod == "update" && key != null && key.Value != null) filters.Add(Compare(key, "ne", key.Value));
             string url = SetUrl(baseEntity) + "?$top=1&$filter=" + Uri.EscapeDataString(string.Join(" and ", filters));

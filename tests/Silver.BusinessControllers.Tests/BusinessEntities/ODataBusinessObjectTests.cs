@@ -48,8 +48,11 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
             read.Properties[0].Value = id;
             Assert.Same(read, businessObject.Retrieve(read, null, null));
             Assert.Equal(new object[] { "Ann", 30 }, new[] { read.Properties[1].Value, read.Properties[2].Value });
+            Assert.True(businessObject.Create(Contact("Bob", null), null));
             BaseEntity other = Contact("Ann", null);
             Assert.False(businessObject.Validate(other, new BaseEntityProperties { other.Properties[1] }, "create"));
+            // A blank unique field collides with no other blank one, as in an OleDB domain.
+            Assert.True(businessObject.Validate(other, new BaseEntityProperties { other.Properties[2] }, "create"));
             Assert.True(businessObject.Validate(read, new BaseEntityProperties { read.Properties[1] }, "update"));
 
             read.Properties[2].Value = 31;
