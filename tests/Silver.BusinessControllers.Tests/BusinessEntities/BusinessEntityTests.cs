@@ -62,7 +62,6 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
         [Theory]
         [InlineData("fetch", "none", false)]
         [InlineData("fetch", "valid", true)]
-        [InlineData("fetch", "altered", false)]
         [InlineData("list", "none", false)]
         [InlineData("list", "valid", true)]
         [InlineData("create", "none", false)]

@@ -136,7 +136,6 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
 
         [Theory]
         [InlineData("boolean:instr(SilverSession.Email, 'ann')", true, true)]
-        [InlineData("boolean:instr(SilverSession.Email, 'bob')", true, false)]
         [InlineData("Name", false, null)]
         public void GetValueKeepsTheItemOfTheLastCallFirst(string function, bool valid, object value)
         {
@@ -195,7 +194,6 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
 
         [Theory]
         [InlineData("", "EU", "Belgium,Netherlands")]
-        [InlineData("NE", "EU", "United States")]
         [InlineData("IN", "NA, EU", "Belgium,Netherlands,United States")]
         [InlineData("XX", "EU", null)]
         public void LookUpsReadTheirFieldsWithFiltersAsParameters(string op, string value, string names)

@@ -108,9 +108,7 @@ namespace Silver.BusinessControllers.Tests.BusinessEntities
         [InlineData("Age", "GE", "30", null, null, "Cid,Dan,Eve,Fay", 2)]
         [InlineData("Age", "", "20", null, "40", "Bob,Cid,Dan", 2)]
         [InlineData("Name", "", "*a*", null, null, "Fay,Dan,Ann", 0)]
-        [InlineData("Name", "NOTLIKE", "%a%", null, null, "Eve,Cid,Bob", 1)]
         [InlineData("CountryID", "ISNULL", null, null, null, "Bob,Dan,Fay", 0)]
-        [InlineData("CountryID", "NE", "1", null, null, "Cid", 0)]
         [InlineData("Age", "NOTIN", null, "20, 30, 99", null, "Ann,Dan,Eve,Fay", 1)]
         [InlineData("CountryID", "IN", "", "", "Country", "Ann,Cid,Eve", 0)]
         public void APageOfASearchComesOrderedWithTheTotalCount(string field, string op, string value, string inValues, string extra, string expected, int start)

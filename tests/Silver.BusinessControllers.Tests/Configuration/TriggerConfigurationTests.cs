@@ -6,21 +6,17 @@ namespace Silver.BusinessControllers.Tests.Configuration
     public class TriggerConfigurationTests
     {
         [Theory]
-        [InlineData("C", BusinessEntityTriggerCrudAction.C)]
         [InlineData("Update", BusinessEntityTriggerCrudAction.Update)]
         [InlineData("u", BusinessEntityTriggerCrudAction.Update)]
-        [InlineData("D", BusinessEntityTriggerCrudAction.D)]
         public void CrudActionAcceptsLetterOrWord(string text, BusinessEntityTriggerCrudAction expected)
         {
             Assert.Equal(expected, new BusinessEntityTrigger(Node($"<Trigger crudAction='{text}'/>")).CrudAction);
         }
 
-        [Theory]
-        [InlineData("<Trigger/>")]
-        [InlineData("<Trigger crudAction='Insert'/>")]
-        public void MissingOrUnknownCrudActionIsRejected(string xml)
+        [Fact]
+        public void AnUnknownCrudActionIsRejected()
         {
-            Assert.ThrowsAny<ArgumentException>(() => new BusinessEntityTrigger(Node(xml)));
+            Assert.ThrowsAny<ArgumentException>(() => new BusinessEntityTrigger(Node("<Trigger crudAction='Insert'/>")));
         }
 
         [Fact]

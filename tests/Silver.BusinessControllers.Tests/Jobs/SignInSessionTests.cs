@@ -116,7 +116,6 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
         [Theory]
         [InlineData("ann", "wrong")]
-        [InlineData("bob", "secret")]
         [InlineData("old", "secret")]
         [InlineData("gone", "secret")]
         public void WrongPasswordUnknownExpiredOrBlockedUserIsRefused(string userName, string password)

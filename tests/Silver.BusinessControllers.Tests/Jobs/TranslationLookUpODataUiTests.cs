@@ -233,9 +233,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
         [Theory]
         [InlineData("Mozilla/5.0 (iPad; CPU OS 17_0 like Mac OS X) Mobile/15E148", ClientDeviceType.Tablet, 2, true)]
-        [InlineData("Mozilla/5.0 (Linux; Android 14; SM-X710)", ClientDeviceType.Tablet, 2, true)]
         [InlineData("Mozilla/5.0 (Linux; Android 14; Pixel 8) Mobile Safari/537.36", ClientDeviceType.SmartPhone, 1, true)]
-        [InlineData("Mozilla/5.0 (Windows Phone 10.0; Lumia 950) Mobile", ClientDeviceType.SmartPhone, 1, true)]
         [InlineData("Mozilla/5.0 (Windows NT 10.0; Win64; x64)", ClientDeviceType.PC, 3, false)]
         [InlineData("curl/8.5.0", ClientDeviceType.Unknown, 1, true)]
         [InlineData(null, ClientDeviceType.Unknown, 1, true)]

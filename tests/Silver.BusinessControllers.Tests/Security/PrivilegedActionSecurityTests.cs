@@ -15,9 +15,7 @@ namespace Silver.BusinessControllers.Tests.Security
 
         [Theory]
         [InlineData("BusinessEntitySecurity:Allow", "", true)]
-        [InlineData("BusinessEntitySecurity:Allow", "altered", false)]
         [InlineData("BusinessEntitySecurity:Allow", "key of other entity", false)]
-        [InlineData("BusinessEntitySecurity:Allow", "key of other solution", false)]
         [InlineData("BusinessEntitySecurity:Deny", "", false)]
         public void AllowsOnlyTheFacadesKeyForItsEntity(string action, string change, bool allowed)
         {

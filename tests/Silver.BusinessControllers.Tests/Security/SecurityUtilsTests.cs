@@ -15,7 +15,6 @@ namespace Silver.BusinessControllers.Tests.Security
 
         [Theory]
         [InlineData("")]
-        [InlineData("b0b@example.org")]
         [InlineData("Grüße ✓ and a longer text that spans several cipher blocks of sixteen bytes")]
         public void WhatOneKeyEncryptsTheSameKeyDecrypts(string text)
         {

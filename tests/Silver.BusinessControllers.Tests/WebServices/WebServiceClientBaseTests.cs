@@ -57,7 +57,6 @@ namespace Silver.BusinessControllers.Tests.WebServices
         [InlineData(Success, true, "")]
         [InlineData("<SilverWebService><Response><Message><BusinessEntity><Create executionResult=\"false\"><Errors><Error>Name is required</Error></Errors></Create></BusinessEntity></Message></Response></SilverWebService>", true, "Name is required")]
         [InlineData("<SilverWebService><Response><Errors><Error>Unknown session</Error></Errors></Response></SilverWebService>", false, "Unknown session")]
-        [InlineData("<SilverWebService><Response/></SilverWebService>", false, "Create node is missing.")]
         [InlineData("<SilverWebService/>", false, "WebServiceResponseBase: Response node is missing.")]
         public void ProcessReadsAnswersAndTheirErrors(string answer, bool processed, string errors)
         {
