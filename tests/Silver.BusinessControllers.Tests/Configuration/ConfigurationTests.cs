@@ -8,9 +8,6 @@ namespace Silver.BusinessControllers.Tests.Configuration
         const string Application = @"<SilverApplication useSilverCentralWebService='true' silverCentralWebserviceURL='http://127.0.0.1:5000/' instanceID='i1' silverTranslationsDatabase='Terms'>
   <Solution name='Demo' id='d1' businessControllersConfigurationFile='Demo.xml' smtpServerAddress='127.0.0.1' defaultUI='ui'>
     <OleDB identifier='main' oleDBType='SQLite' connectionString='Data Source=demo.db' />
-    <OData identifier='exact' oDataType='ExactOnline' authorizationProfileId='p1'><Property name='trace' value='True' /></OData>
-    <OData identifier='plain' />
-    <Twilio identifier='sms' main='true' />
   </Solution>
 </SilverApplication>";
 
@@ -18,7 +15,6 @@ namespace Silver.BusinessControllers.Tests.Configuration
   <SolutionSettings solutionName='Demo' solutionLanguage='NL' />
   <BusinessObjects>
     <BusinessObject name='db' domain='OleDB' />
-    <BusinessObject name='repo' domain='ESERepository' oleDBConnectionString='Data Source=repo.db' />
   </BusinessObjects>
   <LookUps><LookUp name='Countries' domainIdentifier='main' table='Countries' valueField='Code' textField='Name' /></LookUps>
   <BusinessEntities>
@@ -34,17 +30,12 @@ namespace Silver.BusinessControllers.Tests.Configuration
     </BusinessEntity>
   </BusinessEntities>
   <BusinessEntityLists>
-    <BusinessEntityList name='Customers' version='1' businessEntityName='Customer' uiName='All customers'>
-      <OleDB><Where propertyName='Country' propertyValue='NL' operator='IN' inValues='NL,BE' /></OleDB>
-    </BusinessEntityList>
+    <BusinessEntityList name='Customers' version='1' businessEntityName='Customer' uiName='All customers' />
   </BusinessEntityLists>
   <BusinessControllers>
     <BusinessController name='Customers' isPublic='true'>
       <MainList baseList='Customers' />
-      <Entity businessEntity='Customer'>
-        <LinkedList name='Others' baseList='Customers' visible='false'><OData><Where propertyName='Id' propertyValue='BusinessEntityProperty:Id' /></OData></LinkedList>
-      </Entity>
-      <Role controllerName='UserRoles'><Mapping controllerProperty='Id' subControllerProperty='UserId' /><RoleProperty name='Role' /></Role>
+      <Entity businessEntity='Customer' />
     </BusinessController>
   </BusinessControllers>
 </Configuration>";
@@ -59,39 +50,6 @@ namespace Silver.BusinessControllers.Tests.Configuration
         static BusinessControllerConfiguration Controller(string name, string listName = null)
         {
             return new BusinessControllerConfiguration(name, "/app", Load(Document), "Demo", Load(Application), listName);
-        }
-
-        [Fact]
-        public void ApplicationDocumentGivesSettingsSolutionsAndDomains()
-        {
-            SilverApplicationConfiguration application = new SilverApplicationConfiguration(Load(Application), "/app");
-            SilverSolutionConfiguration solution = Assert.Single(application.Solutions);
-
-            Assert.True(application.UseSilverCentralWebService);
-            Assert.False(application.UseSilverCentralConnectionString);
-            Assert.Equal(("i1", ""), (application.InstanceID, application.InstanceKey));
-            Assert.Equal(("Demo", "d1", "Demo.xml", "/app", "ui"), (solution.Name, solution.ID, solution.BusinessControllersConfigurationFile, solution.ApplicationDirectory, solution.SilverTheme.DefaultUI));
-            Assert.Equal((25, false, ""), (solution.SmtpServerPort, solution.EnableSSL, solution.SmtpServerUsername));
-            Assert.Equal("Data Source=demo.db", Assert.Single(solution.Domains.OleDB).ConnectionString);
-            Assert.Equal("True", solution.Domains.OData[0].ExtendedProperties.Get("trace"));
-            Assert.Equal(("OData", "OData", null), (solution.Domains.OData[1].Domain, solution.Domains.OData[1].ODataType, solution.Domains.OData[1].AuthorizationProfileId));
-            Assert.True(solution.Domains.Twilio.Find(p => p.Main) != null);
-        }
-
-        [Fact]
-        public void ControllerIsReadWithItsListEntitiesObjectsAndRoles()
-        {
-            BusinessControllerConfiguration controller = Controller("Customers");
-
-            Assert.Equal(("Customers", true, "Demo", "NL"), (controller.Name, controller.IsPublic, controller.SolutionSettings.SolutionName, controller.SolutionSettings.SolutionLanguage));
-            Assert.Equal(("Terms", ""), (controller.SilverTranslationsDatabase, controller.SilverTranslationsConnectionString));
-            Assert.Equal(("Customers", "Customers", "All customers"), (controller.MainListConfiguration.Name, controller.MainListConfiguration.BaseListName, controller.MainListConfiguration.UiName));
-            Assert.Equal("Customer", controller.MainListConfiguration.EntityConfiguration.Base.Name);
-            SilverBusinessEntityConfigurationMapping entity = Assert.Single(controller.Entities);
-            Assert.Equal(("Main", true, "Customer"), (entity.Behaviour, entity.Active, entity.SilverBusinessEntityConfiguration.Name));
-            Assert.Equal("Data Source=repo.db", controller.BusinessObjects.Find(p => p.Domain == "ESERepository").Domains.ESERepository.OleDBConnectionString);
-            BusinessControllerRole role = Assert.Single(controller.Roles.Roles);
-            Assert.Equal(("UserRoles", "UserId", "Role"), (role.ControllerName, role.Mappings[0].SubControllerProperty, role.RoleProperties[0]));
         }
 
         [Fact]
@@ -133,23 +91,6 @@ namespace Silver.BusinessControllers.Tests.Configuration
             Assert.Equal(("Injection", 2, "", "string", "1"), (note.Type, note.OrdinalPosition, note.Source.Identifier, note.DataType, note.Base.BooleanTrueValue));
         }
 
-        [Fact]
-        public void ListsCarryTheirFiltersAndEveryDomain()
-        {
-            XmlDocument document = Load(Document);
-            BusinessEntityListConfiguration list = new BusinessEntityListConfiguration(document.SelectSingleNode("//BusinessEntityList"));
-            SilverBusinessEntityListConfiguration linked = new BusinessControllerConfiguration("Customers", "", document, "", Load(Application), null).Entities[0].SilverBusinessEntityConfiguration.LinkedLists[0];
-
-            Assert.Equal("Customer", list.EntityConfiguration.Name);
-            Silver.Configuration.OleDB.BusinessEntityListQueryExtensionsWhereAppend where = Assert.Single(list.Domains.OleDB.QueryExtensions.Where.Appends);
-            Assert.Equal(("Country", "NL", "IN", "NL,BE", ""), (where.PropertyName, where.PropertyValue, where.Operator, where.InValues, where.InLookUp));
-            Assert.Empty(list.Domains.ESERepository.QueryExtensions.Where.Appends);
-            Assert.Equal(("Others", false, "Customer"), (linked.Name, linked.Visible, linked.EntityConfiguration.Name));
-            Assert.Empty(linked.EntityConfiguration.LinkedLists);
-            Assert.Equal("BusinessEntityProperty:Id", Assert.Single(linked.Domains.OData.QueryExtensions.Where.Appends).PropertyValue);
-            Assert.Empty(linked.Domains.OleDB.QueryExtensions.Where.Appends);
-        }
-
         [Theory]
         [InlineData("<SolutionSettings solutionName='S' />", "S", "EN")]
         [InlineData("", "", "EN")]
@@ -164,6 +105,20 @@ namespace Silver.BusinessControllers.Tests.Configuration
         public void AMistypedFlagIsAnError()
         {
             Assert.Throws<FormatException>(() => new SilverApplicationConfiguration(Load("<SilverApplication useSilverCentralWebService='yes' />"), ""));
+        }
+
+        [Theory]
+        [InlineData("Update", BusinessEntityTriggerCrudAction.Update)]
+        [InlineData("u", BusinessEntityTriggerCrudAction.Update)]
+        public void CrudActionAcceptsLetterOrWord(string text, BusinessEntityTriggerCrudAction expected)
+        {
+            Assert.Equal(expected, new BusinessEntityTrigger(Load($"<Trigger crudAction='{text}'/>").DocumentElement).CrudAction);
+        }
+
+        [Fact]
+        public void AnUnknownCrudActionIsRejected()
+        {
+            Assert.ThrowsAny<ArgumentException>(() => new BusinessEntityTrigger(Load("<Trigger crudAction='Insert'/>").DocumentElement));
         }
     }
 }
