@@ -1,3 +1,4 @@
+using System.Data.OleDb;
 using System.Xml;
 using Microsoft.Data.Sqlite;
 
@@ -47,6 +48,24 @@ namespace Silver.BusinessControllers.Tests
         public XmlDocument ConfigurationDocument(string file)
         {
             return Load(Path.Combine("xml", file));
+        }
+
+        /// <summary>
+        /// The rows a query gives on the database App_Data/{database}.db.
+        /// </summary>
+        public List<object[]> Rows(string database, string sql)
+        {
+            List<object[]> rows = new List<object[]>();
+            using OleDbConnection connection = new OleDbConnection("Data Source=" + Path.Combine(DataDirectory, database + ".db"));
+            connection.Open();
+            using OleDbDataReader reader = new OleDbCommand(sql, connection).ExecuteReader();
+            while (reader.Read())
+            {
+                object[] row = new object[reader.FieldCount];
+                reader.GetValues(row);
+                rows.Add(row);
+            }
+            return rows;
         }
 
         public void Dispose()

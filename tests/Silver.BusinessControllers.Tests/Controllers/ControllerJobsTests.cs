@@ -1,4 +1,3 @@
-using System.Data.OleDb;
 using System.Xml;
 using Silver.BusinessEntities;
 
@@ -57,7 +56,7 @@ namespace Silver.BusinessControllers.Tests.Controllers
             // The creation trigger runs the extended method WelcomeCustomer on the record read back.
             Assert.Equal("1", ann.Property("Welcomed").ValueToString);
             Assert.Equal("New", ann.Property("Status").Base.LookUpValue);
-            Assert.Contains(CrudLog(), l => l == "C " + ann.KeyProperty.ValueToString);
+            Assert.Contains(CrudLog(sample), l => l == "C " + ann.KeyProperty.ValueToString);
         }
 
         [Fact]
@@ -73,17 +72,11 @@ namespace Silver.BusinessControllers.Tests.Controllers
             Assert.False(duplicate.Create(again));
 
             SilverBusinessController order = sample.Controller("Order");
-            IBusinessEntity unnamed = order.InstantiateBusinessEntity(order.MainBusinessEntity.Configuration.Base, true);
-            order.MainBusinessEntity.Data = unnamed;
-            unnamed.Property("OrderNumber").Value = "X-1";
-            Assert.False(order.Create(unnamed));
+            Assert.False(order.Create(SampleSolution.New(order, ("OrderNumber", "X-1"))));
             Assert.Contains(order.Errors, e => e.Message == "An order number starts with O-");
 
             SilverBusinessController reserved = sample.Controller("Order");
-            IBusinessEntity zero = reserved.InstantiateBusinessEntity(reserved.MainBusinessEntity.Configuration.Base, true);
-            reserved.MainBusinessEntity.Data = zero;
-            zero.Property("OrderNumber").Value = "O-0";
-            Assert.False(reserved.Create(zero));
+            Assert.False(reserved.Create(SampleSolution.New(reserved, ("OrderNumber", "O-0"))));
             Assert.Contains(reserved.Errors, e => e.Message == "The order number O-0 is reserved");
             Assert.Equal(0, sample.Controller("Order").Count());
         }
@@ -149,7 +142,7 @@ namespace Silver.BusinessControllers.Tests.Controllers
             SilverBusinessController reread = sample.Controller("Customer");
             reread.DataBind(key);
             Assert.Equal("ann@example.com", reread.MainBusinessEntity.Data.Property("Email").ValueToString);
-            Assert.Contains(CrudLog(), l => l == "U " + key);
+            Assert.Contains(CrudLog(sample), l => l == "U " + key);
         }
 
         [Fact]
@@ -163,7 +156,7 @@ namespace Silver.BusinessControllers.Tests.Controllers
             Assert.True(controller.Delete(controller.MainBusinessEntity.Data), SampleSolution.Messages(controller));
 
             Assert.Equal(0, sample.Controller("Order").Count());
-            Assert.Equal(0L, Scalar("sample.db", "SELECT COUNT(*) FROM Addresses"));
+            Assert.Equal(0L, Scalar(sample, "sample", "SELECT COUNT(*) FROM Addresses"));
         }
 
         [Fact]
@@ -240,25 +233,18 @@ namespace Silver.BusinessControllers.Tests.Controllers
             sample.Create(sample.Controller("Product"), ("Code", "P1"), ("Name", "Pen"));
             sample.Create(sample.Controller("Employee"), ("Name", "Eve"), ("Skills", "C#"));
 
-            Assert.Equal(1L, Scalar("escrepository.db", "SELECT COUNT(*) FROM Products WHERE Name = 'Pen'"));
-            Assert.Equal(1L, Scalar("eserepository.db", "SELECT COUNT(*) FROM EmployeeProfiles WHERE Skills = 'C#'"));
+            Assert.Equal(1L, Scalar(sample, "escrepository", "SELECT COUNT(*) FROM Products WHERE Name = 'Pen'"));
+            Assert.Equal(1L, Scalar(sample, "eserepository", "SELECT COUNT(*) FROM EmployeeProfiles WHERE Skills = 'C#'"));
         }
 
-        private static long Scalar(string database, string sql)
+        private static long Scalar(SampleSolution sample, string database, string sql)
         {
-            using OleDbConnection connection = new OleDbConnection("Data Source=|DataDirectory|" + database);
-            connection.Open();
-            return Convert.ToInt64(new OleDbCommand(sql, connection).ExecuteScalar());
+            return Convert.ToInt64(sample.App.Rows(database, sql)[0][0]);
         }
 
-        private static List<string> CrudLog()
+        private static List<string> CrudLog(SampleSolution sample)
         {
-            using OleDbConnection connection = new OleDbConnection("Data Source=|DataDirectory|central.db");
-            connection.Open();
-            using OleDbDataReader reader = new OleDbCommand("SELECT CrudAction, ID FROM SilverBusinessEntityAction", connection).ExecuteReader();
-            List<string> log = new List<string>();
-            while (reader.Read()) log.Add(reader.GetString(0) + " " + reader.GetString(1));
-            return log;
+            return sample.App.Rows("central", "SELECT CrudAction, ID FROM SilverBusinessEntityAction").Select(r => r[0] + " " + r[1]).ToList();
         }
     }
 }

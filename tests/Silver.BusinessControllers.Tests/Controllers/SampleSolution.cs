@@ -58,14 +58,31 @@ namespace Silver.BusinessControllers.Tests.Controllers
         }
 
         /// <summary>
-        /// A new record of the controller's main entity with the given values, bound to the
-        /// controller as a page binds it, stored through Create.
+        /// A page's facade on the solution's central store, with the signed-in user's session or none.
         /// </summary>
-        public IBusinessEntity Create(SilverBusinessController controller, params (string Name, object Value)[] values)
+        public AccessControllerNewFacade Facade(SilverUserSession session = null)
+        {
+            return new AccessControllerNewFacade(AccessControllerCache, ApplicationDocument, App.Directory, session);
+        }
+
+        /// <summary>
+        /// A new record of the controller's main entity with the given values, bound to the
+        /// controller as a page binds it.
+        /// </summary>
+        public static IBusinessEntity New(SilverBusinessController controller, params (string Name, object Value)[] values)
         {
             IBusinessEntity entity = controller.InstantiateBusinessEntity(controller.MainBusinessEntity.Configuration.Base, true);
             controller.MainBusinessEntity.Data = entity;
             foreach ((string name, object value) in values) entity.Property(name).Value = value;
+            return entity;
+        }
+
+        /// <summary>
+        /// A new record (see New) stored through Create.
+        /// </summary>
+        public IBusinessEntity Create(SilverBusinessController controller, params (string Name, object Value)[] values)
+        {
+            IBusinessEntity entity = New(controller, values);
             Assert.True(controller.Create(entity), Messages(controller, entity));
             return entity;
         }

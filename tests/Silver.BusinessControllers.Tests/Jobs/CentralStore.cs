@@ -13,7 +13,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
         public CentralStore()
         {
             Sample = new SampleSolution();
-            Facade = new AccessControllerNewFacade(Sample.AccessControllerCache, Sample.ApplicationDocument, Sample.App.Directory);
+            Facade = Sample.Facade();
         }
 
         public SampleSolution Sample { get; }
@@ -34,7 +34,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
         /// </summary>
         public AccessControllerNewFacade FacadeOf(SilverUserSession session)
         {
-            return new AccessControllerNewFacade(Sample.AccessControllerCache, Sample.ApplicationDocument, Sample.App.Directory, session);
+            return Sample.Facade(session);
         }
 
         public IBusinessEntity User(string userName)

@@ -27,7 +27,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
         public AccessControllerNewFacade Facade(SilverUserSession session = null)
         {
-            return new AccessControllerNewFacade(Cache, ApplicationDocument, App.Directory, session);
+            return Sample.Facade(session);
         }
 
         public Guid CreateUser(string userName, string password, DateTime? expirationDate = null, string userControllerID = null, string solution = "Sample", Guid? accessControllerID = null)

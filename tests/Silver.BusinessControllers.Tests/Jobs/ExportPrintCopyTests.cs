@@ -1,4 +1,3 @@
-using System.Data.OleDb;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
@@ -30,14 +29,14 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
             Assert.True(controller.ExecuteExtendedMethod("ExportCustomer", false), SampleSolution.Messages(controller));
 
-            object[] document = Assert.Single(Rows(sample, "SELECT [CustomerID], [FileName], [FileData] FROM [Documents]"));
+            object[] document = Assert.Single(sample.App.Rows("sample", "SELECT [CustomerID], [FileName], [FileData] FROM [Documents]"));
             Assert.Equal(key, document[0].ToString());
             string file = Path.Combine(sample.App.Directory, "Upload", "Sample", "Document", "Exports", (string)document[1]);
             string xml = dataStorage ? Encoding.UTF8.GetString((byte[])document[2]) : File.ReadAllText(file);
             Assert.Equal(!dataStorage, File.Exists(file));
             Assert.Contains("<Name>Ann</Name>", xml);
             Assert.Contains("<Order number=\"O-1\"", xml);
-            Assert.Equal(1, Convert.ToInt32(Rows(sample, "SELECT [Exported] FROM [Customers]")[0][0]));
+            Assert.Equal(1, Convert.ToInt32(sample.App.Rows("sample", "SELECT [Exported] FROM [Customers]")[0][0]));
         }
 
         [Fact]
@@ -50,7 +49,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.True(print.PrintHtml(generator), string.Join("; ", print.Errors.Select(e => e.Message)));
             Assert.True(print.MailAction(generator), string.Join("; ", print.Errors.Select(e => e.Message)));
 
-            object[] document = Assert.Single(Rows(sample, "SELECT [FileName], [FileData] FROM [Documents]"));
+            object[] document = Assert.Single(sample.App.Rows("sample", "SELECT [FileName], [FileData] FROM [Documents]"));
             Assert.EndsWith(".html", (string)document[0]);
             string html = Encoding.UTF8.GetString((byte[])document[1]);
             Assert.Contains("<h1>Ann</h1>", html);
@@ -75,12 +74,12 @@ namespace Silver.BusinessControllers.Tests.Jobs
             copy.Execute();
 
             Assert.Empty(copy.Errors);
-            Assert.Equal(key, Rows(sample, "SELECT [CustomerID] FROM [Orders] WHERE [OrderNumber] = 'O-2'")[0][0].ToString());
+            Assert.Equal(key, sample.App.Rows("sample", "SELECT [CustomerID] FROM [Orders] WHERE [OrderNumber] = 'O-2'")[0][0].ToString());
 
             // Create provisions the user of the internal access controller's entity (Employee).
             SilverBusinessController employees = SignedIn(sample, sample.Controller("Employee"));
             IBusinessEntity employee = sample.Create(employees, ("Name", "Bob"), ("Email", "bob@example.com"));
-            object[] user = Assert.Single(Rows(sample, "SELECT [UserName], [Email], [Solution], [UserControllerID] FROM [SilverUser] WHERE [UserName] = 'Bob'", "central"));
+            object[] user = Assert.Single(sample.App.Rows("central", "SELECT [UserName], [Email], [Solution], [UserControllerID] FROM [SilverUser] WHERE [UserName] = 'Bob'"));
             Assert.Equal(new object[] { "Bob", "bob@example.com", "Sample", employee.KeyProperty.ValueToString }, user);
         }
 
@@ -117,8 +116,8 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
             Assert.Equal("ExtendedMethod [ExportCustomer] can not be executed", Assert.Single(controller.Errors).Message);
             Assert.Contains("CustomerCard.html] not found", Assert.Single(print.Errors).Message);
-            Assert.Empty(Rows(sample, "SELECT * FROM [Documents]"));
-            Assert.Equal(DBNull.Value, Rows(sample, "SELECT [Exported] FROM [Customers]")[0][0]);
+            Assert.Empty(sample.App.Rows("sample", "SELECT * FROM [Documents]"));
+            Assert.Equal(DBNull.Value, sample.App.Rows("sample", "SELECT [Exported] FROM [Customers]")[0][0]);
         }
 
         [Fact]
@@ -188,21 +187,6 @@ namespace Silver.BusinessControllers.Tests.Jobs
             controller.SessionSecurityProperties.Add(new BusinessEntityProperty(new Silver.Configuration.BusinessEntityPropertyMapping { PropertyName = AccessControllerFacadeConstants.COLUMNNAME_USERS_SOLUTION }) { Value = sample.Solution.Name });
             controller.SessionSecurityProperties.Add(new BusinessEntityProperty(new Silver.Configuration.BusinessEntityPropertyMapping { PropertyName = AccessControllerFacadeConstants.COLUMNNAME_USERS_EMAIL }) { Value = "ann@session.test" });
             return controller;
-        }
-
-        private static List<object[]> Rows(SampleSolution sample, string sql, string database = "sample")
-        {
-            List<object[]> rows = new List<object[]>();
-            using OleDbConnection connection = new OleDbConnection("Data Source=" + Path.Combine(sample.App.DataDirectory, database + ".db"));
-            connection.Open();
-            using OleDbDataReader reader = new OleDbCommand(sql, connection).ExecuteReader();
-            while (reader.Read())
-            {
-                object[] row = new object[reader.FieldCount];
-                reader.GetValues(row);
-                rows.Add(row);
-            }
-            return rows;
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             BusinessEntityProperty status = controller.MainBusinessEntity.Data.Property("Status");
             Assert.Equal(("Active", "ACTIVE"), (status.LookUpValue, status.Base.LookUpCodeValue));
 
-            AccessControllerNewFacade facade = Facade(sample);
+            AccessControllerNewFacade facade = sample.Facade();
             LookUpConfiguration userTypes = new LookUpConfiguration(sample.AccessControllerCache.GetLookUpNode("SilverUserTypes"));
             DataTable table = facade.LookUpRetrieveSet(userTypes, Filter("AccessControllerType", "I", "EQ")).Tables["SilverUserTypes"];
             Assert.Equal("Employee", Assert.Single(table.Rows.Cast<DataRow>())["Description"]);
@@ -111,7 +111,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             clone.SetAttribute("table", "NoSuchTable");
             Assert.Equal("SilverUserType", ((XmlElement)cache.GetLookUpNode("SilverUserTypes")).GetAttribute("table"));
 
-            AccessControllerNewFacade facade = Facade(sample);
+            AccessControllerNewFacade facade = sample.Facade();
             Assert.Empty(facade.LookUpRetrieveSet(new LookUpConfiguration(cache.GetLookUpNode("Nope")), null).Tables);
             Assert.Empty(facade.LookUpRetrieveSet(new LookUpConfiguration(clone), null).Tables);
             Assert.Contains(facade.Errors, e => e.Message.Contains("an OleDB table"));
@@ -126,11 +126,6 @@ namespace Silver.BusinessControllers.Tests.Jobs
         private static SilverLookUpFilters Filter(string field, string value, string op)
         {
             return new SilverLookUpFilters { new SilverLookUpFilter { PropertyName = field, PropertyValue = value, Operator = op } };
-        }
-
-        private static AccessControllerNewFacade Facade(SampleSolution sample)
-        {
-            return new AccessControllerNewFacade(sample.AccessControllerCache, sample.ApplicationDocument, sample.App.Directory, (ISilverUserSessionProxy)null);
         }
 
         // J15
@@ -172,9 +167,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             }
 
             SilverBusinessController controller = Controller(sample, session);
-            IBusinessEntity contact = controller.InstantiateBusinessEntity(controller.MainBusinessEntity.Configuration.Base, true);
-            controller.MainBusinessEntity.Data = contact;
-            contact.Property("Name").Value = "Ann";
+            IBusinessEntity contact = SampleSolution.New(controller, ("Name", "Ann"));
             Assert.False(controller.Create(contact));
             string messages = SampleSolution.Messages(controller, contact);
             Assert.Contains("POST " + sample.Solution.Domains.OData[0].BaseURL + "api/v1/Contacts failed: 401", messages);
@@ -205,7 +198,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
         /// </summary>
         private static SilverUserSession AnonymousSession(SampleSolution sample, string userAgent)
         {
-            AccessControllerNewFacade facade = Facade(sample);
+            AccessControllerNewFacade facade = sample.Facade();
             SilverUserSession session = facade.GetAnonymousCredentials("127.0.0.1", userAgent, "http://127.0.0.1/");
             session.SolutionNameForAnonymousUser = sample.Solution.Name;
             Assert.True(facade.SetUserAccessTokens(session, sample.Solution));
@@ -223,7 +216,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
         public void SignInTakesTheUiDefaultsFromTheUserAgent()
         {
             using SampleSolution sample = new SampleSolution();
-            UiSetting setting = Facade(sample).GetAnonymousCredentials("127.0.0.1", "Mozilla/5.0 (iPhone; CPU iPhone OS 17_0) Mobile/15E148", "http://127.0.0.1/").UiSetting;
+            UiSetting setting = sample.Facade().GetAnonymousCredentials("127.0.0.1", "Mozilla/5.0 (iPhone; CPU iPhone OS 17_0) Mobile/15E148", "http://127.0.0.1/").UiSetting;
             setting.CurrentUiPriority = 3;
             setting.ShowOnlyMandatoryFields = false;
             setting.SetUiPriorityToDefault();
