@@ -85,9 +85,8 @@ namespace Silver.BusinessControllers.Tests.Jobs
             store.CreateUser("ann", "secret", userControllerID: employeeID.ToString());
             SilverUserSession session = store.Facade().GetUserCredentials("ann", Secret, "127.0.0.1", "Mozilla/5.0", "http://127.0.0.1/");
             AccessControllerNewFacade facade = store.Facade(session);
-            SilverTranslationsCache translations = new SilverTranslationsCache(store.ApplicationDocument.DocumentElement.GetAttribute("silverTranslationsConnectionString"));
 
-            facade.SetUserControllerData(session, new SilverBusinessControllerCache(store.App.Directory), translations, store.App.ConfigurationDocument(store.Solution.BusinessControllersConfigurationFile), store.Solution);
+            facade.SetUserControllerData(session, store.Sample.Cache, store.Sample.Translations, store.Sample.ConfigurationDocument, store.Solution);
             facade.SetSolutionData(session, store.Solution);
 
             Assert.Equal(employeeID, session.CurrentUserControllerID);
