@@ -184,6 +184,10 @@ namespace Silver.BusinessControllers.Tests.Controllers
             bound.SetLinkedListsVisibility(bound.MainBusinessEntity);
             bound.DataBindLinkedList(ann.KeyProperty.ValueToString, "Customer", 0, 10);
             Assert.Equal(1, bound.MainBusinessEntity.LinkedLists[0].Count);
+            SilverBusinessController byName = sample.Controller("Customer");
+            byName.DataBind(ann.KeyProperty.ValueToString);
+            byName.DataBindLinkedList("Customer", "CustomerOrders");
+            Assert.Equal(1, byName.MainBusinessEntity.LinkedLists[0].Count);
             Assert.Equal(3, sample.Controller("Customer").Count());
         }
 
