@@ -238,8 +238,9 @@ namespace Silver.BusinessControllers
                                 mainBaseEntityToDelete.Properties.Find(p => p.Mapping.PrimaryKey == true).Value = baseEntity.Properties.Find(p => p.Mapping.PrimaryKey == true).Value;
                                 // This removes the Main row created a moment ago, so that no Main
                                 // is left without its Linked row. Only the primary key is copied
-                                // into a fresh entity to identify the row to delete.
-                                success = businessObjects.Find(p => p.Name == baseEntity.Configuration.BaseEntity.BusinessObjectName).Delete(mainBaseEntityToDelete);
+                                // into a fresh entity to identify the row to delete. The create
+                                // has failed whatever the delete gives.
+                                businessObjects.Find(p => p.Name == baseEntity.Configuration.BaseEntity.BusinessObjectName).Delete(mainBaseEntityToDelete);
                             }
                             else
                             {

@@ -159,11 +159,16 @@ namespace Silver.BusinessEntities
         /// entity holds open stays open). A failure goes to Errors ("{what} [table]: ...", a unique
         /// constraint as a duplicate record) and gives failed.
         /// </summary>
+        private SilverSolutionConfiguration lastSolution;
+
         private T Run<T>(IBaseEntity baseEntity, IBusinessEntity businessEntity, string what, T failed, Func<Connections, T> work)
         {
             SilverSolutionConfiguration solution = businessEntity != null ? businessEntity.SolutionConfiguration : null;
             BaseEntity owned = baseEntity as BaseEntity;
             if (solution == null && owned != null && owned.BusinessEntity != null) solution = owned.BusinessEntity.SolutionConfiguration;
+            // A base entity of no business entity (the fresh copy a LinkedEntity create deletes
+            // again) takes the solution of the last one this object served.
+            if (solution == null) solution = lastSolution; else lastSolution = solution;
             OleDbConnection given = baseEntity.Domains.OleDB != null ? baseEntity.Domains.OleDB.Connection : null;
             OleDbConnection connection = given;
             bool close = false;

@@ -98,6 +98,18 @@ namespace Silver.BusinessControllers.Tests.Controllers
         }
 
         [Fact]
+        public void J3_UndoesTheMainRecordWhenItsLinkedRecordFails()
+        {
+            using SampleSolution sample = new SampleSolution();
+            sample.App.Rows("sample", "DROP TABLE Addresses");
+            SilverBusinessController order = sample.Controller("Order");
+            IBusinessEntity entity = SampleSolution.New(order, ("OrderNumber", "O-1"), ("City", "Gent"));
+
+            Assert.False(order.Create(entity));
+            Assert.Equal(0L, Scalar(sample, "sample", "SELECT COUNT(*) FROM Orders"));
+        }
+
+        [Fact]
         public void J4_LoadsAnEntityAndBindsTheController()
         {
             using SampleSolution sample = new SampleSolution();
