@@ -368,6 +368,7 @@ namespace Silver.BusinessControllers
             get { return this.methods; }
         }
 
+        [XmlIgnore]
         public BusinessEntityProperties SessionSecurityProperties
         {
             get { return this.sessionSecurityProperties; }

@@ -332,7 +332,7 @@ namespace Silver.BusinessControllers {
 
 						if ( readAction.Base.InputControl.EntryHelper.Length > 0 ) {
 							System.Xml.XmlAttribute xmlAttEntryHelper = xmlResponse.CreateAttribute( "entryHelper" );
-							xmlAttEntryHelper.Value = readAction.Base.InputControl.MaxLength.ToString();
+							xmlAttEntryHelper.Value = readAction.Base.InputControl.EntryHelper;
 							propertyNode.Attributes.Append( xmlAttEntryHelper );
 						}
 					}

@@ -63,13 +63,14 @@ CREATE TABLE [SilverAccessControllerCheck] (
     [ModifiedBy] uniqueidentifier
 );
 
-CREATE TABLE [SilverUser] (
+-- The stored fields of a user; the view SilverUser adds Expired and Active as they are when read.
+CREATE TABLE [SilverUserRecord] (
     [SilverUserID] uniqueidentifier NOT NULL PRIMARY KEY,
     [Solution] nvarchar(255),
     [AccessControllerID] uniqueidentifier,
-    [UserName] nvarchar(255),
+    [UserName] nvarchar(255) COLLATE NOCASE,
     [Password] nvarchar(255),
-    [Email] nvarchar(255),
+    [Email] nvarchar(255) COLLATE NOCASE,
     [Mobile] nvarchar(255),
     [Blocked] int,
     [ChangePassword] int,
@@ -94,8 +95,6 @@ CREATE TABLE [SilverUser] (
     [ModifiedBy] uniqueidentifier,
     [AccessControllerType] nvarchar(255),
     [BusinessController] nvarchar(255),
-    [Active] int,
-    [Expired] int,
     [BaseURL] nvarchar(255),
     [IsPartner] int,
     [BusinessSystemID] uniqueidentifier,
@@ -358,7 +357,7 @@ CREATE TABLE [SilverSolutionBackup] (
     [SilverSolutionBackupID] uniqueidentifier NOT NULL PRIMARY KEY,
     [SolutionID] uniqueidentifier,
     [PartnerID] uniqueidentifier,
-    [BackupDate] datetime,
+    [BackupDate] datetime DEFAULT (datetime('now', 'localtime')),
     [SolutionFileName] nvarchar(255),
     [SolutionFile] varbinary,
     [BuildingFileName] nvarchar(255),
@@ -577,7 +576,7 @@ CREATE TABLE [SilverProfile] (
     [ProfileHID] int,
     [ProfileName] nvarchar(255),
     [Password] nvarchar(255),
-    [Email] nvarchar(255),
+    [Email] nvarchar(255) COLLATE NOCASE,
     [Introduction] nvarchar(4000),
     [AboutMe] nvarchar(4000),
     [ProfileURL] nvarchar(255),
@@ -861,19 +860,72 @@ SELECT s.[SolutionID], s.[SolutionName], s.[Realm], s.[MinPasswordLength],
     (SELECT t.[UserLevelID] FROM [SilverUserType] t WHERE t.[TemplateID] = s.[TemplateID] AND t.[IsDefault] = 1 LIMIT 1) AS [DefaultUserLevelID]
 FROM [SilverSolution] s;
 
+-- A user as the code reads it: Expired when its ExpirationDate has passed, Active when neither blocked
+-- nor expired, both worked out when the row is read; writes go to SilverUserRecord.
 -- The store numbers users and solutions (UserHID, SolutionHID), and a new user takes the type and
--- business controller of its access controller when it names none itself. A new user that names no
--- Expired or Active is Expired when its ExpirationDate has passed, Active when neither blocked nor expired.
+-- business controller of its access controller when it names none itself.
 -- A new solution is neither deleted nor locked for editing.
-CREATE TRIGGER [SilverUser_Insert] AFTER INSERT ON [SilverUser]
+CREATE VIEW [SilverUser] AS
+SELECT
+    [SilverUserID], [Solution], [AccessControllerID], [UserName], [Password], [Email], [Mobile], [Blocked],
+    [ChangePassword], [PasswordReset], [PasswordResetDate], [ExpirationDate], [UserControllerID],
+    [RefreshToken], [RefreshTokenExpirationDate], [PartnerID], [ProfileID], [UserTypeID], [UserGroupID],
+    [UserLevelID], [InAppNotifications], [LanguageCode], [UserKey], [UseTwoStepVerification], [Created],
+    [CreatedBy], [Modified], [ModifiedBy], [AccessControllerType], [BusinessController],
+    COALESCE([Blocked], 0) = 0 AND NOT COALESCE([ExpirationDate] <= datetime('now', 'localtime'), 0) AS [Active],
+    COALESCE([ExpirationDate] <= datetime('now', 'localtime'), 0) AS [Expired], [BaseURL], [IsPartner],
+    [BusinessSystemID], [LineOfBusinessID], [HasEditorLicense], [TwoStepVerificationMethod], [UserHID]
+FROM [SilverUserRecord];
+
+CREATE TRIGGER [SilverUser_Insert] INSTEAD OF INSERT ON [SilverUser]
 BEGIN
-    UPDATE [SilverUser] SET
-        [UserHID] = COALESCE(NEW.[UserHID], NEW.rowid),
-        [AccessControllerType] = COALESCE(NEW.[AccessControllerType], (SELECT [AccessControllerType] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID])),
-        [BusinessController] = COALESCE(NEW.[BusinessController], (SELECT [BusinessController] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID]))
-    WHERE rowid = NEW.rowid;
-    UPDATE [SilverUser] SET [Expired] = COALESCE(NEW.[Expired], [ExpirationDate] <= datetime('now', 'localtime'), 0) WHERE rowid = NEW.rowid;
-    UPDATE [SilverUser] SET [Active] = COALESCE(NEW.[Active], COALESCE([Blocked], 0) = 0 AND [Expired] = 0) WHERE rowid = NEW.rowid;
+    INSERT INTO [SilverUserRecord] (
+        [SilverUserID], [Solution], [AccessControllerID], [UserName], [Password], [Email], [Mobile], [Blocked],
+        [ChangePassword], [PasswordReset], [PasswordResetDate], [ExpirationDate], [UserControllerID],
+        [RefreshToken], [RefreshTokenExpirationDate], [PartnerID], [ProfileID], [UserTypeID], [UserGroupID],
+        [UserLevelID], [InAppNotifications], [LanguageCode], [UserKey], [UseTwoStepVerification], [Created],
+        [CreatedBy], [Modified], [ModifiedBy], [AccessControllerType], [BusinessController], [BaseURL],
+        [IsPartner], [BusinessSystemID], [LineOfBusinessID], [HasEditorLicense], [TwoStepVerificationMethod],
+        [UserHID])
+    VALUES (
+        NEW.[SilverUserID], NEW.[Solution], NEW.[AccessControllerID], NEW.[UserName], NEW.[Password],
+        NEW.[Email], NEW.[Mobile], NEW.[Blocked], NEW.[ChangePassword], NEW.[PasswordReset],
+        NEW.[PasswordResetDate], NEW.[ExpirationDate], NEW.[UserControllerID], NEW.[RefreshToken],
+        NEW.[RefreshTokenExpirationDate], NEW.[PartnerID], NEW.[ProfileID], NEW.[UserTypeID],
+        NEW.[UserGroupID], NEW.[UserLevelID], NEW.[InAppNotifications], NEW.[LanguageCode], NEW.[UserKey],
+        NEW.[UseTwoStepVerification], NEW.[Created], NEW.[CreatedBy], NEW.[Modified], NEW.[ModifiedBy],
+        COALESCE(NEW.[AccessControllerType], (SELECT [AccessControllerType] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID])),
+        COALESCE(NEW.[BusinessController], (SELECT [BusinessController] FROM [SilverAccessController] WHERE [AccessControllerID] = NEW.[AccessControllerID])),
+        NEW.[BaseURL], NEW.[IsPartner], NEW.[BusinessSystemID], NEW.[LineOfBusinessID], NEW.[HasEditorLicense],
+        NEW.[TwoStepVerificationMethod], 
+        COALESCE(NEW.[UserHID], (SELECT COALESCE(MAX([UserHID]), 0) + 1 FROM [SilverUserRecord])));
+END;
+
+CREATE TRIGGER [SilverUser_Update] INSTEAD OF UPDATE ON [SilverUser]
+BEGIN
+    UPDATE [SilverUserRecord] SET
+        [SilverUserID] = NEW.[SilverUserID], [Solution] = NEW.[Solution],
+        [AccessControllerID] = NEW.[AccessControllerID], [UserName] = NEW.[UserName],
+        [Password] = NEW.[Password], [Email] = NEW.[Email], [Mobile] = NEW.[Mobile], [Blocked] = NEW.[Blocked],
+        [ChangePassword] = NEW.[ChangePassword], [PasswordReset] = NEW.[PasswordReset],
+        [PasswordResetDate] = NEW.[PasswordResetDate], [ExpirationDate] = NEW.[ExpirationDate],
+        [UserControllerID] = NEW.[UserControllerID], [RefreshToken] = NEW.[RefreshToken],
+        [RefreshTokenExpirationDate] = NEW.[RefreshTokenExpirationDate], [PartnerID] = NEW.[PartnerID],
+        [ProfileID] = NEW.[ProfileID], [UserTypeID] = NEW.[UserTypeID], [UserGroupID] = NEW.[UserGroupID],
+        [UserLevelID] = NEW.[UserLevelID], [InAppNotifications] = NEW.[InAppNotifications],
+        [LanguageCode] = NEW.[LanguageCode], [UserKey] = NEW.[UserKey],
+        [UseTwoStepVerification] = NEW.[UseTwoStepVerification], [Created] = NEW.[Created],
+        [CreatedBy] = NEW.[CreatedBy], [Modified] = NEW.[Modified], [ModifiedBy] = NEW.[ModifiedBy],
+        [AccessControllerType] = NEW.[AccessControllerType], [BusinessController] = NEW.[BusinessController],
+        [BaseURL] = NEW.[BaseURL], [IsPartner] = NEW.[IsPartner], [BusinessSystemID] = NEW.[BusinessSystemID],
+        [LineOfBusinessID] = NEW.[LineOfBusinessID], [HasEditorLicense] = NEW.[HasEditorLicense],
+        [TwoStepVerificationMethod] = NEW.[TwoStepVerificationMethod], [UserHID] = NEW.[UserHID]
+    WHERE [SilverUserID] = OLD.[SilverUserID];
+END;
+
+CREATE TRIGGER [SilverUser_Delete] INSTEAD OF DELETE ON [SilverUser]
+BEGIN
+    DELETE FROM [SilverUserRecord] WHERE [SilverUserID] = OLD.[SilverUserID];
 END;
 
 CREATE TRIGGER [SilverSolution_Insert] AFTER INSERT ON [SilverSolution]

@@ -36,6 +36,12 @@ CREATE TABLE [Addresses] (
     [City] nvarchar(255)
 );
 
+-- An order that is deleted takes its link with it.
+CREATE TRIGGER [Orders_Delete] AFTER DELETE ON [Orders]
+BEGIN
+    DELETE FROM [OrderAddresses] WHERE [OrderID] = OLD.[OrderID];
+END;
+
 CREATE TABLE [Employees] (
     [EmployeeID] uniqueidentifier NOT NULL PRIMARY KEY,
     [Name] nvarchar(255),

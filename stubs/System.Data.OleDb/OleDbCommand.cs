@@ -55,11 +55,17 @@ namespace System.Data.OleDb
             return new OleDbDataReader(command.ExecuteReader(behavior), command);
         }
 
+        /// <summary>
+        /// The rows that the statement and its triggers changed, as ADO.NET counts them (SQLite's own
+        /// count leaves out what a view's INSTEAD OF triggers change).
+        /// </summary>
         public override int ExecuteNonQuery()
         {
             using (SqliteCommand command = ToSqlite())
             {
-                return command.ExecuteNonQuery();
+                int before = SQLitePCL.raw.sqlite3_total_changes(Connection.Inner.Handle);
+                command.ExecuteNonQuery();
+                return SQLitePCL.raw.sqlite3_total_changes(Connection.Inner.Handle) - before;
             }
         }
 

@@ -443,8 +443,8 @@ namespace Silver.BusinessEntities
                     foreach (Error error in sourceEntity.Errors)
                         this.Errors.Add(error);
                     sourceEntity.Errors.Clear();
-                    bPreMethodExecuted = true;
                 }
+                bPreMethodExecuted = true;
             }
 
             if (bPreMethodExecuted)
@@ -456,9 +456,6 @@ namespace Silver.BusinessEntities
                         this.sourceEntity.Errors.Add(error);
                     }
                     sourceBusinessController.Errors.Clear();
-                }
-                else
-                {
                     this.Errors.Add(new Error("Update failed (PreMethods)"));
                 }
             }

@@ -169,6 +169,7 @@ namespace Silver.BusinessControllers.Tests.Controllers
 
             Assert.Equal(0, sample.Controller("Order").Count());
             Assert.Equal(0L, Scalar(sample, "sample", "SELECT COUNT(*) FROM Addresses"));
+            Assert.Equal(0L, Scalar(sample, "sample", "SELECT COUNT(*) FROM OrderAddresses"));
         }
 
         [Fact]

@@ -117,7 +117,9 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.NotNull(facade.GetSilverSolutionPartner(partner.ToString(), second.ToString()));
 
             facade.CreateSilverSolutionBackup(second.ToString(), Guid.Empty.ToString(), "Second.xml", new byte[] { 1, 2 }, "b.xml", new byte[] { 3 }, "c.xml", new byte[] { 4 });
-            Assert.Equal(new byte[] { 1, 2 }, store.Rows("SilverSolutionBackup").Single().Property("SolutionFile").Value);
+            IBusinessEntity backup = store.Rows("SilverSolutionBackup").Single();
+            Assert.Equal(new byte[] { 1, 2 }, backup.Property("SolutionFile").Value);
+            Assert.IsType<DateTime>(backup.Property("BackupDate").Value);
             facade.CreateSilverSolutionTransfer("Second", Guid.NewGuid(), Guid.NewGuid(), DateTime.Today, true);
             Assert.Equal("Second", S(store.Rows("SilverSolutionTransfer").Single(), "Solution"));
         }

@@ -63,6 +63,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
         public void CopyActionMakesAnOrderOfTheCustomerAndANewEmployeeGetsAUser()
         {
             using SampleSolution sample = new SampleSolution();
+            ((XmlElement)sample.ConfigurationDocument.SelectSingleNode("//CopyAction[@name='NewOrder']")).InnerXml += "<PreMethods><PreMethod name=\"Block\" /></PreMethods>";
             string key = CustomerWithOrder(sample);
             SilverBusinessController customers = sample.Controller("Customer");
             customers.DataBind(key);
@@ -75,6 +76,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
             Assert.Empty(copy.Errors);
             Assert.Equal(key, sample.App.Rows("sample", "SELECT [CustomerID] FROM [Orders] WHERE [OrderNumber] = 'O-2'")[0][0].ToString());
+            Assert.Equal(1, sample.App.Rows("sample", "SELECT [Blocked] FROM [Customers]")[0][0]);
 
             // Create provisions the user of the internal access controller's entity (Employee).
             SilverBusinessController employees = SignedIn(sample, sample.Controller("Employee"));

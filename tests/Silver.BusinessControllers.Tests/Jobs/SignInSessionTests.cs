@@ -26,7 +26,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.True(new SilverRoleLinkController(facade).CreateEntity(userID, AccessControllerFacadeConstants.SILVERROLETYPEID_USERMANAGER));
             store.Sql("central.db", "INSERT INTO SilverUserPreference (UserPreferenceID, BooleanValue, StringValue, SilverUserID, PreferenceID, Code) VALUES (?, 1, 'dark', ?, ?, 'THEME')", Guid.NewGuid(), userID, Guid.NewGuid());
 
-            SilverUserSession session = facade.GetUserCredentials("ann", Secret, "127.0.0.1", "Mozilla/5.0", "http://127.0.0.1/");
+            SilverUserSession session = facade.GetUserCredentials("ANN", Secret, "127.0.0.1", "Mozilla/5.0", "http://127.0.0.1/");
 
             Assert.Equal(userID, session.CurrentUser);
             Assert.Equal("Sample", session.CurrentSolution);
@@ -117,13 +117,19 @@ namespace Silver.BusinessControllers.Tests.Jobs
         [InlineData("ann", "wrong")]
         [InlineData("old", "secret")]
         [InlineData("gone", "secret")]
+        [InlineData("later", "secret")]
+        [InlineData("lapsed", "secret")]
         public void WrongPasswordUnknownExpiredOrBlockedUserIsRefused(string userName, string password)
         {
             using CentralStoreForSignIn store = new CentralStoreForSignIn();
             store.CreateUser("ann", "secret");
             store.CreateUser("old", "secret", DateTime.Now.AddDays(-1));
             AccessControllerNewFacade facade = store.Facade();
-            Assert.True(new SilverUserController(facade).CreateEntity(Guid.NewGuid(), "Sample", "gone", "secret", "gone@example.com", CentralStoreForSignIn.InternalAccessControllerID, true));
+            SilverUserController users = new SilverUserController(facade);
+            Assert.True(users.CreateEntity(Guid.NewGuid(), "Sample", "gone", "secret", "gone@example.com", CentralStoreForSignIn.InternalAccessControllerID, true));
+            // Blocked, and expired by its date, after they were stored.
+            users.UpdateEntity(store.CreateUser("later", "secret"), "later", null, "later@example.com", true, null);
+            users.UpdateEntity(store.CreateUser("lapsed", "secret", DateTime.Now.AddDays(1)), "lapsed", null, "lapsed@example.com", false, DateTime.Now.AddSeconds(-1));
             string hashed = SecurityUtils.HashCode(password);
 
             Assert.Null(facade.GetUserCredentials(userName, hashed, "127.0.0.1", "Mozilla/5.0", "http://127.0.0.1/"));
