@@ -107,6 +107,38 @@ namespace Silver.Service
             return true;
         }
 
+        /// <summary>
+        /// A new password-reset key for the profile found by e-mail address (or by profile name
+        /// without one); answers ProfileID, PasswordReset and EmailAddress.
+        /// </summary>
+        public static bool ResetProfilePassword(AccessControllerNewFacade facade, Dictionary<string, string> input, Dictionary<string, string> output, Errors errors)
+        {
+            string email = Value<string>(input, "EmailAddress", "string") ?? "";
+            string name = email.Length > 0 ? "" : Value<string>(input, "ProfileName", "string") ?? "";
+            SilverProfileController profiles = new SilverProfileController(facade);
+            SilverBusinessEntity search = profiles.MakeSearchEntity();
+            search.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_EMAIL).Value = email;
+            search.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PROFILENAME).Value = name;
+            SilverBusinessEntity profile = email.Length + name.Length > 0 ? facade.SearchEntities(profiles.Controller, 0, 1).FirstOrDefault() : null;
+            errors.AddRange(facade.Errors);
+            if (profile == null)
+            {
+                errors.Add(new Error("Can not reset password for profile " + email + name + "."));
+                return false;
+            }
+
+            Guid passwordReset = Guid.NewGuid();
+            profile.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORDRESET).Value = passwordReset;
+            profile.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORDRESETDATE).Value = DateTime.Now;
+            if (!profiles.UpdateEntity(profile.Data)) errors.AddRange(profiles.Errors);
+            if (errors.Count > 0) return false;
+
+            output.Add("ProfileID", Utils.XmlEncode(profile.Data.KeyProperty.Value, "guid"));
+            output.Add("PasswordReset", Utils.XmlEncode(passwordReset, "guid"));
+            output.Add("EmailAddress", profile.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_EMAIL).ValueToString);
+            return true;
+        }
+
         private static T Value<T>(Dictionary<string, string> input, string name, string dataType)
         {
             return input.TryGetValue(name, out string text) ? (T)Utils.XmlDecode(text, dataType) : default(T);

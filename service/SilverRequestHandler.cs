@@ -220,6 +220,10 @@ namespace Silver.Service
             {
                 result = SilverCentralFunctions.ResetUserPassword(facade, input, output, errors);
             }
+            else if (name == "ResetProfilePassword")
+            {
+                result = SilverCentralFunctions.ResetProfilePassword(facade, input, output, errors);
+            }
             else
             {
                 errors.Add(new Error("Unknown special function '" + name + "'."));

@@ -160,6 +160,17 @@ namespace Silver.BusinessControllers.Tests.Jobs
         }
 
         [Fact]
+        public void ResetProfilePasswordRunsOnTheCentralStore()
+        {
+            Guid profileID = Guid.NewGuid();
+            Assert.True(new SilverProfileController(Local()).CreateEntity(profileID, "pro@example.com", "pw-pro-1", "pro"));
+            AccessControllerWebServiceFacade client = new AccessControllerWebServiceFacade(SignIn().UserManagementWebServiceToken);
+            Assert.True(client.ResetProfilePasswordByEmail("pro@example.com", Guid.Empty), string.Join("; ", client.Errors.Select(e => e.Message)));
+            Assert.NotNull(new SilverProfileController(Local()).RetrieveEntity(profileID).Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORDRESET).Value);
+            Assert.False(client.ResetProfilePasswordByEmail("nobody@example.com", Guid.Empty));
+        }
+
+        [Fact]
         public void TheServicesRefusalsReachTheCaller()
         {
             AccessControllerNewFacade facade = Remote();
