@@ -75,7 +75,7 @@ namespace Silver.Service
 
         /// <summary>
         /// Reads the record of that key into the main entity; a key that is not found leaves it
-        /// empty, as a local retrieve does.
+        /// empty and is no success, as in a central retrieve.
         /// </summary>
         private bool Retrieve(string id, EditModes editMode)
         {
@@ -88,7 +88,7 @@ namespace Silver.Service
 
             Entity.Fetch(id, controller.BusinessObjects, null, false, true);
             Entity.EditMode = editMode;
-            return Entity.Errors.Count == 0;
+            return Entity.Errors.Count == 0 && Entity.KeyProperty.Value != null;
         }
 
         /// <summary>

@@ -238,6 +238,9 @@ namespace Silver.BusinessControllers.Tests.Jobs
             customers.MainBusinessEntity.MakeSearchEntity().Data.Property("Name").Value = "Ann";
             Assert.True(client.GetEntities(list, customers, 0, 10), string.Join("; ", client.Errors.Select(e => e.Message)));
             Assert.Equal(key, Assert.Single(list).Data.KeyProperty.Value);
+
+            BusinessEntityProperty missing = new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = "CustomerID", DataType = "guid" }) { Value = Guid.NewGuid() };
+            Assert.False(client.RetrieveEntity("Customer", "Customer", missing, new List<BusinessEntityProperty>()));
         }
     }
 }
