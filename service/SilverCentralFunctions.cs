@@ -61,8 +61,8 @@ namespace Silver.Service
 
         /// <summary>
         /// Each domain sent ("solution|domain|identifier", see DomainRegistration) becomes a
-        /// domain record of its solution; the answer for each is "true", or why it is not
-        /// registered.
+        /// domain record of its solution, unless the solution already holds it; the answer for
+        /// each is "true", or why it is not registered.
         /// </summary>
         public static bool RegisterDomains(AccessControllerNewFacade facade, SilverWebServiceSessionBase session, Dictionary<string, string> input, Dictionary<string, string> output)
         {
@@ -76,7 +76,11 @@ namespace Silver.Service
                     continue;
                 }
                 SilverSolutionDomainController domains = new SilverSolutionDomainController(facade);
-                bool registered = domains.CreateEntity((Guid)solution.Data.KeyProperty.Value, parts[1], parts[2], session.InstanceID, null);
+                IBusinessEntity held = domains.MakeSearchEntity().Data;
+                held.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONDOMAIN_SOLUTIONID).Value = solution.Data.KeyProperty.Value;
+                held.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONDOMAIN_DOMAIN).Value = parts[1];
+                held.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONDOMAIN_IDENTIFIER).Value = parts[2];
+                bool registered = facade.SearchEntities(domains.Controller, 0, 1).Count > 0 || domains.CreateEntity((Guid)solution.Data.KeyProperty.Value, parts[1], parts[2], session.InstanceID, null);
                 output.Add(key, registered ? "true" : string.Join("; ", domains.Errors.Select(e => e.Message)));
             }
             return true;

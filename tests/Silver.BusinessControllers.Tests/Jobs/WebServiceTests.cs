@@ -145,6 +145,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             int domains = registration.GetUnregisteredDomains("Sample").Count;
             Assert.True(facade.RegisterDomains(registration, "Sample"), Messages(facade));
             Assert.Empty(registration.GetUnregisteredDomains("Sample"));
+            Assert.True(facade.RegisterDomains(new DomainRegistration(new SilverApplicationConfiguration(remoteDocument, app.Directory).Solutions), "Sample"), Messages(facade));
             SilverBusinessController solutionDomains = facade.GetSilverController(AccessControllerFacadeConstants.CONFIGURATIONNAME_SOLUTIONDOMAIN);
             solutionDomains.MainBusinessEntity.MakeSearchEntity().Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONDOMAIN_SOLUTIONID).Value = Guid.Parse("de7fc6a3-e71d-4c73-9588-998d67bf38a2");
             Assert.Equal(domains, facade.SearchEntities(solutionDomains, 0, 100).Count);
