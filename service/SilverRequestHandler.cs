@@ -17,8 +17,8 @@ namespace Silver.Service
     /// (Request/Authentication/@sessionToken). Request/LookUp is a look-up, an ExtendedMethod with
     /// specialFunction is a special function, and Create, Retrieve, Update, Delete and Search under
     /// Request/BusinessEntity run on the controller named by the root's @name: a central controller
-    /// through the facade, or a controller of the solution that Consumer/Solution names. Requests
-    /// are answered one at a time.
+    /// through the facade, or a controller of the solution that Consumer/Solution names, each
+    /// written to the web-service log (SilverWebserviceLog). Requests are answered one at a time.
     /// </summary>
     public class SilverRequestHandler
     {
@@ -40,7 +40,7 @@ namespace Silver.Service
             {
                 try
                 {
-                    answer = Answer(body);
+                    answer = Answer(body, request.HttpContext.Connection.RemoteIpAddress?.ToString(), request.HttpContext.Connection.LocalIpAddress?.ToString());
                 }
                 catch (Exception e)
                 {
@@ -52,7 +52,7 @@ namespace Silver.Service
             return Results.Text(answer.OuterXml, "text/xml", Encoding.UTF8);
         }
 
-        public XmlDocument Answer(string requestText)
+        public XmlDocument Answer(string requestText, string clientAddress, string serverAddress)
         {
             XmlDocument requestDoc = new XmlDocument();
             try
@@ -102,6 +102,11 @@ namespace Silver.Service
             else if (xnOperation != null)
             {
                 Entity(response, facade, session, controllerName, Text(xnRequest, "Authentication/Consumer/Solution"), xnOperation);
+                facade.CreateWebserviceUserLog(new SilverWebserviceLog(session, clientAddress, serverAddress)
+                {
+                    BusinessController = controllerName, BusinessControllerID = Text(xnOperation, "../@id"), Operation = xnOperation.Name,
+                    RequestSize = requestText.Length, ResponseSize = response.Document.OuterXml.Length, ErrorCount = response.Document.SelectNodes("//Error").Count
+                });
             }
             return response.Document;
         }

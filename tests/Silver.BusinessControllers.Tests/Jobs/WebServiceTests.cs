@@ -110,6 +110,8 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.True(facade.DeleteEntity(messages), Messages(facade));
             messages.MainBusinessEntity.MakeSearchEntity();
             Assert.Empty(facade.SearchEntities(messages, 0, 10));
+            Assert.Equal(new object[] { "Create", "Delete", "Retrieve", "Search", "Search", "Update" },
+                app.Rows("central", "SELECT BusinessController, Operation FROM SilverWebserviceLog ORDER BY Operation").Where(r => messages.Name.Equals(r[0])).Select(r => r[1]));
         }
 
         [Fact]
