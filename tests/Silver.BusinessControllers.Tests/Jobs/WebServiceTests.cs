@@ -244,6 +244,13 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
             BusinessEntityProperty missing = new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = "CustomerID", DataType = "guid" }) { Value = Guid.NewGuid() };
             Assert.False(client.RetrieveEntity("Customer", "Customer", missing, new List<BusinessEntityProperty>()));
+
+            SilverWebServiceToken anonymous = Remote().GetAnonymousCredentials("127.0.0.1", "xunit", "http://127.0.0.1").UserManagementWebServiceToken;
+            anonymous.Solution = "Sample";
+            client = new AccessControllerWebServiceFacade(anonymous);
+            list = customers.InstantiateSilverBusinessEntityList(customers.MainList.Configuration);
+            Assert.True(client.GetEntities(list, customers, 0, 10), string.Join("; ", client.Errors.Select(e => e.Message)));
+            Assert.Equal(key, Assert.Single(list).Data.KeyProperty.Value);
         }
     }
 }
