@@ -61,8 +61,8 @@ namespace Silver.Service
 
         /// <summary>
         /// Each domain sent ("solution|domain|identifier", see DomainRegistration) becomes a
-        /// domain record of its solution; the answer for each is "true", or why it is not
-        /// registered.
+        /// domain record of its solution, unless the solution already holds it; the answer for
+        /// each is "true", or why it is not registered.
         /// </summary>
         public static bool RegisterDomains(AccessControllerNewFacade facade, SilverWebServiceSessionBase session, Dictionary<string, string> input, Dictionary<string, string> output)
         {
@@ -76,7 +76,11 @@ namespace Silver.Service
                     continue;
                 }
                 SilverSolutionDomainController domains = new SilverSolutionDomainController(facade);
-                bool registered = domains.CreateEntity((Guid)solution.Data.KeyProperty.Value, parts[1], parts[2], session.InstanceID, null);
+                IBusinessEntity held = domains.MakeSearchEntity().Data;
+                held.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONDOMAIN_SOLUTIONID).Value = solution.Data.KeyProperty.Value;
+                held.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONDOMAIN_DOMAIN).Value = parts[1];
+                held.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONDOMAIN_IDENTIFIER).Value = parts[2];
+                bool registered = facade.SearchEntities(domains.Controller, 0, 1).Count > 0 || domains.CreateEntity((Guid)solution.Data.KeyProperty.Value, parts[1], parts[2], session.InstanceID, null);
                 output.Add(key, registered ? "true" : string.Join("; ", domains.Errors.Select(e => e.Message)));
             }
             return true;
@@ -104,6 +108,38 @@ namespace Silver.Service
             output.Add("UserName", foundName);
             output.Add("EmailAddress", foundEmail);
             output.Add("SolutionName", foundSolution);
+            return true;
+        }
+
+        /// <summary>
+        /// A new password-reset key for the profile found by e-mail address (or by profile name
+        /// without one); answers ProfileID, PasswordReset and EmailAddress.
+        /// </summary>
+        public static bool ResetProfilePassword(AccessControllerNewFacade facade, Dictionary<string, string> input, Dictionary<string, string> output, Errors errors)
+        {
+            string email = Value<string>(input, "EmailAddress", "string") ?? "";
+            string name = email.Length > 0 ? "" : Value<string>(input, "ProfileName", "string") ?? "";
+            SilverProfileController profiles = new SilverProfileController(facade);
+            SilverBusinessEntity search = profiles.MakeSearchEntity();
+            search.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_EMAIL).Value = email;
+            search.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PROFILENAME).Value = name;
+            SilverBusinessEntity profile = email.Length + name.Length > 0 ? facade.SearchEntities(profiles.Controller, 0, 1).FirstOrDefault() : null;
+            errors.AddRange(facade.Errors);
+            if (profile == null)
+            {
+                errors.Add(new Error("Can not reset password for profile " + email + name + "."));
+                return false;
+            }
+
+            Guid passwordReset = Guid.NewGuid();
+            profile.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORDRESET).Value = passwordReset;
+            profile.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORDRESETDATE).Value = DateTime.Now;
+            if (!profiles.UpdateEntity(profile.Data)) errors.AddRange(profiles.Errors);
+            if (errors.Count > 0) return false;
+
+            output.Add("ProfileID", Utils.XmlEncode(profile.Data.KeyProperty.Value, "guid"));
+            output.Add("PasswordReset", Utils.XmlEncode(passwordReset, "guid"));
+            output.Add("EmailAddress", profile.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_EMAIL).ValueToString);
             return true;
         }
 

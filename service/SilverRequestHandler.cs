@@ -17,8 +17,8 @@ namespace Silver.Service
     /// (Request/Authentication/@sessionToken). Request/LookUp is a look-up, an ExtendedMethod with
     /// specialFunction is a special function, and Create, Retrieve, Update, Delete and Search under
     /// Request/BusinessEntity run on the controller named by the root's @name: a central controller
-    /// through the facade, or a controller of the solution that Consumer/Solution names. Requests
-    /// are answered one at a time.
+    /// through the facade, or a controller of the solution that Consumer/Solution names, each
+    /// written to the web-service log (SilverWebserviceLog). Requests are answered one at a time.
     /// </summary>
     public class SilverRequestHandler
     {
@@ -40,7 +40,7 @@ namespace Silver.Service
             {
                 try
                 {
-                    answer = Answer(body);
+                    answer = Answer(body, request.HttpContext.Connection.RemoteIpAddress?.ToString(), request.HttpContext.Connection.LocalIpAddress?.ToString());
                 }
                 catch (Exception e)
                 {
@@ -52,7 +52,7 @@ namespace Silver.Service
             return Results.Text(answer.OuterXml, "text/xml", Encoding.UTF8);
         }
 
-        public XmlDocument Answer(string requestText)
+        public XmlDocument Answer(string requestText, string clientAddress, string serverAddress)
         {
             XmlDocument requestDoc = new XmlDocument();
             try
@@ -102,6 +102,11 @@ namespace Silver.Service
             else if (xnOperation != null)
             {
                 Entity(response, facade, session, controllerName, Text(xnRequest, "Authentication/Consumer/Solution"), xnOperation);
+                facade.CreateWebserviceUserLog(new SilverWebserviceLog(session, clientAddress, serverAddress)
+                {
+                    BusinessController = controllerName, BusinessControllerID = Text(xnOperation, "../@id"), Operation = xnOperation.Name,
+                    RequestSize = requestText.Length, ResponseSize = response.Document.OuterXml.Length, ErrorCount = response.Document.SelectNodes("//Error").Count
+                });
             }
             return response.Document;
         }
@@ -220,6 +225,10 @@ namespace Silver.Service
             {
                 result = SilverCentralFunctions.ResetUserPassword(facade, input, output, errors);
             }
+            else if (name == "ResetProfilePassword")
+            {
+                result = SilverCentralFunctions.ResetProfilePassword(facade, input, output, errors);
+            }
             else
             {
                 errors.Add(new Error("Unknown special function '" + name + "'."));
@@ -243,9 +252,17 @@ namespace Silver.Service
             else
             {
                 // As a solution's own service signs its users in: the solution's data joins the
-                // session's security properties.
-                if (session is SilverWebServiceUserSession userSession) facade.SetSolutionData(userSession.SilverUserSession, solution);
-                controller = host.BusinessControllerCache.Controller(controllerName, host.ConfigurationDocument(solution), host.ApplicationDocument, session.SecurityProperties,
+                // session's security properties. A session with no solution of its own (the
+                // anonymous one) takes the data of the solution its request names, for that request.
+                BusinessEntityProperties securityProperties = session.SecurityProperties;
+                if (session is SilverWebServiceUserSession userSession)
+                {
+                    SilverUserSession solutionSession = userSession.SilverUserSession.CurrentSolution != null ? userSession.SilverUserSession : new SilverUserSession();
+                    facade.SetSolutionData(solutionSession, solution);
+                    if (solutionSession == userSession.SilverUserSession) securityProperties = session.SecurityProperties;
+                    else securityProperties.AddRange(solutionSession.GetSolutionData(solution.Name));
+                }
+                controller = host.BusinessControllerCache.Controller(controllerName, host.ConfigurationDocument(solution), host.ApplicationDocument, securityProperties,
                     host.TranslationsCache, solution, host.AccessControllerCache, (IUserAccessTokenProvider)null);
             }
             if (controller == null)

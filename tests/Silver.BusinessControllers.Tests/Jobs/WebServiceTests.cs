@@ -110,6 +110,8 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.True(facade.DeleteEntity(messages), Messages(facade));
             messages.MainBusinessEntity.MakeSearchEntity();
             Assert.Empty(facade.SearchEntities(messages, 0, 10));
+            Assert.Equal(new object[] { "Create", "Delete", "Retrieve", "Search", "Search", "Update" },
+                app.Rows("central", "SELECT BusinessController, Operation FROM SilverWebserviceLog ORDER BY Operation").Where(r => messages.Name.Equals(r[0])).Select(r => r[1]));
         }
 
         [Fact]
@@ -145,6 +147,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             int domains = registration.GetUnregisteredDomains("Sample").Count;
             Assert.True(facade.RegisterDomains(registration, "Sample"), Messages(facade));
             Assert.Empty(registration.GetUnregisteredDomains("Sample"));
+            Assert.True(facade.RegisterDomains(new DomainRegistration(new SilverApplicationConfiguration(remoteDocument, app.Directory).Solutions), "Sample"), Messages(facade));
             SilverBusinessController solutionDomains = facade.GetSilverController(AccessControllerFacadeConstants.CONFIGURATIONNAME_SOLUTIONDOMAIN);
             solutionDomains.MainBusinessEntity.MakeSearchEntity().Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONDOMAIN_SOLUTIONID).Value = Guid.Parse("de7fc6a3-e71d-4c73-9588-998d67bf38a2");
             Assert.Equal(domains, facade.SearchEntities(solutionDomains, 0, 100).Count);
@@ -157,6 +160,17 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.True(facade.ResetUserPasswordByEmail("ann@example.com", "Sample", "", "127.0.0.1", out Guid reset, out string userID, out string userName, out string email, out string solution), Messages(facade));
             string key = SecurityUtils.GenerateKey(reset, 1);
             Assert.Equal(new[] { annID.ToString(), "ann", "Sample" }, new[] { userID, userName, solution }.Select(v => new Decryptor(key).Decrypt(v)));
+        }
+
+        [Fact]
+        public void ResetProfilePasswordRunsOnTheCentralStore()
+        {
+            Guid profileID = Guid.NewGuid();
+            Assert.True(new SilverProfileController(Local()).CreateEntity(profileID, "pro@example.com", "pw-pro-1", "pro"));
+            AccessControllerWebServiceFacade client = new AccessControllerWebServiceFacade(SignIn().UserManagementWebServiceToken);
+            Assert.True(client.ResetProfilePasswordByEmail("pro@example.com", Guid.Empty), string.Join("; ", client.Errors.Select(e => e.Message)));
+            Assert.NotNull(new SilverProfileController(Local()).RetrieveEntity(profileID).Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORDRESET).Value);
+            Assert.False(client.ResetProfilePasswordByEmail("nobody@example.com", Guid.Empty));
         }
 
         [Fact]
@@ -225,6 +239,16 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
             SilverBusinessEntityList list = customers.InstantiateSilverBusinessEntityList(customers.MainList.Configuration);
             customers.MainBusinessEntity.MakeSearchEntity().Data.Property("Name").Value = "Ann";
+            Assert.True(client.GetEntities(list, customers, 0, 10), string.Join("; ", client.Errors.Select(e => e.Message)));
+            Assert.Equal(key, Assert.Single(list).Data.KeyProperty.Value);
+
+            BusinessEntityProperty missing = new BusinessEntityProperty(new BusinessEntityPropertyMapping { PropertyName = "CustomerID", DataType = "guid" }) { Value = Guid.NewGuid() };
+            Assert.False(client.RetrieveEntity("Customer", "Customer", missing, new List<BusinessEntityProperty>()));
+
+            SilverWebServiceToken anonymous = Remote().GetAnonymousCredentials("127.0.0.1", "xunit", "http://127.0.0.1").UserManagementWebServiceToken;
+            anonymous.Solution = "Sample";
+            client = new AccessControllerWebServiceFacade(anonymous);
+            list = customers.InstantiateSilverBusinessEntityList(customers.MainList.Configuration);
             Assert.True(client.GetEntities(list, customers, 0, 10), string.Join("; ", client.Errors.Select(e => e.Message)));
             Assert.Equal(key, Assert.Single(list).Data.KeyProperty.Value);
         }
