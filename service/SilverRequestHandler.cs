@@ -254,14 +254,11 @@ namespace Silver.Service
                 // As a solution's own service signs its users in: the solution's data joins the
                 // session's security properties. A session with no solution of its own (the
                 // anonymous one) takes the data of the solution its request names, for that request.
+                SilverUserSession userSession = (session as SilverWebServiceUserSession)?.SilverUserSession;
+                SilverUserSession solutionSession = userSession != null && userSession.CurrentSolution == null ? new SilverUserSession() : userSession;
+                if (solutionSession != null) facade.SetSolutionData(solutionSession, solution);
                 BusinessEntityProperties securityProperties = session.SecurityProperties;
-                if (session is SilverWebServiceUserSession userSession)
-                {
-                    SilverUserSession solutionSession = userSession.SilverUserSession.CurrentSolution != null ? userSession.SilverUserSession : new SilverUserSession();
-                    facade.SetSolutionData(solutionSession, solution);
-                    if (solutionSession == userSession.SilverUserSession) securityProperties = session.SecurityProperties;
-                    else securityProperties.AddRange(solutionSession.GetSolutionData(solution.Name));
-                }
+                if (solutionSession != userSession) securityProperties.AddRange(solutionSession.GetSolutionData(solution.Name));
                 controller = host.BusinessControllerCache.Controller(controllerName, host.ConfigurationDocument(solution), host.ApplicationDocument, securityProperties,
                     host.TranslationsCache, solution, host.AccessControllerCache, (IUserAccessTokenProvider)null);
             }
