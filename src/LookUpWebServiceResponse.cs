@@ -25,7 +25,7 @@ namespace Silver.BusinessControllers
 		}
 
 		/// <summary>
-		/// Returns true even when the base check fails, so callers must check errors themselves.
+		/// Returns false, leaving the DataSet untouched, when the base check fails.
 		/// </summary>
 		public override bool Process(XmlDocument responseDoc)
 		{
@@ -70,9 +70,11 @@ namespace Silver.BusinessControllers
 
 					data.Rows.Add(dr);
 				}
+
+				return true;
 			}
 
-			return true;
+			return false;
 		}
 	}
 }

@@ -253,10 +253,9 @@ namespace Silver.BusinessControllers
             return result;
         }
         /// <summary>
-        /// passwordReset is a value parameter, so the assignment below is not visible to the
-        /// caller.
+        /// The reset key of the reply is handed back to the caller through passwordReset.
         /// </summary>
-        public bool ResetProfilePasswordByEmail(string emailAddress, Guid passwordReset)
+        public bool ResetProfilePasswordByEmail(string emailAddress, out Guid passwordReset)
         {
 			var response = new ResetProfilePasswordWebServiceResponse();
 			bool result = Execute(new ResetProfilePasswordWebServiceRequest(emailAddress), response);

@@ -100,18 +100,17 @@ namespace Silver.BusinessControllers
 
                     foreach (XmlNode xmlProperty in xmlProperties)
                     {
-                        // Matches on the node's own name, so only Property elements named
-                        // successUrl or failureUrl would set anything.
-                        switch (xmlProperty.Name)
+                        // Matches on the propertyName attribute; other properties are ignored.
+                        switch (xmlProperty.Attributes["propertyName"].Value)
                         {
                             case "successUrl":
                                 {
-                                    runtimeMethod.SuccessUrl = xmlProperty.Value;
+                                    runtimeMethod.SuccessUrl = xmlProperty.Attributes["propertyValue"].Value;
                                     break;
                                 }
                             case "failureUrl":
                                 {
-                                    runtimeMethod.FailureUrl = xmlProperty.Value;
+                                    runtimeMethod.FailureUrl = xmlProperty.Attributes["propertyValue"].Value;
                                     break;
                                 }
                         }
@@ -344,11 +343,11 @@ namespace Silver.BusinessControllers
         {
             if (base.Process(responseDoc))
             {
+                return true;
             }
 
-            // Returns true whatever the base result, so callers of this class cannot detect a
-            // failed base parse from the return value.
-            return true;
+            // A failed base parse is reported, so subclasses leave a failed reply unread.
+            return false;
         }
 
         /// <summary>
@@ -588,9 +587,11 @@ namespace Silver.BusinessControllers
                         }
                     }
                 }
+
+                return true;
             }
 
-            return true;
+            return false;
         }
     }
 }

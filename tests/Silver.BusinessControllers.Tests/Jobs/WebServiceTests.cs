@@ -168,9 +168,9 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Guid profileID = Guid.NewGuid();
             Assert.True(new SilverProfileController(Local()).CreateEntity(profileID, "pro@example.com", "pw-pro-1", "pro"));
             AccessControllerWebServiceFacade client = new AccessControllerWebServiceFacade(SignIn().UserManagementWebServiceToken);
-            Assert.True(client.ResetProfilePasswordByEmail("pro@example.com", Guid.Empty), string.Join("; ", client.Errors.Select(e => e.Message)));
-            Assert.NotNull(new SilverProfileController(Local()).RetrieveEntity(profileID).Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORDRESET).Value);
-            Assert.False(client.ResetProfilePasswordByEmail("nobody@example.com", Guid.Empty));
+            Assert.True(client.ResetProfilePasswordByEmail("pro@example.com", out Guid reset), string.Join("; ", client.Errors.Select(e => e.Message)));
+            Assert.Equal(reset, new SilverProfileController(Local()).RetrieveEntity(profileID).Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORDRESET).Value);
+            Assert.False(client.ResetProfilePasswordByEmail("nobody@example.com", out _));
         }
 
         [Fact]
@@ -202,6 +202,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             users.MainBusinessEntity.MakeSearchEntity();
             Assert.Empty(facade.SearchEntities(users, 0, 10));
             Assert.Contains("session token is not valid", Messages(facade));
+            Assert.DoesNotContain("MainList", Messages(facade));
         }
 
         [Theory]

@@ -69,6 +69,20 @@ namespace Silver.BusinessControllers.Tests.WebServices
         }
 
         [Fact]
+        public void ResponsesReadTheirRepliesAndFailOnAnErrorReply()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<SilverWebService><Response><Message><BusinessEntity name=\"\" performedOperation=\"ExtendedMethod\"><ExtendedMethod executionResult=\"true\"><Properties><Property propertyName=\"successUrl\" propertyValue=\"ok.aspx\"/><Property propertyName=\"failureUrl\" propertyValue=\"no.aspx\"/></Properties></ExtendedMethod></BusinessEntity></Message></Response></SilverWebService>");
+            BusinessControllerExtendedMethod method = new BusinessControllerExtendedMethod();
+            Assert.True(new ExtendedMethodWebServiceResponse(method).Process(doc));
+            Assert.Equal(("ok.aspx", "no.aspx"), (method.SuccessUrl, method.FailureUrl));
+
+            doc.LoadXml("<SilverWebService><Response><Errors><Error>Unknown session</Error></Errors></Response></SilverWebService>");
+            Assert.False(new LookUpWebServiceResponse("SilverUserTypes", new System.Data.DataSet()).Process(doc));
+            Assert.False(new ExtendedRetrieveWebServiceResponse(null).Process(doc));
+        }
+
+        [Fact]
         public async Task ExecutePostsTheRequestAndKeepsTheSessionTheServiceAnswers()
         {
             int port = FreePort();
