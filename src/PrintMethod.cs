@@ -148,10 +148,9 @@ namespace Silver.BusinessControllers
 			}
 			String logFilePath = Path.Combine(this.applicationDirectory, "Xml", this.SolutionName, "ExportTemplates", "Log");
 
-			// The name has minute resolution, so two prints of the same configuration within one
-			// minute get the same name, e.g. "Invoice_20240105_1432". The file written to the
-			// folder would then be overwritten.
-			String defaultBinaryName = configuration.Name + "_" + DateTime.Now.ToString("yyyyMMdd_HHmm");
+			// The name has millisecond resolution, e.g. "Invoice_20240105_143259123", so a second
+			// print of the same configuration does not overwrite the file of the first.
+			String defaultBinaryName = configuration.Name + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff");
 			String htmlBinaryName = defaultBinaryName + ".html";
 			String pdfBinaryName = defaultBinaryName + ".pdf";
 
@@ -162,7 +161,7 @@ namespace Silver.BusinessControllers
 				BusinessEntityProperty storage = null;     // Upload Docs property
 
 				// find the fileUploader document
-				fileUploader = targetSilverBusinessEntity.Data.FindBusinessEntityProperty(configuration.FileUploader);
+				fileUploader = targetSilverBusinessEntity?.Data.FindBusinessEntityProperty(configuration.FileUploader);
 				if (fileUploader != null)
 				{
 					// If needed find the datastorage property
@@ -190,7 +189,8 @@ namespace Silver.BusinessControllers
 					if (configuration.PrintToPDF)
 					{
 						// With PrintToPDF the stored name ends in ".pdf", but the content saved
-						// below is always HTML from SaveHtml.
+						// below, in the storage property or in the file of that name, is always
+						// HTML from SaveHtml.
 						fileUploader.Value = pdfBinaryName;
 					}
 					else
@@ -218,9 +218,8 @@ namespace Silver.BusinessControllers
 							}
 
 							// Without a storage property the HTML is written to disk under the
-							// ".html" name, even when the uploader value was set to the ".pdf"
-							// name.
-							htmlGenerator.SaveHtml(System.IO.Path.Combine(uploadFilePath, htmlBinaryName));
+							// name the uploader value holds.
+							htmlGenerator.SaveHtml(System.IO.Path.Combine(uploadFilePath, fileUploader.ValueToString));
 						}
 						catch (Exception ex) {
 							errors.Add(new Core.Error("Upload document save result: " + ex.Message));
@@ -383,7 +382,7 @@ namespace Silver.BusinessControllers
 
 						try
 						{
-							MailMessage mailMessage = new MailMessage(from, to);
+							using MailMessage mailMessage = new MailMessage(from, to);
 							mailMessage.Subject = subject;
 
 							if ((cc.Length > 0))
@@ -410,6 +409,7 @@ namespace Silver.BusinessControllers
 						{
 							errors.Add(new Core.Error(String.Format("MailAction ({0}) failed: {1}", configuration.Name, ex.Message)));
 						}
+						smtpClient?.Dispose();
 
 					}
 				}

@@ -129,12 +129,11 @@ public class SilverCentralController : AccessControllerFacadeConstants
 	protected void SetModifiedProperties(IBusinessEntity businessEntity)
 	{
 		BusinessEntityProperty modifiedProperty = businessEntity.Property("Modified");
-		// Modified is always overwritten, but ModifiedBy is set only when empty, so after the
-		// first save it keeps the first modifier.
+		// Modified and ModifiedBy are overwritten on every save, so they name the last modifier.
 		if(modifiedProperty != null)modifiedProperty.Value = DateTime.Now;
 
 		modifiedProperty = businessEntity.Property("ModifiedBy");
-		if(modifiedProperty != null && modifiedProperty.ValueToString.Length == 0)
+		if(modifiedProperty != null)
 		{
 			BusinessEntityProperty userIdProperty = this.SecurityProperty(COLUMNNAME_USERS_USERID);
 			if(userIdProperty != null)modifiedProperty.Value = userIdProperty.Value;

@@ -214,7 +214,8 @@ namespace Silver.BusinessControllers
 			BusinessEntities.SilverBusinessEntityList users = SearchBySolution(solutionName);
 			foreach (BusinessEntities.SilverBusinessEntity user in users)
 			{
-				user.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_USERNAME).Value = user.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_USERNAME).Value;
+				user.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_SOLUTION).Value = null;
+				UpdateEntity(user.Data);
 			}
 		}
 

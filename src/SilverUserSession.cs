@@ -631,6 +631,7 @@ namespace Silver.BusinessControllers
         /// <summary>
         /// Allow notifications to be sent
         /// </summary>
+        [field: NonSerialized]
         public event EventHandler<INotification> OnNotification;
 
         /// <summary>

@@ -170,10 +170,10 @@ namespace Silver.BusinessEntities
                         }
                     }
                     SilverBusinessEntityList sel = targetBusinessController.InstantiateSilverBusinessEntityList(targetBusinessController.MainList.Configuration);
-                    // The search asks for at most 2 rows starting at 0, enough to tell one match
-                    // apart from none. Two or more matches are not reported as a duplicate.
+                    // The search asks for at most 2 rows starting at 0, enough to tell a match
+                    // apart from none. One match or more is reported as a duplicate.
                     sel.GetEntities(searchEntity, targetBusinessController.BusinessObjects, 0, 2);
-                    if (sel.Count == 1)
+                    if (sel.Count > 0)
                     {
                         Errors.Add(new Error(string.Format(GetTranslation("Entity '{0}' is already created."), targetBusinessController.MainBusinessEntity.Configuration.UiName)));
                         ret = false;
@@ -233,7 +233,7 @@ namespace Silver.BusinessEntities
                     }
                     SilverBusinessEntityList sel = targetBusinessController.InstantiateSilverBusinessEntityList(targetBusinessController.MainList.Configuration);
                     sel.GetEntities(searchEntity, targetBusinessController.BusinessObjects, 0, 2);
-                    if (sel.Count == 1)
+                    if (sel.Count > 0)
                     {
                         Errors.Add(new Error(string.Format(GetTranslation("Entity '{0}' is already created."), targetBusinessController.MainBusinessEntity.Configuration.UiName)));
                     }

@@ -64,6 +64,12 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.True(facade.UnlinkUserControllerFromSilverUser("Sample", Employees));
             Assert.Null(store.User("alice").Property("UserControllerID").Value);
             Assert.Equal("alice", S(new SilverUserController(facade).RetrieveEntity(id).Data, "UserName"));
+
+            // A later save by another user names that user as the last modifier.
+            SilverUserSession bob = store.SignIn("bob"), carol = store.SignIn("carol");
+            Assert.True(new SilverUserController(store.FacadeOf(bob)).LinkUserControllerID(id, "44"));
+            Assert.True(new SilverUserController(store.FacadeOf(carol)).LinkUserControllerID(id, "45"));
+            Assert.Equal(carol.CurrentUser.ToString(), S(store.User("alice"), "ModifiedBy"));
         }
 
         [Fact]
@@ -109,6 +115,8 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.Empty(solutions.SearchExpired(partner));
             Assert.Equal((0, 1), (facade.GetPartnerSolutions(partner).Count, facade.GetPartnerSolutions(partner, Template, true).Count));
             Assert.True(facade.UpdateSolutionLastEditor("Second", "editor2", true));
+            new SilverUserController(facade).DelinkSolutionsUsers("Second");
+            Assert.Empty(new SilverUserController(facade).SearchBySolution("Second"));
 
             Assert.True(new SilverSolutionDomainController(facade).CreateEntity(second, "OData", "Shop", instance, "127.0.0.1"));
             Assert.Single(new SilverSolutionDomainController(facade).SearchEntities("Second", "OData", "Shop", instance));

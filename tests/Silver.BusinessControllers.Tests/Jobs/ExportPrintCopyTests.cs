@@ -39,10 +39,17 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.Equal(1, Convert.ToInt32(sample.App.Rows("sample", "SELECT [Exported] FROM [Customers]")[0][0]));
         }
 
-        [Fact]
-        public void PrintStoresTheCardAndMailsIt()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PrintStoresTheCardAndMailsIt(bool pdfFile)
         {
             using SampleSolution sample = new SampleSolution();
+            if (pdfFile)
+            {
+                ((XmlElement)sample.ConfigurationDocument.SelectSingleNode("//Print[@name='CustomerCard']")).SetAttribute("printToPDF", "true");
+                ((XmlElement)sample.ConfigurationDocument.SelectSingleNode("//BaseEntity[@name='Documents']/Property[@name='FileName']")).RemoveAttribute("dataStorage");
+            }
             using SmtpSink smtp = new SmtpSink(sample);
             PrintMethod print = CustomerCard(sample, out HtmlGenerator generator);
 
@@ -50,8 +57,8 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.True(print.MailAction(generator), string.Join("; ", print.Errors.Select(e => e.Message)));
 
             object[] document = Assert.Single(sample.App.Rows("sample", "SELECT [FileName], [FileData] FROM [Documents]"));
-            Assert.EndsWith(".html", (string)document[0]);
-            string html = Encoding.UTF8.GetString((byte[])document[1]);
+            Assert.EndsWith(pdfFile ? ".pdf" : ".html", (string)document[0]);
+            string html = pdfFile ? File.ReadAllText(Path.Combine(sample.App.Directory, "Upload", "Sample", "Document", "Binaries", (string)document[0])) : Encoding.UTF8.GetString((byte[])document[1]);
             Assert.Contains("<h1>Ann</h1>", html);
             Assert.Contains("O-1 of", html);
             string mail = smtp.WaitFor("Subject: Customer card");
@@ -128,6 +135,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
             using SampleSolution sample = new SampleSolution();
             SilverBusinessController customers = sample.Controller("Customer");
             customers.DataBind(CustomerWithOrder(sample));
+            CustomerWithOrder(sample, "Bob");
             CopyAction copy = NewOrder(sample, customers);
             copy.ExtraTransformations.Add(new Silver.Configuration.SilverCopyActionTransformation { TargetProperty = "OrderNumber", PropertyValue = "O-1", CheckValue = true });
             copy.ExtraTransformations.Add(new Silver.Configuration.SilverCopyActionTransformation { TargetProperty = "Discount", PropertyValue = "5" });
