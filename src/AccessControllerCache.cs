@@ -138,7 +138,7 @@ namespace Silver.BusinessControllers
         {
             // This goes directly to GetSilverController. It skips both the name check and the
             // clearing of user-controller lookups done by the four-argument overload.
-            return this.GetSilverController(AccessControllerFacadeConstants.CONFIGURATIONNAME_USER, applicationDocument, null, null);
+            return this.GetSilverController(AccessControllerFacadeConstants.CONFIGURATIONNAME_USER, applicationDocument, null);
         }
         public SilverBusinessController GetSilverController(string userControllerName, XmlDocument applicationDocument, BusinessEntityProperties securityProps)
         {

@@ -166,6 +166,7 @@ namespace Silver.BusinessControllers
                 //When the data is set, that also applies to the business entity
                 //so the update will succeed.
                 controller.MainBusinessEntity.Data = list[0].Data;
+                controller.MainBusinessEntity.Data.EditMode = EditModes.Editing;
                 BusinessEntityProperties properties = controller.MainBusinessEntity.Data.Properties;
                 var lastEditorProperty = properties.Find(p => p.Mapping.PropertyName ==
                                       COLUMNNAME_SOLUTIONS_LASTEDITOR);
@@ -539,6 +540,7 @@ namespace Silver.BusinessControllers
                                 out Guid passwordReset, out string userID, out string userName, out string emailAddress, out string solutionName)
         {
             bool result = false;
+            errors.Clear();
             passwordReset = Guid.Empty;
             userID = "";
             userName = "";
@@ -576,6 +578,7 @@ namespace Silver.BusinessControllers
         public bool ResetUserPasswordByEmail(string email, string filterSolutionName, string filterUserName, string ipAddress, out Guid passwordReset, out string userID, out string userName, out string emailAddress, out string solutionName)
         {
             bool result = false;
+            errors.Clear();
             passwordReset = Guid.Empty;
             userID = "";
             userName = "";

@@ -234,7 +234,7 @@ namespace Silver.BusinessControllers
 
             SilverBusinessEntity BE_ProfileUser = null;
             errors.Clear();
-            if (!webServiceSessions.ConsumerAlreadyLoggedIn(consumerToken) && email.Length > 0 && password.Length > 0)
+            if (!webServiceSessions.ConsumerAlreadyLoggedIn(consumerToken) && email != null && email.Length > 0 && password != null && password.Length > 0)
             {
                 SilverProfileController profileController = new SilverProfileController(this);
                 BE_ProfileUser = profileController.GetSilverConsumerUser(email, password, consumerRefreshToken);
@@ -433,7 +433,7 @@ namespace Silver.BusinessControllers
             if (usertype == null || usertype.Length == 0)
                 usertype = "User";
 
-            if (!webServiceSessions.ConsumerAlreadyLoggedIn(consumerToken) && username.Length > 0 && password.Length > 0)
+            if (!webServiceSessions.ConsumerAlreadyLoggedIn(consumerToken) && username != null && username.Length > 0 && password != null && password.Length > 0)
             {
                 SilverUserController userController = new SilverUserController(this);
 
@@ -535,7 +535,7 @@ namespace Silver.BusinessControllers
                     String profileUserName = BE_ConsumerUser.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_USERS_USERNAME).ValueToString;
                     String refreshToken = BE_ConsumerUser.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_USERS_REFRESHTOKEN).ValueToString;
 
-                    if (usertype == "Partner")
+                    if (usertype.ToLower() == "partner")
                     {
                         SilverPartnerSession silverPartnerSession = new SilverPartnerSession();
                         silverPartnerSession.PartnerCredentialsDictionary = new Dictionary<Guid, BusinessEntityProperties>();
@@ -574,7 +574,7 @@ namespace Silver.BusinessControllers
             SilverBusinessEntity BE_ConsumerUser = null;
             SilverBusinessEntity BE_ConsumerKey = null;
             errors.Clear();
-            if (!webServiceSessions.ConsumerAlreadyLoggedIn(consumerToken) && consumerName.Length > 0 && consumerKey != Guid.Empty)
+            if (!webServiceSessions.ConsumerAlreadyLoggedIn(consumerToken) && consumerName != null && consumerName.Length > 0 && consumerKey != Guid.Empty)
             {
                 BE_ConsumerUser = GetSilverConsumerUser(consumerName, consumerKey, consumerRefreshToken);
                 if (BE_ConsumerUser != null)

@@ -460,7 +460,7 @@ namespace Silver.BusinessControllers
                     userSession.UserCredentialsDictionary = new Dictionary<Guid, Silver.BusinessEntities.BusinessEntityProperties>();
                     userSession.UserCredentialsDictionary.Add(consumerUserID, consumerUser.Data.Properties);
                     userSession.InstanceID = InstanceID;
-                    userSession.CurrentUser = userID;
+                    userSession.CurrentUser = consumerUserID;
                     userSession.UserManagementWebServiceToken = null;
 
                     //Create webservicecredentials

@@ -315,9 +315,8 @@ namespace Silver.BusinessControllers
             // false without touching it, so tokens stored earlier are kept.
             if (userSession.WebServiceTokensDictionary.ContainsKey(userSession.CurrentUser)) return false;
             userSession.WebServiceTokensDictionary.Add(userSession.CurrentUser, new List<SilverWebServiceToken>());
-            // Returns false on every path, so a true result never comes from this overload;
-            // callers cannot use it to tell whether a slot was created.
-            return false;
+            // True only here, when the slot was created.
+            return true;
         }
 
         public void SetWebServiceTokens(SilverUserSession userSession, SilverWebServiceToken webServiceToken)

@@ -438,6 +438,7 @@ namespace Silver.BusinessControllers
         /// </summary>
         public SilverProfileSession GetProfileCredentialsByUserLog(Guid silverUserID, Guid silverLogID, string ipAddress, string userAgent, string hostBaseURL)
         {
+            errors = new Errors();
             SilverProfileSession profileSession = null;
             SilverWebServiceToken profileToken = null;
 
@@ -753,6 +754,7 @@ namespace Silver.BusinessControllers
 
         public SilverUserSession GetUserCredentialsByUserKey(string userKey, string ipAddress, string userAgent, string hostBaseURL)
         {
+            errors = new Errors();
             SilverUserSession userSession = null;
             SilverWebServiceToken silverCentralToken = null;
             

@@ -59,6 +59,7 @@ namespace Silver.BusinessControllers.Tests.Jobs
 
             Assert.Single(new SilverUserController(facade).SearchByUserControllerID("Sample", "43", "I"));
             Assert.Single(new SilverUserController(facade).SearchBySolution("Sample", null, null, null, "ALI", null, 0, 10));
+            Assert.Single(facade.SearchEntities(store.Sample.AccessControllerCache.GetSilverUserController(store.Sample.ApplicationDocument), 0, 10));
             Assert.Equal(1, facade.CountSilverUsersPerAccessControllerID("Sample", Employees));
             Assert.Equal(1, facade.CountSilverUsersPerAccessControllerType("Sample", "I"));
             Assert.True(facade.UnlinkUserControllerFromSilverUser("Sample", Employees));

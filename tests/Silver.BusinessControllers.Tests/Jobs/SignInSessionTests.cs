@@ -37,6 +37,9 @@ namespace Silver.BusinessControllers.Tests.Jobs
             SilverUserSession anonymous = facade.GetAnonymousCredentials("127.0.0.1", "Mozilla/5.0", "http://127.0.0.1/");
             Assert.True(anonymous.IsAnonymous);
             Assert.Equal("E", anonymous.GetUserAccessControllerType());
+            string key = facade.ChangeUserGenerateUserKey("Sample", "ann");
+            Assert.Null(facade.GetUserCredentialsForServiceConsumer(WebServiceSessions.Instance, "ann", "wrong", "User", "", "", ""));
+            Assert.Equal(userID, facade.GetUserCredentialsByUserKey(key, "127.0.0.1", "Mozilla/5.0", "http://127.0.0.1/")?.CurrentUser);
         }
 
         [Fact]
@@ -54,6 +57,10 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.Same(session, facade.GetUserCredentialsForServiceConsumer(sessions, "", "", "User", session.ConsumerToken, session.ConsumerRefreshToken, session.ImpersonatedUserToken));
             SilverWebServiceUserSession anonymous = facade.GetAnonymousCredentialsForServiceConsumer(sessions, SilverUserSession.ANONYMOUS_USER, "", "", "");
             Assert.Same(anonymous, facade.GetAnonymousCredentialsForServiceConsumer(sessions, SilverUserSession.ANONYMOUS_USER, anonymous.ConsumerToken, "", anonymous.ImpersonatedUserToken));
+            Guid bob = store.CreateUser("bob", "secret"), refresh = Guid.NewGuid();
+            new SilverUserController(facade).UpdateEntity(bob, refresh, DateTime.Now.AddDays(1));
+            Assert.Equal(bob, facade.GetUserCredentialsForServiceConsumer(sessions, null, null, "User", SecurityUtils.HashCode("SilverCentral#User#bob"), refresh.ToString(), "")?.ImpersonatedUserID);
+            Assert.Equal(bob, facade.GetUserCredentialsForServiceConsumer(sessions, Guid.Empty, Guid.Empty, null, SecurityUtils.HashCode("SilverCentral#User#bob"), refresh.ToString(), "")?.ImpersonatedUserID);
         }
 
         [Fact]
@@ -65,14 +72,18 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Guid profileID = Guid.NewGuid();
             Assert.True(new SilverProfileController(facade).CreateEntity(profileID, "ann@example.com", Secret, "Ann"));
             Assert.True(new SilverUserController(facade).LinkProfileID(userID, profileID));
-            store.Sql("central.db", "UPDATE SilverProfile SET Active = 1");
+            Guid refresh = Guid.NewGuid();
+            store.Sql("central.db", "UPDATE SilverProfile SET Active = 1, RefreshToken = ?, RefreshTokenExpirationDate = ?", refresh, DateTime.Now.AddDays(1));
             SilverUserLog log = new SilverUserLog("127.0.0.1", "127.0.0.1") { UserID = userID };
             facade.CreateSilverUserLog(log);
+            Assert.Equal(profileID, facade.GetProfileCredentialsForServiceConsumer(WebServiceSessions.Instance, null, null, SecurityUtils.HashCode("SilverCentral#Profile#Ann"), refresh.ToString(), "")?.ConsumerID);
 
             SilverWebServiceProfileSession session = facade.GetProfileCredentialsForServiceConsumer(WebServiceSessions.Instance, userID, log.LogID, null, "", "", "");
 
             Assert.Equal(profileID, session.ConsumerID);
             Assert.Equal("Ann", session.ConsumerUserName);
+            Assert.Null(facade.GetProfileCredentialsForServiceConsumer(WebServiceSessions.Instance, "ann@example.com", "wrong", "", "", ""));
+            Assert.Equal(profileID, facade.GetProfileCredentialsByUserLog(userID, log.LogID, "127.0.0.1", "Mozilla/5.0", "http://127.0.0.1/")?.CurrentProfileID);
         }
 
         [Fact]
@@ -166,6 +177,9 @@ namespace Silver.BusinessControllers.Tests.Jobs
             Assert.Equal("ann", Value(new SilverConsumerSessionProxy(consumer).SecurityProperties, AccessControllerFacadeConstants.COLUMNNAME_USERS_USERNAME));
             SilverWebServiceUserSession session = facade.GetUserCredentialsForServiceConsumer(WebServiceSessions.Instance, "app", key, "", "", "", "", "", store.Solution, new SilverUserAccessTokenCache());
             Assert.Equal(userID, session.ImpersonatedUserID);
+            Guid refresh = Guid.NewGuid();
+            new SilverUserController(facade).UpdateEntity(consumerID, refresh, DateTime.Now.AddDays(1));
+            Assert.Equal(consumerID, facade.GetConsumerUserCredentialsForServiceConsumer(WebServiceSessions.Instance, null, key, SecurityUtils.HashCode("SilverCentral#User#app"), refresh.ToString(), "")?.ImpersonatedUserID);
 
             Assert.Null(facade.GetUserCredentialsForServiceConsumer(WebServiceSessions.Instance, "other", key, "", "", "", "", "", store.Solution, new SilverUserAccessTokenCache()));
             Assert.Equal("Consumer user name does not match the consumer user linked to the consumerkey.", facade.Errors.Single().Message);
