@@ -261,8 +261,8 @@ namespace Silver.BusinessControllers
             {
                 if (this.BusinessEntities != null)
                 {
-                    SilverBusinessEntity sbe = this.BusinessEntities.Find(p => p.BehaviourIsMain);
-                    sbe = value;
+                    int sbe = this.BusinessEntities.FindIndex(p => p.BehaviourIsMain);
+                    if (sbe >= 0) this.BusinessEntities[sbe] = value;
                 }
             }
         }
@@ -746,8 +746,14 @@ namespace Silver.BusinessControllers
             this.silverTranslationsOleDBConnection.Open();
             System.Data.DataSet ds = new System.Data.DataSet();
             System.Data.OleDb.OleDbDataAdapter da = new System.Data.OleDb.OleDbDataAdapter(cmd);
-            da.Fill(ds);
-            this.silverTranslationsOleDBConnection.Close();
+            try
+            {
+                da.Fill(ds);
+            }
+            finally
+            {
+                this.silverTranslationsOleDBConnection.Close();
+            }
 
             // CustomLabel is used only when exactly one row matches. Zero or several rows give the
             // default value.

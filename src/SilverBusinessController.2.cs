@@ -611,8 +611,7 @@ namespace Silver.BusinessControllers
                         if (reference.Type.ToLower() == "method")
                         {
                             // References to other entities do not fail validation here. They hide
-                            // and disable the button, and the final result below comes only from
-                            // the Hide and Disabled flags.
+                            // and disable the button, and that alone fails the final result below.
                             if (silverBusinessEntity.Name == reference.Origin)
                             {
                                 // pre validate each method seperatly (harvest results)
@@ -677,10 +676,9 @@ namespace Silver.BusinessControllers
                     }
                 }
 
-                // Success here depends only on the button being neither hidden nor disabled.
-                // ValidationResult does not count, so a failed export constraint alone still
-                // returns true.
-                preValidationIsSuccess = (method.GuiButtonStateDisabled == false && method.GuiButtonStateHide == false);
+                // Success needs a passed validation (a failed export constraint sets
+                // ValidationResult) and a button that is neither hidden nor disabled.
+                preValidationIsSuccess = (method.ValidationResult == false && method.GuiButtonStateDisabled == false && method.GuiButtonStateHide == false);
             }
 
             return preValidationIsSuccess;

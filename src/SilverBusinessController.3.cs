@@ -60,14 +60,13 @@ namespace Silver.BusinessControllers
                                 // The entity is saved after each method, so earlier methods stay
                                 // persisted even when a later reference fails. The second argument
                                 // is the negation of calledFromTrigger.
-                                retVal = Update(businessEntity, !calledFromTrigger, true);
-
-                                if (retVal)
+                                if (Update(businessEntity, !calledFromTrigger, true))
                                 {
                                     triggerNotifications.Add(new Silver.Core.Error(GetTranslation("Method") + " " + method.Name + " " + GetTranslation("succeeded")));
                                 }
                                 else
                                 {
+                                    retVal = false;
                                     triggerErrors.Add(new Silver.Core.Error(GetTranslation("Method") + " " + method.Name + " " + GetTranslation("failed")));
                                 }
                             }

@@ -192,11 +192,10 @@ namespace Silver.BusinessControllers
                                         try
                                         {
                                             var needed = linked.Data.FindBusinessEntityProperty(append.PropertyName);
-                                            // Unlike the repository domain above, a
-                                            // "SilverSession." value here is read from the main
-                                            // entity's properties, not from
+                                            // As in the repository domain above, a
+                                            // "SilverSession." value is read from
                                             // sessionSecurityProperties.
-                                            var founded = BusinessEntities.Find(p => p.BehaviourIsMain).Data.FindBusinessEntityProperty(propertyName);
+                                            var founded = this.sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
                                             if ((needed != null) && (founded != null))
                                             {
                                                 needed.Value = founded.Value;
@@ -268,9 +267,8 @@ namespace Silver.BusinessControllers
                                         {
                                             var needed = linked.Data.FindBusinessEntityProperty(append.PropertyName);
                                             // As in the OleDB domain, the "SilverSession." name is
-                                            // resolved against the main entity rather than the
-                                            // session properties.
-                                            var founded = BusinessEntities.Find(p => p.BehaviourIsMain).Data.FindBusinessEntityProperty(propertyName);
+                                            // resolved against the session properties.
+                                            var founded = this.sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
                                             if ((needed != null) && (founded != null))
                                             {
                                                 needed.Value = founded.Value;
@@ -335,7 +333,7 @@ namespace Silver.BusinessControllers
                                         try
                                         {
                                             var needed = linked.Data.FindBusinessEntityProperty(append.PropertyName);
-                                            var founded = BusinessEntities.Find(p => p.BehaviourIsMain).Data.FindBusinessEntityProperty(propertyName);
+                                            var founded = this.sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
                                             if ((needed != null) && (founded != null))
                                             {
                                                 needed.Value = founded.Value;

@@ -14,6 +14,8 @@ namespace Silver.BusinessControllers.Tests.Controllers
         public void J1_DescribesTheConfiguredEntitiesAndLists()
         {
             using SampleSolution sample = new SampleSolution();
+            ((XmlElement)sample.ConfigurationDocument.SelectSingleNode("//Property[@name='Email']")).SetAttribute("entryHelper", "name@example.com");
+            sample.ConfigurationDocument.Save(Path.Combine(sample.App.Directory, "xml", sample.Solution.BusinessControllersConfigurationFile));
             SilverBusinessController controller = sample.Controller("Customer");
 
             XmlDocument entities = controller.GetAvailableBusinessEntities(sample.App.Directory);
@@ -25,7 +27,7 @@ namespace Silver.BusinessControllers.Tests.Controllers
             Assert.Equal("6", entities.SelectSingleNode("//AvailableBusinessEntities/@count").Value);
             Assert.Equal(6, entities.SelectNodes("//AvailableBusinessEntities/BusinessEntity").Count);
             Assert.NotNull(lists.SelectSingleNode("//BusinessEntityList[@name='CustomerOrders']"));
-            Assert.Contains("Email", customer.OuterXml);
+            Assert.Equal("name@example.com", customer.SelectSingleNode("//Property[@name='Email']/@entryHelper").Value);
             Assert.Contains("Order", orders.OuterXml);
         }
 
@@ -43,6 +45,9 @@ namespace Silver.BusinessControllers.Tests.Controllers
             Assert.Contains(controller.BusinessObjects, o => o is SilverESERepositoryBusinessObject);
             Assert.Equal("Order", sibling.MainBusinessEntity.Configuration.Name);
             Assert.Null(sample.Controller("NoSuchController"));
+            SilverBusinessEntity other = sample.Controller("Customer").MainBusinessEntity;
+            controller.MainBusinessEntity = other;
+            Assert.Same(other, controller.MainBusinessEntity);
         }
 
         [Fact]
@@ -113,7 +118,11 @@ namespace Silver.BusinessControllers.Tests.Controllers
         public void J4_LoadsAnEntityAndBindsTheController()
         {
             using SampleSolution sample = new SampleSolution();
+            XmlElement linkedList = (XmlElement)sample.ConfigurationDocument.SelectSingleNode("//LinkedList[@baseList='CustomerOrders']");
+            linkedList.SetAttribute("baseList", "Customers");
+            linkedList.InnerXml = string.Concat(new[] { "OleDB", "OData", "ESE" }.Select(d => "<" + d + "><Where propertyName=\"Name\" propertyValue=\"SilverSession.Solution\" operator=\"EQ\" /></" + d + ">"));
             string key = sample.Create(sample.Controller("Customer"), ("Name", "Ann"), ("Status", "ACTIVE")).KeyProperty.ValueToString;
+            string own = sample.Create(sample.Controller("Customer"), ("Name", "Sample")).KeyProperty.ValueToString;
 
             SilverBusinessController controller = sample.Controller("Customer");
             controller.DataBind(key);
@@ -124,6 +133,13 @@ namespace Silver.BusinessControllers.Tests.Controllers
             Assert.Equal("Ann", controller.MainBusinessEntity.Data.Property("Name").ValueToString);
             Assert.Equal("Active", controller.MainBusinessEntity.Data.Property("Status").Base.LookUpValue);
             Assert.Equal(new List<string> { key }, sample.Controller("Customer").DataBindKeys(key));
+            // An extended list search filters on the session's solution, as its linked list's appends say.
+            SilverBusinessController keys = sample.Controller("Customer");
+            SilverBusinessEntity search = sample.Controller("Customer").MainBusinessEntity;
+            search.InstanceBehavior = "ExtendedListSearch";
+            keys.BusinessEntities.Add(search);
+            Assert.Equal(new List<string> { key, own }, keys.DataBindKeys(key));
+            Assert.Empty(keys.Errors);
             Assert.Equal("Ann", selective.MainBusinessEntity.Data.Property("Name").ValueToString);
             Assert.Empty(selective.Errors);
         }
@@ -227,15 +243,22 @@ namespace Silver.BusinessControllers.Tests.Controllers
         public void J9_RunsAnExtendedMethod()
         {
             using SampleSolution sample = new SampleSolution();
+            ((XmlElement)sample.ConfigurationDocument.SelectSingleNode("//Export[@name='CustomerXml']")).InnerXml += "<Constraints><Constraint propertyName=\"Status\" propertyValue=\"ACTIVE\" /></Constraints>";
+            sample.ConfigurationDocument.SelectSingleNode("//ExtendedMethod[@name='ExportCustomer']/MethodReferences").InnerXml += "<MethodReference type=\"method\" origin=\"Customer\" name=\"Block\" />";
             string key = sample.Create(sample.Controller("Customer"), ("Name", "Ann")).KeyProperty.ValueToString;
             SilverBusinessController controller = sample.Controller("Customer");
             controller.DataBind(key);
 
             controller.PreValidateExtendedMethods();
+            Assert.False(controller.PreValidateExtendedMethod(controller.MainBusinessEntity, "ExportCustomer"));
             Assert.True(controller.PreValidateExtendedMethod(controller.MainBusinessEntity, "BlockCustomer"));
             Assert.True(controller.ExtendedMethodEvaluateConstraints("BlockCustomer", controller.MainBusinessEntity));
             Assert.True(controller.ExecuteExtendedMethod("BlockCustomer", false, controller.MainBusinessEntity), SampleSolution.Messages(controller));
             Assert.False(controller.ExecuteExtendedMethod("NoSuchMethod", false, controller.MainBusinessEntity));
+            // The export fails (no Documents table); the method after it that succeeds does not hide that.
+            controller.MainBusinessEntity.Data.Property("Status").Value = "ACTIVE";
+            sample.App.Rows("sample", "DROP TABLE Documents");
+            Assert.False(controller.ExecuteExtendedMethod("ExportCustomer", false, controller.MainBusinessEntity));
 
             SilverBusinessController reread = sample.Controller("Customer");
             reread.DataBind(key);
