@@ -380,7 +380,7 @@ namespace Silver.BusinessControllers
                             ValueEvaluator valueEvaluator = new ValueEvaluator(valueEvaluatorContext);
                             // ActiveBasementCall is tried before ActiveFunction. The first one
                             // that evaluates supplies the result.
-                            if (valueEvaluator.EvaluateBasementCall(sbe.ConfigurationMapping.ActiveBasementCall, sbe.ConfigurationMapping.BasementDomain, sbe.ConfigurationMapping.BasementDomainIdentifier) || valueEvaluator.EvaluateBasementCall(sbe.ConfigurationMapping.ActiveFunction, sbe.ConfigurationMapping.BasementDomain, sbe.ConfigurationMapping.BasementDomainIdentifier))
+                            if (valueEvaluator.EvaluateBasementCall(sbe.ConfigurationMapping.ActiveBasementCall, basementDomain, basementDomainIdentifier) || valueEvaluator.EvaluateBasementCall(sbe.ConfigurationMapping.ActiveFunction, basementDomain, basementDomainIdentifier))
                             {
                                 // If evaluation reports errors, the configured Active flag from
                                 // the mapping stays in force.

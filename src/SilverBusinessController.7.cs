@@ -389,7 +389,10 @@ namespace Silver.BusinessControllers
                                                         Silver.BusinessEntities.BusinessEntityProperty busEntProp = busEntProps.Find(p => p.Mapping.Base.BaseEntityName != baseEntity.Configuration.Name);
                                                         if (busEntProp != null)
                                                         {
-                                                            busEntProp.Value = baseEntity.Properties.Find(p => p.Mapping.BaseEntityPropertyName == bepContainer.Mapping.SynchMasterPropertyName).Value;
+                                                            if (baseEntity.Properties.Find(p => p.Mapping.BaseEntityPropertyName == bepContainer.Mapping.SynchMasterPropertyName) != null)
+                                                            {
+                                                                busEntProp.Value = baseEntity.Properties.Find(p => p.Mapping.BaseEntityPropertyName == bepContainer.Mapping.SynchMasterPropertyName).Value;
+                                                            }
                                                         }
                                                     }
                                                 }
@@ -500,7 +503,7 @@ namespace Silver.BusinessControllers
                                     // Credentials are set only when both the username and the
                                     // password are non-empty, and the domain is passed only when
                                     // it is configured.
-                                    SmtpClient smtpClient = new SmtpClient(this.SolutionConfiguration.SmtpServerAddress, this.SolutionConfiguration.SmtpServerPort);
+                                    using SmtpClient smtpClient = new SmtpClient(this.SolutionConfiguration.SmtpServerAddress, this.SolutionConfiguration.SmtpServerPort);
                                     if (this.SolutionConfiguration.SmtpServerUsername.Length > 0
                                         && this.SolutionConfiguration.SmtpServerPassword.Length > 0)
                                     {
@@ -523,7 +526,7 @@ namespace Silver.BusinessControllers
                                         {
                                             try
                                             {
-                                                MailMessage result = new MailMessage(
+                                                using MailMessage result = new MailMessage(
                                                     this.SolutionConfiguration.MailFromAddress,
                                                     reci);
                                                 string targetAppLibrary = this.SolutionConfiguration.SilverTheme.DefaultUI;

@@ -248,6 +248,9 @@ namespace Silver.BusinessControllers
                                             if (!success)
                                             {
                                                 CopySilverErrorLists(businessObjects.Find(p => p.Name == baseEntity.Configuration.BaseEntity.BusinessObjectName).Errors, errors);
+                                                // A later synced entity must not turn this failure
+                                                // into success.
+                                                break;
                                             }
                                         }
                                     }
@@ -344,7 +347,7 @@ namespace Silver.BusinessControllers
                                     // configuration. Credentials are set only when both the user
                                     // name and the password are non-empty, and the domain is added
                                     // only when it is configured.
-                                    SmtpClient mailClient = new SmtpClient(SolutionConfiguration.SmtpServerAddress, SolutionConfiguration.SmtpServerPort);
+                                    using SmtpClient mailClient = new SmtpClient(SolutionConfiguration.SmtpServerAddress, SolutionConfiguration.SmtpServerPort);
                                     if (SolutionConfiguration.SmtpServerUsername.Length > 0 && SolutionConfiguration.SmtpServerPassword.Length > 0)
                                     {
                                         if (SolutionConfiguration.SmtpServerUserDomain.Length > 0)
@@ -368,7 +371,7 @@ namespace Silver.BusinessControllers
                                             // triggers.
                                             try
                                             {
-                                                MailMessage msg = new MailMessage(SolutionConfiguration.MailFromAddress, emailString);
+                                                using MailMessage msg = new MailMessage(SolutionConfiguration.MailFromAddress, emailString);
                                                 // The subject is "Notification | solution | entity |
                                                 // Updated", using translated parts. A configured
                                                 // subject is put in front followed by ": ".
@@ -606,6 +609,8 @@ namespace Silver.BusinessControllers
                                     if (!success)
                                     {
                                         CopySilverErrorLists(businessObjects.Find(p => p.Name == baseEntity.Configuration.BaseEntity.BusinessObjectName).Errors, errors);
+                                        // Main is kept when a synced entity could not be deleted.
+                                        return false;
                                     }
                                 }
                             }

@@ -501,12 +501,12 @@ namespace Silver.BusinessControllers
                                 nodeItem.AppendChild(nodeProperties);
 
                                 // Item properties carry no name. They are matched to columns by
-                                // position, filtered by ShowInService being true.
+                                // position, filtered as the columns are.
                                 foreach (BusinessEntityProperty businessEntityProperty in (BusinessEntityProperties)businessEntityPropertyCollection)
                                 {
                                     if (businessEntityProperty.Mapping.List != null)
                                     {
-                                        if (businessEntityProperty.Mapping.List.ShowInService == true)
+                                        if (ServiceProperties.Find(p => p.PropertyName == businessEntityProperty.Mapping.PropertyName && p.Base.BaseEntityName == businessEntityProperty.Mapping.Base.BaseEntityName) != null)
                                         {
                                             XmlNode nodeProperty = xmlDocument.CreateElement("Property");
 
@@ -531,11 +531,9 @@ namespace Silver.BusinessControllers
                                     }
                                 }
                             }
-                            // A list is added to LinkedLists only when it has rows and its
-                            // properties list is not null.
-                            nodeLinkedLists.AppendChild(nodeLinkedList);
                         }
                     }
+                    nodeLinkedLists.AppendChild(nodeLinkedList);
                 }
                 nodeBusinessEntities.AppendChild(nodeBusinessEntity);
             }
@@ -680,7 +678,7 @@ namespace Silver.BusinessControllers
                     if (allProperties)
                         bepList = businessEntity.Data.Properties;
                     else
-                        bepList = ((List<BusinessEntityProperty>)businessEntity.Data.Properties).FindAll(p => p.Mapping.List.ShowInService == true);
+                        bepList = ShowInServiceProperties(businessEntity);
 
                     foreach (BusinessEntityProperty businessEntityProperty in bepList)
                     {

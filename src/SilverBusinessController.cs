@@ -660,8 +660,10 @@ namespace Silver.BusinessControllers {
 		}
 
 		public void ClearLinkedLists() {
+			this.MainBusinessEntity.LinkedLists = new SilverBusinessEntityLists();
 			foreach ( Silver.Configuration.SilverBusinessEntityListConfiguration readAction in this.MainBusinessEntity.Configuration.LinkedLists ) {
 				Silver.BusinessEntities.SilverBusinessEntityList list = InstantiateSilverBusinessEntityList( readAction );
+				this.MainBusinessEntity.LinkedLists.Add( list );
 			}
 		}
 

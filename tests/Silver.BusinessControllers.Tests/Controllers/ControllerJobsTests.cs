@@ -98,6 +98,20 @@ namespace Silver.BusinessControllers.Tests.Controllers
         }
 
         [Fact]
+        public void J3_StoresASynchedRecordMadeBeforeItsMain()
+        {
+            using SampleSolution sample = new SampleSolution();
+            sample.App.Rows("sample", "CREATE TABLE EmployeeNotes (NoteID uniqueidentifier PRIMARY KEY, Note nvarchar(255))");
+            XmlElement employee = (XmlElement)sample.ConfigurationDocument.SelectSingleNode("//BusinessEntity[@name='Employee']");
+            ((XmlElement)employee.SelectSingleNode("BaseEntity[@name='Employees']")).SetAttribute("addNewOrder", "2");
+            employee.InnerXml += "<BaseEntity name=\"EmployeeNotes\" behaviour=\"Synched\" businessObject=\"Sample\" domainIdentifier=\"Sample\"><Property name=\"NoteID\" dataType=\"guid\" primaryKey=\"true\" /><Property name=\"Note\" /></BaseEntity>";
+
+            sample.Create(sample.Controller("Employee"), ("Name", "Eve"), ("Note", "new"));
+
+            Assert.Equal(1, sample.Controller("Employee").Count());
+        }
+
+        [Fact]
         public void J3_UndoesTheMainRecordWhenItsLinkedRecordFails()
         {
             using SampleSolution sample = new SampleSolution();
@@ -126,6 +140,14 @@ namespace Silver.BusinessControllers.Tests.Controllers
             Assert.Equal(new List<string> { key }, sample.Controller("Customer").DataBindKeys(key));
             Assert.Equal("Ann", selective.MainBusinessEntity.Data.Property("Name").ValueToString);
             Assert.Empty(selective.Errors);
+
+            // An entity's basement call runs on the domain of that entity when it names none.
+            ((XmlElement)sample.ConfigurationDocument.SelectSingleNode("//BusinessController[@name='Product']")).InnerXml +=
+                "<Entity businessEntity=\"Customer\" behaviour=\"ExtendedListSearch\" active=\"false\"><ActiveBasementCall query=\"SELECT COUNT(*) > 0 FROM Customers\" dataType=\"boolean\" /></Entity>";
+            SilverBusinessController products = sample.Controller("Product");
+            products.DataBind(sample.Create(sample.Controller("Product"), ("Code", "P1")).KeyProperty.ValueToString);
+            products.PrepareRuntimeValues();
+            Assert.True(products.BusinessEntities.Find(e => e.InstanceBehavior == "ExtendedListSearch").Active);
         }
 
         [Fact]
@@ -155,6 +177,15 @@ namespace Silver.BusinessControllers.Tests.Controllers
             reread.DataBind(key);
             Assert.Equal("ann@example.com", reread.MainBusinessEntity.Data.Property("Email").ValueToString);
             Assert.Contains(CrudLog(sample), l => l == "U " + key);
+
+            // A second synched record is stored, but the first could not be: the update fails.
+            sample.App.Rows("sample", "CREATE TABLE EmployeeNotes (EmployeeID uniqueidentifier PRIMARY KEY, Note nvarchar(255))");
+            ((XmlElement)sample.ConfigurationDocument.SelectSingleNode("//BusinessEntity[@name='Employee']")).InnerXml += "<BaseEntity name=\"EmployeeNotes\" behaviour=\"Synched\" addNewOrder=\"2\" businessObject=\"Sample\" domainIdentifier=\"Sample\">" +
+                "<Property name=\"EmployeeID\" propertyName=\"NoteEmployeeID\" dataType=\"guid\" primaryKey=\"true\" hideFromUI=\"true\" isForeignKeySegment=\"true\" synchMasterPropertyName=\"EmployeeID\" /><Property name=\"Note\" /></BaseEntity>";
+            SilverBusinessController employee = sample.Controller("Employee");
+            employee.DataBind(sample.Create(sample.Controller("Employee"), ("Name", "Eve"), ("Note", "new")).KeyProperty.ValueToString);
+            sample.App.Rows("eserepository", "DROP TABLE EmployeeProfiles");
+            Assert.False(employee.Update(employee.MainBusinessEntity.Data, false, false));
         }
 
         [Fact]
@@ -170,6 +201,12 @@ namespace Silver.BusinessControllers.Tests.Controllers
             Assert.Equal(0, sample.Controller("Order").Count());
             Assert.Equal(0L, Scalar(sample, "sample", "SELECT COUNT(*) FROM Addresses"));
             Assert.Equal(0L, Scalar(sample, "sample", "SELECT COUNT(*) FROM OrderAddresses"));
+
+            SilverBusinessController employee = sample.Controller("Employee");
+            employee.DataBind(sample.Create(sample.Controller("Employee"), ("Name", "Eve")).KeyProperty.ValueToString);
+            sample.App.Rows("eserepository", "DROP TABLE EmployeeProfiles");
+            Assert.False(employee.Delete(employee.MainBusinessEntity.Data));
+            Assert.Equal(1, sample.Controller("Employee").Count());
         }
 
         [Fact]
@@ -201,6 +238,8 @@ namespace Silver.BusinessControllers.Tests.Controllers
             byName.DataBind(ann.KeyProperty.ValueToString);
             byName.DataBindLinkedList("Customer", "CustomerOrders");
             Assert.Equal(1, byName.MainBusinessEntity.LinkedLists[0].Count);
+            byName.ClearLinkedLists();
+            Assert.Equal(0, byName.MainBusinessEntity.LinkedLists[0].Count);
             Assert.Equal(3, sample.Controller("Customer").Count());
         }
 
@@ -208,7 +247,10 @@ namespace Silver.BusinessControllers.Tests.Controllers
         public void J8_SerializesTheControllerAndItsMainList()
         {
             using SampleSolution sample = new SampleSolution();
-            string key = sample.Create(sample.Controller("Customer"), ("Name", "Ann")).KeyProperty.ValueToString;
+            // A list column with no showInService of its own is shown, with its values.
+            ((XmlElement)sample.ConfigurationDocument.SelectSingleNode("//Property[@name='Email']")).RemoveAttribute("showInService");
+            ((XmlElement)sample.ConfigurationDocument.SelectSingleNode("//Property[@name='OrderNumber']")).RemoveAttribute("showInService");
+            string key = sample.Create(sample.Controller("Customer"), ("Name", "Ann"), ("Email", "ann@example.com")).KeyProperty.ValueToString;
             SilverBusinessController controller = sample.Controller("Customer");
             controller.MainList.GetEntities(controller.MainBusinessEntity.MakeSearchEntity(), controller.BusinessObjects, 0, 10);
             controller.DataBind(key);
@@ -219,8 +261,14 @@ namespace Silver.BusinessControllers.Tests.Controllers
 
             Assert.Equal(key, serialized.SelectSingleNode("//BusinessEntity[@name='Customer']/@id").Value);
             Assert.Equal("Ann", serialized.SelectSingleNode("//Property[@name='Name']/@value").Value);
+            Assert.Equal("0", serialized.SelectSingleNode("//LinkedLists/List[@name='CustomerOrders']/@itemCount")?.Value);
             Assert.Equal("1", mainList.SelectSingleNode("//MainList/@selectCount").Value);
             Assert.Equal("Customer", dataSource.SelectSingleNode("/SilverBusinessController/SelectedBusinessEntity").InnerText);
+            Assert.Equal("ann@example.com", mainList.SelectSingleNode("//Item/Properties/Property[2]/@value").Value);
+
+            sample.Create(sample.Controller("Order"), ("OrderNumber", "O-1"), ("CustomerID", Guid.Parse(key)));
+            controller.DataBindLinkedList("Customer", "CustomerOrders");
+            Assert.Equal("O-1", controller.Serialize().SelectSingleNode("//List/Items/Item/Properties/Property[1]/@value").Value);
         }
 
         [Fact]
