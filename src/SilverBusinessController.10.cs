@@ -261,8 +261,8 @@ namespace Silver.BusinessControllers
             {
                 if (this.BusinessEntities != null)
                 {
-                    int sbe = this.BusinessEntities.FindIndex(p => p.BehaviourIsMain);
-                    if (sbe >= 0) this.BusinessEntities[sbe] = value;
+                    int mainIndex = this.BusinessEntities.FindIndex(p => p.BehaviourIsMain);
+                    if (mainIndex >= 0) this.BusinessEntities[mainIndex] = value;
                 }
             }
         }
