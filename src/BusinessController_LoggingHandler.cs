@@ -1,8 +1,0 @@
-using System.Data.Common;
-
-using Silver.Core;
-using Silver.BusinessEntities;
-
-namespace Silver.BusinessControllers
-{
-}

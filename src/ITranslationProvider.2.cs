@@ -1,9 +1,0 @@
-using System.Data.Common;
-
-using Silver.Core;
-using Silver.Configuration;
-using Silver.Core.Interfaces;
-
-namespace Silver.BusinessControllers
-{
-}
