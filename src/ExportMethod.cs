@@ -170,7 +170,7 @@ namespace Silver.BusinessControllers
 																						 , this.solutionName
 																						 , "ExportTemplates"
 																						 , exportTemplateName + ".xml");
-			XmlDocument xmlExportDocument = ((XmlExportBase)xmlExport).Export(exportTemplateFileName);
+			XmlDocument xmlExportDocument = xmlExport.Export(exportTemplateFileName);
 
 			string targetDefaultDirectory = "";
 			if (configuration.targetBusinessEntity != null)

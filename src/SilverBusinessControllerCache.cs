@@ -123,7 +123,7 @@ public class SilverBusinessControllerCache : IRuleSilverBusinessControllerCache
 				// copies are expected to carry them already.
 				controller.SetSilverTranslations();
 
-				((List<BusinessControllerConfiguration>) configurations).Add(controller.Configuration);
+				configurations.Add(controller.Configuration);
 				controller.Configuration.Entities.ForEach(sbec => sbec.SilverBusinessEntityConfiguration.Base.BusinessRules.ForEach(r => SilverBusinessRulesCache.Instance.AddRule(solutionConfig.Name, r)));
 			}
 			// Only configuration-based controllers get a factory, letting them create sibling

@@ -12,7 +12,7 @@ namespace Silver.BusinessControllers
         private string translationLanguageCode = "EN";
         private string translatedTerm = "";
         private int instanceCount = 0;
-        private long cost = (long)0;
+        private long cost = 0;
 
         /// <summary>
         /// The database row Id as text. Null marks a row not yet stored, which is what
