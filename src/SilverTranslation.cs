@@ -11,7 +11,7 @@ namespace Silver.BusinessControllers
         private string sourceTerm = "";
         private string translationLanguageCode = "EN";
         private string translatedTerm = "";
-        private int instanceCount = 0;
+        private int counter = 0;
         private long cost = 0;
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Silver.BusinessControllers
         /// <summary>
         /// Lookup hits counted in GetTranslation, starting at 1 when the row is first cached.
         /// </summary>
-        public int Counter { get { return instanceCount; } set { instanceCount = value; } }
+        public int Counter { get { return counter; } set { counter = value; } }
 
         /// <summary>
         /// Milliseconds the database lookup took when the row was cached.

@@ -113,7 +113,7 @@ namespace Silver.BusinessControllers
                 command.Parameters.AddWithValue("@id", translation.Guid);
 
                 transConnection.Open();
-                var result = command.ExecuteScalar();
+                command.ExecuteScalar();
             }
         }
 
@@ -139,7 +139,7 @@ namespace Silver.BusinessControllers
                 command.Parameters.AddWithValue("@4", translation.TranslatedTerm);
 
                 transConnection.Open();
-                var result = command.ExecuteScalar();
+                command.ExecuteScalar();
             }
         }
 
@@ -209,8 +209,7 @@ namespace Silver.BusinessControllers
                 if(dsEnglish.Tables[0].Rows.Count < 1)
                 {
                     stopWatch.Stop();
-                    translatedTerm = englishTerm;
-                    translatedTerm = BuildTranslation(translatedTerm, 0,  true, isDebugMode, showTerms);
+                    translatedTerm = BuildTranslation(englishTerm, 0, true, isDebugMode, showTerms);
                     totalCost += stopWatch.ElapsedMilliseconds;
                     return translatedTerm;
                 }
@@ -282,34 +281,34 @@ namespace Silver.BusinessControllers
         }
 
         /// <summary>
-        /// Debug marks, for example with termId 12 and v "Save": not found gives "(nt)Save", found
+        /// Debug marks, for example with termId 12 and term "Save": not found gives "(nt)Save", found
         /// gives "*Save", and found with showTerm gives "(12)*Save".
         /// </summary>
-        private string BuildTranslation(string v, int termId, bool notFound, bool debugMode, bool showTerm)
+        private string BuildTranslation(string term, int termId, bool notFound, bool debugMode, bool showTerm)
         {
-            if (v == null)
+            if (term == null)
             {
-                v = "";
+                term = "";
             }
 
             if (!debugMode)
             {
-                return v;
+                return term;
             }
 
             // debug mode
             if (notFound)
             {
-                v = "(nt)" + v;
-                return v;
+                term = "(nt)" + term;
+                return term;
             }
 
-            v = "*" + v;
+            term = "*" + term;
             if (showTerm)
             {
-                v = $"({termId}){v}";
+                term = $"({termId}){term}";
             }
-            return v;
+            return term;
         }
 
         public string LastError { get => lastError; }
