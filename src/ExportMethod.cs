@@ -205,11 +205,11 @@ namespace Silver.BusinessControllers
 
 				// The uploader property's DataStorage mapping names a second property that
 				// receives the XML bytes; if it is empty, the file is written to disk.
-				string TEMP_DYNAMICFILENAME = targetEntity.Data.Properties.Find(delegate(BusinessEntityProperty p) { return p.Name == configuration.fileUploader; }).Mapping.DataStorage;
-				if (!string.IsNullOrEmpty(TEMP_DYNAMICFILENAME))
+				string dataStoragePropertyName = targetEntity.Data.Properties.Find(delegate(BusinessEntityProperty p) { return p.Name == configuration.fileUploader; }).Mapping.DataStorage;
+				if (!string.IsNullOrEmpty(dataStoragePropertyName))
 				{
           // zoek op mapped tergetproperty
-          BusinessEntityProperty targetProperty = targetEntity.Data.Properties.Find(delegate(BusinessEntityProperty o) { return o.Mapping.PropertyName == TEMP_DYNAMICFILENAME; });
+          BusinessEntityProperty targetProperty = targetEntity.Data.Properties.Find(delegate(BusinessEntityProperty o) { return o.Mapping.PropertyName == dataStoragePropertyName; });
 					
           if (targetProperty != null) // steek export in datastorage van businessentity
 					{
@@ -220,7 +220,7 @@ namespace Silver.BusinessControllers
 					}
 					else
 					{
-						Errors.Add(new Error(String.Format("Export: DataStorage property '{0}' not found", TEMP_DYNAMICFILENAME)));
+						Errors.Add(new Error(String.Format("Export: DataStorage property '{0}' not found", dataStoragePropertyName)));
 					}
 				}
 				else // geen datastorage veld , steek export in filesystem

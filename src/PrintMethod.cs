@@ -106,10 +106,10 @@ namespace Silver.BusinessControllers
 				{
 
 					// The active BusinessEntity of the target controller must be selected
-					SilverBusinessEntity activeBusinesEntity = targetSilverBusinessController.BusinessEntities.Find(p => p.Configuration.Base.Name == configuration.TargetBusinessEntity);
+					SilverBusinessEntity activeBusinessEntity = targetSilverBusinessController.BusinessEntities.Find(p => p.Configuration.Base.Name == configuration.TargetBusinessEntity);
 
-					if (activeBusinesEntity != null)
-						targetSilverBusinessController.SelectedBusinessEntity = activeBusinesEntity.Configuration.Name;
+					if (activeBusinessEntity != null)
+						targetSilverBusinessController.SelectedBusinessEntity = activeBusinessEntity.Configuration.Name;
 
 					targetSilverBusinessEntity = BusinessControllerUtils.GetNewSelectedBusinessEntityInstance(targetSilverBusinessController);
 					// Fetch with an empty filter is used so the new target entity gets the full
@@ -244,17 +244,17 @@ namespace Silver.BusinessControllers
 			{
 				foreach (SilverCopyActionTransformation transformation in configuration.Transformations)
 				{
-					BusinessEntityProperty bep = targetSilverBusinessEntity.Data.FindBusinessEntityProperty(transformation.TargetProperty);
-					if (bep != null)
+					BusinessEntityProperty targetProperty = targetSilverBusinessEntity.Data.FindBusinessEntityProperty(transformation.TargetProperty);
+					if (targetProperty != null)
 					{
 						// A non-blank source property name wins; the constant PropertyValue is
 						// only used when the name is empty or whitespace.
 						if (transformation.PropertyName.Trim().Length > 0)
 						{
-							BusinessEntityProperty bep2 = silverBusinessEntity.Data.FindBusinessEntityProperty(transformation.PropertyName);
-							if (bep2 != null)
+							BusinessEntityProperty sourceProperty = silverBusinessEntity.Data.FindBusinessEntityProperty(transformation.PropertyName);
+							if (sourceProperty != null)
 							{
-								bep.Value = bep2.Value;
+								targetProperty.Value = sourceProperty.Value;
 							}
 							else
 							{
@@ -263,7 +263,7 @@ namespace Silver.BusinessControllers
 						}
 						else
 						{
-							bep.Value = transformation.PropertyValue;
+							targetProperty.Value = transformation.PropertyValue;
 						}
 					}
 					else
