@@ -169,11 +169,11 @@ namespace Silver.BusinessEntities
                             searchEntity.Data.FindBusinessEntityProperty(transformation.TargetProperty).Value = transformation.PropertyValue;
                         }
                     }
-                    SilverBusinessEntityList sel = targetBusinessController.InstantiateSilverBusinessEntityList(targetBusinessController.MainList.Configuration);
+                    SilverBusinessEntityList existingEntities = targetBusinessController.InstantiateSilverBusinessEntityList(targetBusinessController.MainList.Configuration);
                     // The search asks for at most 2 rows starting at 0, enough to tell a match
                     // apart from none. One match or more is reported as a duplicate.
-                    sel.GetEntities(searchEntity, targetBusinessController.BusinessObjects, 0, 2);
-                    if (sel.Count > 0)
+                    existingEntities.GetEntities(searchEntity, targetBusinessController.BusinessObjects, 0, 2);
+                    if (existingEntities.Count > 0)
                     {
                         Errors.Add(new Error(string.Format(GetTranslation("Entity '{0}' is already created."), targetBusinessController.MainBusinessEntity.Configuration.UiName)));
                         ret = false;
@@ -231,9 +231,9 @@ namespace Silver.BusinessEntities
                             searchEntity.Data.FindBusinessEntityProperty(transformation.TargetProperty).Value = transformation.PropertyValue;
                         }
                     }
-                    SilverBusinessEntityList sel = targetBusinessController.InstantiateSilverBusinessEntityList(targetBusinessController.MainList.Configuration);
-                    sel.GetEntities(searchEntity, targetBusinessController.BusinessObjects, 0, 2);
-                    if (sel.Count > 0)
+                    SilverBusinessEntityList existingEntities = targetBusinessController.InstantiateSilverBusinessEntityList(targetBusinessController.MainList.Configuration);
+                    existingEntities.GetEntities(searchEntity, targetBusinessController.BusinessObjects, 0, 2);
+                    if (existingEntities.Count > 0)
                     {
                         Errors.Add(new Error(string.Format(GetTranslation("Entity '{0}' is already created."), targetBusinessController.MainBusinessEntity.Configuration.UiName)));
                     }
@@ -380,12 +380,12 @@ namespace Silver.BusinessEntities
 
         public bool Validate()
         {
-            bool succes = true;
+            bool success = true;
             foreach (SilverCopyActionTransformation transformation in this.configuration.Transformations)
             {
                 if (!ValidateTransformation(transformation))
                 {
-                    succes = false;
+                    success = false;
                 }
             }
 
@@ -393,11 +393,11 @@ namespace Silver.BusinessEntities
             {
                 if (!ValidateTransformation(transformation))
                 {
-                    succes = false;
+                    success = false;
                 }
             }
 
-            return succes;
+            return success;
         }
 
         /// <summary>
@@ -491,7 +491,7 @@ namespace Silver.BusinessEntities
                     }
                 }
 
-                bool bFindStop = false;
+                bool returnValueSet = false;
                 // A transformation with a ReturnProperty writes the new target's value back onto
                 // the source. The source is saved only if at least one value was written back.
                 foreach (SilverCopyActionTransformation transformation in this.Transformations)
@@ -499,11 +499,11 @@ namespace Silver.BusinessEntities
                     if (transformation.ReturnProperty.Trim().Length > 0)
                     {
                         sourceEntity.FindBusinessEntityProperty(transformation.ReturnProperty).Value = targetEntity.FindBusinessEntityProperty(transformation.TargetProperty).Value;
-                        bFindStop = true;
+                        returnValueSet = true;
                     }
                 }
 
-                if (bFindStop)
+                if (returnValueSet)
                 {
                     if (!sourceBusinessController.Update(sourceEntity, true, true))
                     {
