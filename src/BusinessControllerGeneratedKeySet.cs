@@ -10,16 +10,16 @@ namespace Silver.BusinessControllers
         /// <summary>
         /// Any key type can be held, so callers must cast the value back to the type they expect.
         /// </summary>
-        private object myValue;
+        private object keyValue;
         private string fullyQualifiedName = "";
 
         public BusinessControllerGeneratedKeySet()
 		{
 		}
-        public BusinessControllerGeneratedKeySet(string fullyQualifiedName, object theValue)
+        public BusinessControllerGeneratedKeySet(string fullyQualifiedName, object keyValue)
         {
             this.fullyQualifiedName = fullyQualifiedName;
-            myValue = theValue;
+            this.keyValue = keyValue;
         }
 
         public string FullyQualifiedName
@@ -29,8 +29,8 @@ namespace Silver.BusinessControllers
         }
         public object Value
         {
-            get { return myValue; }
-            set { myValue = value; }
+            get { return keyValue; }
+            set { keyValue = value; }
         }
     }
 

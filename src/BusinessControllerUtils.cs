@@ -16,19 +16,19 @@ namespace Silver.BusinessControllers
 		/// </summary>
 		public static SilverBusinessEntity GetNewSelectedBusinessEntityInstance(SilverBusinessController controller)
 		{
-			SilverBusinessEntity be = null;
+			SilverBusinessEntity businessEntity = null;
 
 			// The existence check compares Configuration.Name while the Find below compares Name,
 			// so both must agree for the same entity or Find returns null.
 			if (controller.BusinessEntities.Exists(delegate(SilverBusinessEntity p) { return p.Configuration.Name == controller.SelectedBusinessEntity; }))
-				be = controller.InstantiateSilverBusinessEntity(controller.BusinessEntities.Find(delegate(SilverBusinessEntity be1) {return be1.Name == controller.SelectedBusinessEntity ; }).Configuration);
+				businessEntity = controller.InstantiateSilverBusinessEntity(controller.BusinessEntities.Find(delegate(SilverBusinessEntity entity) {return entity.Name == controller.SelectedBusinessEntity ; }).Configuration);
 			else
-				if (controller.BusinessEntities.Exists(delegate(SilverBusinessEntity be0) { return be0.LinkedLists.Exists(delegate(SilverBusinessEntityList ll) { return ll.EntityConfiguration.Name == controller.SelectedBusinessEntity; }); }))
-				be = controller.InstantiateSilverBusinessEntity(controller.BusinessEntities.Find(delegate(SilverBusinessEntity be0) { return be0.LinkedLists.Exists(delegate(SilverBusinessEntityList ll) { return ll.EntityConfiguration.Name == controller.SelectedBusinessEntity; }); }).LinkedLists.Find(delegate(SilverBusinessEntityList ll) { return ll.EntityConfiguration.Name == controller.SelectedBusinessEntity; }).EntityConfiguration);			
-			// When the selected name matches neither an entity nor a linked list, be is still null
-			// here and this line throws.
-			be.BusinessObjects = controller.BusinessObjects;
-			return be;
+				if (controller.BusinessEntities.Exists(delegate(SilverBusinessEntity entity) { return entity.LinkedLists.Exists(delegate(SilverBusinessEntityList ll) { return ll.EntityConfiguration.Name == controller.SelectedBusinessEntity; }); }))
+				businessEntity = controller.InstantiateSilverBusinessEntity(controller.BusinessEntities.Find(delegate(SilverBusinessEntity entity) { return entity.LinkedLists.Exists(delegate(SilverBusinessEntityList ll) { return ll.EntityConfiguration.Name == controller.SelectedBusinessEntity; }); }).LinkedLists.Find(delegate(SilverBusinessEntityList ll) { return ll.EntityConfiguration.Name == controller.SelectedBusinessEntity; }).EntityConfiguration);			
+			// When the selected name matches neither an entity nor a linked list, businessEntity is
+			// still null here and this line throws.
+			businessEntity.BusinessObjects = controller.BusinessObjects;
+			return businessEntity;
 		}
 
 		/// <summary>

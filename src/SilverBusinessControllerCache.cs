@@ -124,7 +124,7 @@ public class SilverBusinessControllerCache : IRuleSilverBusinessControllerCache
 				controller.SetSilverTranslations();
 
 				configurations.Add(controller.Configuration);
-				controller.Configuration.Entities.ForEach(sbec => sbec.SilverBusinessEntityConfiguration.Base.BusinessRules.ForEach(r => SilverBusinessRulesCache.Instance.AddRule(solutionConfig.Name, r)));
+				controller.Configuration.Entities.ForEach(entityMapping => entityMapping.SilverBusinessEntityConfiguration.Base.BusinessRules.ForEach(r => SilverBusinessRulesCache.Instance.AddRule(solutionConfig.Name, r)));
 			}
 			// Only configuration-based controllers get a factory, letting them create sibling
 			// controllers with the same documents and security context.
