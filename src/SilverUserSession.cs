@@ -68,9 +68,9 @@ namespace Silver.BusinessControllers
                 // user has no credentials entry or the property is absent, rather than throwing.
                 if (CurrentUserCredentials != null)
                 {
-                    BusinessEntityProperty firstNameProp = CurrentUserCredentials.Find(p => p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_USERS_USERNAME);
-                    if (firstNameProp != null)
-                        return firstNameProp.ValueToString;
+                    BusinessEntityProperty userNameProp = CurrentUserCredentials.Find(p => p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_USERS_USERNAME);
+                    if (userNameProp != null)
+                        return userNameProp.ValueToString;
                 }
 
                 return "";
@@ -86,9 +86,9 @@ namespace Silver.BusinessControllers
             {
                 if (CurrentUserCredentials != null)
                 {
-                    BusinessEntityProperty firstNameProp = CurrentUserCredentials.Find(p => p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_USERS_LANGUAGECODE);
-                    if (firstNameProp != null)
-                        return firstNameProp.ValueToString;
+                    BusinessEntityProperty languageCodeProp = CurrentUserCredentials.Find(p => p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_USERS_LANGUAGECODE);
+                    if (languageCodeProp != null)
+                        return languageCodeProp.ValueToString;
                 }
 
                 return "";
