@@ -86,11 +86,11 @@ public class SilverSolutionController(AccessControllerNewFacade accessController
 		// active and inactive solutions together.
 		if (active)
 		{
-			silverBusinessEntity.Data.Property("Active").Value = "1";
+			silverBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_ACTIVE).Value = "1";
 		}
 		else
 		{
-			silverBusinessEntity.Data.Property("Active").Value = "0";
+			silverBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_ACTIVE).Value = "0";
 		}
 
 		if (partnerID.HasValue)

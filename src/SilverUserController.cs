@@ -589,7 +589,7 @@ namespace Silver.BusinessControllers
 		{
 			searchEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_ACTIVE).Value = 1;
 
-			searchEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_ACCESSCONTROLLERTYPE).Value = "C";
+			searchEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_ACCESSCONTROLLERTYPE).Value = AccessControllerFacadeConstants.ACCESSCONTROLLERTYPE_CONSUMERUSER;
 			searchEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_ACCESSCONTROLLERTYPE).SearchOperator = "NE";
 
 			// Page of one row starting at zero: only the pivot is needed here, and an empty list

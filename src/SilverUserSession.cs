@@ -775,7 +775,7 @@ namespace Silver.BusinessControllers
 
             // The anonymous user always reports access controller type "E", without reading
             // credentials.
-            return "E";
+            return AccessControllerFacadeConstants.ACCESSCONTROLLERTYPE_EXTERNALUSER;
         }
 
         public string GetUserPartnerID()

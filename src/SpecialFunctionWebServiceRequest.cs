@@ -20,9 +20,9 @@ namespace Silver.BusinessControllers
         /// <summary>
         /// Sent as all zeros unless changed; no member here sets it.
         /// </summary>
-        private Guid consumerUserKey = new Guid("00000000-0000-0000-0000-000000000000");
+        private Guid consumerUserKey = Guid.Empty;
 
-		private string solutionName = "SilverCentral";
+		private string solutionName = AccessControllerFacadeConstants.SOLUTIONNAME_SILVERCENTRAL;
 
 		private string clientIPAddress = "";
 
