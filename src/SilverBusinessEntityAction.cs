@@ -20,11 +20,11 @@ namespace Silver.BusinessControllers
 		public SilverBusinessEntityAction(IBusinessEntity businessEntity, string businessController, string crudAction, string message)
 		{
             ActionID = null;
-            ActionDate = new DateTime?(DateTime.Now);
+            ActionDate = DateTime.Now;
             // Find returns null when no property has the solutions column mapping, so the Value
             // access then throws; the unboxing cast also requires the stored value to be a Guid.
-            SolutionID = new Guid?((Guid)((List<BusinessEntityProperty>)businessEntity.SessionSecurityProperties).Find((Predicate<BusinessEntityProperty>)((BusinessEntityProperty p) => p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_SOLUTIONID)).Value);
-            UserID = new Guid?((Guid)((List<BusinessEntityProperty>)businessEntity.SessionSecurityProperties).Find((Predicate<BusinessEntityProperty>)((BusinessEntityProperty p) => p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_USERS_USERID)).Value);
+            SolutionID = (Guid)businessEntity.SessionSecurityProperties.Find(p => p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_SOLUTIONID).Value;
+            UserID = (Guid)businessEntity.SessionSecurityProperties.Find(p => p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_USERS_USERID).Value;
             BusinessController = businessController;
             BusinessEntity = businessEntity.Configuration.Name;
             // ID is kept as the key's string form so any key type can be recorded.

@@ -31,7 +31,7 @@ namespace Silver.BusinessControllers
             // so it must pick up the entity MakeSearchEntity prepared.
             SilverBusinessEntity silverBusinessEntity = MakeSearchEntity();
             silverBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_CONSUMERKEY).Value = consumerKey;
-            silverBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_ACTIVE).Value = (int)1;
+            silverBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_ACTIVE).Value = 1;
 
             return SearchEntity();
         }
@@ -45,7 +45,7 @@ namespace Silver.BusinessControllers
             SilverBusinessEntity silverBusinessEntity = MakeSearchEntity();
             silverBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_CONSUMERKEY).Value = consumerKey;
             silverBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_CONSUMERUSERID).Value = consumerUserID;
-            silverBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_ACTIVE).Value = (int)1;
+            silverBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_ACTIVE).Value = 1;
 
             return SearchEntity();
         }
@@ -58,7 +58,7 @@ namespace Silver.BusinessControllers
             SilverBusinessEntity silverBusinessEntity = MakeSearchEntity();
             silverBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_CONSUMERKEY).Value = consumerKey;
             silverBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_CONSUMERUSERNAME).Value = consumerUserName;
-            silverBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_ACTIVE).Value = (int)1;
+            silverBusinessEntity.Data.Property(COLUMNNAME_CONSUMERKEY_ACTIVE).Value = 1;
 
             return SearchEntity();
         }

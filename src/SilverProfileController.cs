@@ -10,7 +10,7 @@ namespace Silver.BusinessControllers
         { }
         public SilverBusinessEntity RetrieveEntity(Guid profileID)
         {
-            return (SilverBusinessEntity)base.RetrieveEntity(profileID);
+            return base.RetrieveEntity(profileID);
         }
         public SilverBusinessEntity SearchEntity(string emailAddress, string password)
         {
@@ -18,16 +18,14 @@ namespace Silver.BusinessControllers
             profileEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_EMAIL).Value = emailAddress;
             profileEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORD).Value = password;
 
-            SilverBusinessEntity silverBusinessEntity = SearchEntity();
-            return silverBusinessEntity;
+            return SearchEntity();
         }
         public SilverBusinessEntity SearchEntity(string refreshToken)
         {
             SilverBusinessEntity profileEntity = MakeSearchEntity();
             profileEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_REFRESHTOKEN).Value = refreshToken;
 
-            SilverBusinessEntity silverBusinessEntity = SearchEntity();
-            return silverBusinessEntity;
+            return SearchEntity();
         }
         public SilverBusinessEntityList SearchPartners(Guid? businessSystemID, Guid? lineOfBusinessID)
         {
@@ -37,8 +35,7 @@ namespace Silver.BusinessControllers
             profileEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_BUSINESSSYSTEMID).Value = businessSystemID;
             profileEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_LINEOFBUSINESSID).Value = lineOfBusinessID;
 
-            SilverBusinessEntityList partners = SearchEntities();
-            return partners;
+            return SearchEntities();
         }
         public SilverBusinessEntity GetSilverConsumerUser(string email, string password, string refreshToken)
         {
@@ -132,8 +129,7 @@ namespace Silver.BusinessControllers
             SilverBusinessEntity userEntity = MakeSearchEntity();
             userEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_USERS_SOLUTION).Value = solutionName;
 
-            SilverBusinessEntityList silverBusinessEntities = (SilverBusinessEntityList)SearchEntities();
-            return silverBusinessEntities;
+            return SearchEntities();
         }
     }
 }

@@ -38,8 +38,7 @@ namespace Silver.BusinessControllers
         {
             // Throws when the current user has no web service token list; returns null when the
             // solution is absent.
-            var webServiceToken = userSession.CurrentWebServiceTokens.Find(p => p.Solution == solution);
-            return webServiceToken;
+            return userSession.CurrentWebServiceTokens.Find(p => p.Solution == solution);
         }
 
         public SilverWebServiceToken GetSilverCentralWebServiceToken()

@@ -62,27 +62,27 @@ namespace Silver.BusinessControllers
         public SilverWebServiceToken Authenticate(string username, string password, string? impersonateUsername, string? ipAddress)
         {
             UserAuthenticationWebServiceRequest webServiceRequest = new UserAuthenticationWebServiceRequest(username, password, impersonateUsername, ipAddress);
-            return Authenticate((AuthenticationWebServiceRequest)webServiceRequest);
+            return Authenticate(webServiceRequest);
         }
         public SilverWebServiceToken Authenticate(string username, Guid consumerKey, string? impersonateUsername, string? ipAddress)
         {
             UserAuthenticationWebServiceRequest webServiceRequest = new UserAuthenticationWebServiceRequest(username, consumerKey, impersonateUsername, ipAddress);
-            return Authenticate((AuthenticationWebServiceRequest)webServiceRequest);
+            return Authenticate(webServiceRequest);
         }
         public SilverWebServiceToken Authenticate(string email, Guid passwordReset, string? ipAddress)
         {
             UserAuthenticationWebServiceRequest webServiceRequest = new UserAuthenticationWebServiceRequest(email, passwordReset, ipAddress);
-            return Authenticate((AuthenticationWebServiceRequest)webServiceRequest);
+            return Authenticate(webServiceRequest);
         }
         public SilverWebServiceToken Authenticate(Guid userID, Guid passwordReset, string? ipAddress)
         {
             UserAuthenticationWebServiceRequest webServiceRequest = new UserAuthenticationWebServiceRequest(userID, passwordReset, ipAddress);
-            return Authenticate((AuthenticationWebServiceRequest)webServiceRequest);
+            return Authenticate(webServiceRequest);
         }
         public SilverWebServiceToken Authenticate(string userKey, string? ipAddress)
         {
             UserAuthenticationWebServiceRequest webServiceRequest = new UserAuthenticationWebServiceRequest(userKey, ipAddress);
-            return Authenticate((AuthenticationWebServiceRequest)webServiceRequest);
+            return Authenticate(webServiceRequest);
         }
         /// <summary>
         /// The true argument marks the request as a redirect sign-in that uses a log ID rather than
@@ -91,29 +91,29 @@ namespace Silver.BusinessControllers
         public SilverWebServiceToken AuthenticateRedirect(Guid userID, Guid logID, string? ipAddress)
         {
             UserAuthenticationWebServiceRequest webServiceRequest = new UserAuthenticationWebServiceRequest(userID, logID, true, ipAddress);
-            return Authenticate((AuthenticationWebServiceRequest)webServiceRequest);
+            return Authenticate(webServiceRequest);
         }
         public SilverWebServiceToken AuthenticatePartner(string username, string password, string ipAddress)
         {
             // Partner sign-in never impersonates, so an empty impersonation name is passed.
             PartnerAuthenticationWebServiceRequest webServiceRequest = new PartnerAuthenticationWebServiceRequest(username, password, "", ipAddress);
 
-            return Authenticate((AuthenticationWebServiceRequest) webServiceRequest);
+            return Authenticate(webServiceRequest);
         }
         public SilverWebServiceToken AuthenticatePartnerRedirect(Guid userID, Guid logID, string? ipAddress)
         {
             PartnerAuthenticationWebServiceRequest webServiceRequest = new PartnerAuthenticationWebServiceRequest(userID, logID, true, ipAddress);
-            return Authenticate((AuthenticationWebServiceRequest)webServiceRequest);
+            return Authenticate(webServiceRequest);
         }
         public SilverWebServiceToken AuthenticateProfile(string email, string password, string ipAddress)
         {
             ProfileAuthenticationWebServiceRequest webServiceRequest = new ProfileAuthenticationWebServiceRequest(email, password, ipAddress);
-            return Authenticate((AuthenticationWebServiceRequest)webServiceRequest);
+            return Authenticate(webServiceRequest);
         }
         public SilverWebServiceToken AuthenticateProfileRedirect(Guid userID, Guid logID, string? ipAddress)
         {
             ProfileAuthenticationWebServiceRequest webServiceRequest = new ProfileAuthenticationWebServiceRequest(userID, logID, true, ipAddress);
-            return Authenticate((AuthenticationWebServiceRequest)webServiceRequest);
+            return Authenticate(webServiceRequest);
         }
         /// <summary>
         /// The anonymous user signs in with the fixed anonymous name and an empty Guid in place of
@@ -122,7 +122,7 @@ namespace Silver.BusinessControllers
         public SilverWebServiceToken AuthenticateAnonymous(string ipAddress)
         {
             UserAuthenticationWebServiceRequest webServiceRequest = new UserAuthenticationWebServiceRequest(SilverUserSession.ANONYMOUS_USER, Guid.Empty, ipAddress);
-            return Authenticate((AuthenticationWebServiceRequest)webServiceRequest);
+            return Authenticate(webServiceRequest);
         }
         /// <summary>
         /// startRowIndex and pageSize page the search results; the response writes the rows into
