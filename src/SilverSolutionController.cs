@@ -54,11 +54,9 @@ public class SilverSolutionController(AccessControllerNewFacade accessController
 		var silverBusinessEntity = MakeSearchEntity();
 		if (partnerID.HasValue)
 		{
-			Guid? guid = partnerID;
-			var empty = Guid.Empty;
 			// Only a partner or template ID that is neither null nor Guid.Empty becomes a
 			// criterion; Guid.Empty means "any".
-			if ((guid.HasValue ? new bool?(guid.GetValueOrDefault() != empty) : new bool?()) ?? false)
+			if (partnerID != Guid.Empty)
 			{
 				silverBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_PARTNERID)
 					.Value = partnerID;
@@ -67,9 +65,7 @@ public class SilverSolutionController(AccessControllerNewFacade accessController
 
 		if (templateID.HasValue)
 		{
-			Guid? guid = templateID;
-			var empty = Guid.Empty;
-			if ((guid.HasValue ? new bool?(guid.GetValueOrDefault() != empty) : new bool?()) ?? false)
+			if (templateID != Guid.Empty)
 			{
 				silverBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_TEMPLATEID)
 					.Value = templateID;
@@ -95,9 +91,7 @@ public class SilverSolutionController(AccessControllerNewFacade accessController
 
 		if (partnerID.HasValue)
 		{
-			Guid? guid = partnerID;
-			var empty = Guid.Empty;
-			if ((guid.HasValue ? new bool?(guid.GetValueOrDefault() != empty) : new bool?()) ?? false)
+			if (partnerID != Guid.Empty)
 			{
 				silverBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_PARTNERID)
 					.Value = partnerID;
@@ -106,9 +100,7 @@ public class SilverSolutionController(AccessControllerNewFacade accessController
 
 		if (templateID.HasValue)
 		{
-			Guid? guid = templateID;
-			var empty = Guid.Empty;
-			if ((guid.HasValue ? new bool?(guid.GetValueOrDefault() != empty) : new bool?()) ?? false)
+			if (templateID != Guid.Empty)
 			{
 				silverBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_TEMPLATEID)
 					.Value = templateID;
@@ -123,9 +115,7 @@ public class SilverSolutionController(AccessControllerNewFacade accessController
 		var silverBusinessEntity = MakeSearchEntity();
 		if (partnerID.HasValue)
 		{
-			var guid = partnerID;
-			var empty = Guid.Empty;
-			if ((guid.HasValue ? new bool?(guid.GetValueOrDefault() != empty) : new bool?()) ?? false)
+			if (partnerID != Guid.Empty)
 			{
 				silverBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_PARTNERID)
 					.Value = partnerID;

@@ -16,9 +16,7 @@ public class SilverSolutionPartnerController(AccessControllerNewFacade accessCon
 		var silverBusinessEntity = MakeSearchEntity();
 		if (solutionID.HasValue)
 		{
-			var guid = solutionID;
-			var empty = Guid.Empty;
-			if ((guid.HasValue ? new bool?(guid.GetValueOrDefault() != empty) : new bool?()) ?? false)
+			if (solutionID != Guid.Empty)
 			{
 				silverBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONPARTNER_SOLUTIONID)
 					.Value = solutionID;
@@ -27,9 +25,7 @@ public class SilverSolutionPartnerController(AccessControllerNewFacade accessCon
 
 		if (partnerID.HasValue)
 		{
-			var guid = partnerID;
-			var empty = Guid.Empty;
-			if ((guid.HasValue ? new bool?(guid.GetValueOrDefault() != empty) : new bool?()) ?? false)
+			if (partnerID != Guid.Empty)
 			{
 				silverBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONPARTNER_PARTNERID)
 					.Value = partnerID;
