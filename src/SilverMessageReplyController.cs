@@ -47,19 +47,19 @@ namespace Silver.BusinessControllers
     /// Returns all of the replies against a message.
     /// </summary>
     /// <param name="messageID"></param>
-    /// <param name="SenderID"></param>
+    /// <param name="senderID"></param>
     /// <returns></returns>
-    public SilverBusinessEntityList GetMessageReplies(Guid messageID, Guid SenderID)
+    public SilverBusinessEntityList GetMessageReplies(Guid messageID, Guid senderID)
     {
 
       //Build the search entity
       SilverBusinessEntity searchEntity = MakeSearchEntity();
       searchEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_MESSAGEREPLY_MESSAGEID).Value = messageID;
 
-      // When SenderID is set and is not the current user, only public replies are returned; an
-      // empty SenderID or the sender itself sees private ones too. The cast throws if the user ID
+      // When senderID is set and is not the current user, only public replies are returned; an
+      // empty senderID or the sender itself sees private ones too. The cast throws if the user ID
       // is not a Guid.
-      if (SenderID != Guid.Empty && SenderID != (Guid)SecurityProperty(AccessControllerFacadeConstants.COLUMNNAME_USERS_USERID).Value)
+      if (senderID != Guid.Empty && senderID != (Guid)SecurityProperty(AccessControllerFacadeConstants.COLUMNNAME_USERS_USERID).Value)
         searchEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_MESSAGEREPLY_PRIVATE).Value = 0;
 
       return base.SearchEntities();

@@ -109,8 +109,8 @@ namespace Silver.BusinessControllers
             {
                 // The main publisher is taken to be the first entry of the publisher list, so the
                 // list order matters to whoever fills PartnerPublishersDictionary.
-                List<Guid> temp = CurrentPartnerPublishers;
-                if (temp != null && temp.Count > 0) return temp[0];
+                List<Guid> publishers = CurrentPartnerPublishers;
+                if (publishers != null && publishers.Count > 0) return publishers[0];
                 else return null;
             }
         }

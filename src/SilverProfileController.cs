@@ -52,9 +52,9 @@ namespace Silver.BusinessControllers
             }
             if ((silverConsumerUser == null) && (password.Length > 0))
             {
-                SilverBusinessEntity tokenProfileEntity = MakeSearchEntity();
-                tokenProfileEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_EMAIL).Value = email;
-                tokenProfileEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORD).Value = password;
+                SilverBusinessEntity passwordProfileEntity = MakeSearchEntity();
+                passwordProfileEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_EMAIL).Value = email;
+                passwordProfileEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORD).Value = password;
                 silverConsumerUser = SearchEntity();
 
                 if (silverConsumerUser != null)
@@ -69,9 +69,9 @@ namespace Silver.BusinessControllers
                         silverConsumerUser.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_PROFILE_REFRESHTOKENEXPIRATIONDATE).Value = DateTime.Now.AddYears(1);
                         UpdateEntity();
 
-                        tokenProfileEntity = MakeSearchEntity();
-                        tokenProfileEntity.Data.Properties.Find(p => (p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_PROFILE_EMAIL)).Value = email;
-                        tokenProfileEntity.Data.Properties.Find(p => (p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORD)).Value = password;
+                        passwordProfileEntity = MakeSearchEntity();
+                        passwordProfileEntity.Data.Properties.Find(p => (p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_PROFILE_EMAIL)).Value = email;
+                        passwordProfileEntity.Data.Properties.Find(p => (p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_PROFILE_PASSWORD)).Value = password;
                         silverConsumerUser = SearchEntity();
                     }
                 }

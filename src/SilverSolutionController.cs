@@ -131,7 +131,7 @@ public class SilverSolutionController(AccessControllerNewFacade accessController
 
 	public bool UpdateConfigHash(string solutionName, string newConfigHash)
 	{
-		var flag = false;
+		var success = false;
 		// An empty hash changes nothing and returns false.
 		if (!string.IsNullOrEmpty(newConfigHash))
 		{
@@ -147,20 +147,20 @@ public class SilverSolutionController(AccessControllerNewFacade accessController
 					newConfigHash;
 				// Storing a new hash also clears the mismatch date.
 				entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_MISMATCHDATE).Value = null;
-				flag = UpdateEntity(entity.Data);
+				success = UpdateEntity(entity.Data);
 			}
 			else
 			{
-				flag = true;
+				success = true;
 			}
 		}
 
-		return flag;
+		return success;
 	}
 
 	public bool UpdateDeployment(Guid solutionID, Guid? templateID, Guid? partnerID, Guid? publisherID, Guid? ownerID)
 	{
-		var flag = false;
+		var success = false;
 		// An unknown ID returns true without writing; the four IDs are overwritten, nulls
 		// included.
 		var entity = RetrieveEntity(solutionID);
@@ -171,19 +171,19 @@ public class SilverSolutionController(AccessControllerNewFacade accessController
 			entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_PARTNERID).Value = partnerID;
 			entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_PUBLISHERID).Value = publisherID;
 			entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_OWNERID).Value = ownerID;
-			flag = UpdateEntity(entity.Data);
+			success = UpdateEntity(entity.Data);
 		}
 		else
 		{
-			flag = true;
+			success = true;
 		}
 
-		return flag;
+		return success;
 	}
 
 	public bool UpdateTransfer(string solutionName, Guid partnerID, Guid publisherID, string configHash)
 	{
-		var flag = false;
+		var success = false;
 		// An empty hash returns false without writing; an unknown name returns true.
 		if (!string.IsNullOrEmpty(configHash))
 		{
@@ -199,35 +199,35 @@ public class SilverSolutionController(AccessControllerNewFacade accessController
 					publisherID;
 				entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_CONFIGHASH).Value = configHash;
 				entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_MISMATCHDATE).Value = null;
-				flag = UpdateEntity(entity.Data);
+				success = UpdateEntity(entity.Data);
 			}
 			else
 			{
-				flag = true;
+				success = true;
 			}
 		}
 
-		return flag;
+		return success;
 	}
 
 	public bool Activate(Guid solutionID, bool active)
 	{
-		var flag = false;
+		var success = false;
 		var entity = RetrieveEntity(solutionID);
 		if (entity != null)
 		{
 			// Unlike the other updates, a missing solution returns false here, and EditMode is not
 			// set before the update.
 			entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_ACTIVE).Value = active ? 1 : 0;
-			flag = UpdateEntity(entity.Data);
+			success = UpdateEntity(entity.Data);
 		}
 
-		return flag;
+		return success;
 	}
 
 	public bool MarkForDeletion(string solutionName)
 	{
-		var flag = false;
+		var success = false;
 		// A missing solution returns true; deleting also deactivates it and stamps the end date
 		// with local time.
 		var entity = SearchEntity(solutionName);
@@ -237,14 +237,14 @@ public class SilverSolutionController(AccessControllerNewFacade accessController
 			entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_DELETED).Value = 1;
 			entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_ACTIVE).Value = 0;
 			entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONS_ENDDATE).Value = DateTime.Now;
-			flag = UpdateEntity(entity.Data);
+			success = UpdateEntity(entity.Data);
 		}
 		else
 		{
-			flag = true;
+			success = true;
 		}
 
-		return flag;
+		return success;
 	}
 
 	public bool CreateEntity(Guid solutionID, string solutionName, string realm, string baseURL, Guid? templateID,

@@ -29,16 +29,16 @@ public class SilverSolutionTransferController(AccessControllerNewFacade accessCo
 		// those four columns stay unset.
 		if (accessControllerFacade.SecurityProperties != null)
 		{
-			var valueToString = SecurityProperty(AccessControllerFacadeConstants.COLUMNNAME_USERS_USERID)
+			var userID = SecurityProperty(AccessControllerFacadeConstants.COLUMNNAME_USERS_USERID)
 				.ValueToString;
 			iBusinessEntity.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONTRANSFERS_CREATED).Value =
 				DateTime.Now;
 			iBusinessEntity.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONTRANSFERS_CREATEDBY).Value =
-				valueToString;
+				userID;
 			iBusinessEntity.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONTRANSFERS_MODIFIED).Value =
 				DateTime.Now;
 			iBusinessEntity.Property(AccessControllerFacadeConstants.COLUMNNAME_SOLUTIONTRANSFERS_MODIFIEDBY).Value =
-				valueToString;
+				userID;
 		}
 
 		CreateEntity(iBusinessEntity);

@@ -114,9 +114,9 @@ public class SilverTemplateController(AccessControllerNewFacade accessController
 	/// </summary>
 	public bool UpdateTransfer(string templateName, Guid partnerID, Guid publisherID)
 	{
-		var flag = false;
-		var silverBusinessEntity1 = MakeSearchEntity();
-		silverBusinessEntity1.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_TEMPLATES_TEMPLATENAME)
+		var success = false;
+		var silverBusinessEntity = MakeSearchEntity();
+		silverBusinessEntity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_TEMPLATES_TEMPLATENAME)
 			.Value = templateName;
 		var entity = SearchEntity();
 		if (entity != null)
@@ -124,13 +124,13 @@ public class SilverTemplateController(AccessControllerNewFacade accessController
 			entity.Data.EditMode = EditModes.Edit;
 			entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_TEMPLATES_PARTNERID).Value = partnerID;
 			entity.Data.Property(AccessControllerFacadeConstants.COLUMNNAME_TEMPLATES_PUBLISHERID).Value = publisherID;
-			flag = UpdateEntity(entity.Data);
+			success = UpdateEntity(entity.Data);
 		}
 		else
 		{
-			flag = false;
+			success = false;
 		}
 
-		return flag;
+		return success;
 	}
 }

@@ -25,9 +25,9 @@ public class SilverUserRemarkController(AccessControllerNewFacade accessControll
 		return SearchEntity();
 	}
 
-	public SilverBusinessEntity RetrieveEntity(Guid remarkUserID)
+	public SilverBusinessEntity RetrieveEntity(Guid userRemarkID)
 	{
-		return RetrieveEntity((object)remarkUserID);
+		return RetrieveEntity((object)userRemarkID);
 	}
 
 	public bool CreateEntity(Guid solutionID, Guid userID, string remarks)
