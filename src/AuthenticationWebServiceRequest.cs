@@ -385,12 +385,12 @@ namespace Silver.BusinessControllers
             this.clientIPAddress = ipAddress;
         }
 
-        public UserAuthenticationWebServiceRequest(Guid userID, Guid logID, bool logDate, string? ipAddress) : this()
+        public UserAuthenticationWebServiceRequest(Guid userID, Guid logID, bool withLogDate, string? ipAddress) : this()
         {
             this.userID = userID;
             this.logID = logID;
             // The flag only decides whether the current local time is sent as the log date.
-            if (logDate) this.logDate = DateTime.Now;
+            if (withLogDate) this.logDate = DateTime.Now;
             this.clientIPAddress = ipAddress;
         }
 
@@ -423,11 +423,11 @@ namespace Silver.BusinessControllers
             this.clientIPAddress = ipAddress;
         }
 
-        public PartnerAuthenticationWebServiceRequest(Guid userID, Guid logID, bool logDate, string? ipAddress) : this()
+        public PartnerAuthenticationWebServiceRequest(Guid userID, Guid logID, bool withLogDate, string? ipAddress) : this()
         {
             this.userID = userID;
             this.logID = logID;
-            if (logDate) this.logDate = DateTime.Now;
+            if (withLogDate) this.logDate = DateTime.Now;
             this.clientIPAddress = ipAddress;
         }
     }
@@ -448,11 +448,11 @@ namespace Silver.BusinessControllers
             this.clientIPAddress = ipAddress;
         }
 
-        public ProfileAuthenticationWebServiceRequest(Guid userID, Guid logID, bool logDate, string? ipAddress) : this()
+        public ProfileAuthenticationWebServiceRequest(Guid userID, Guid logID, bool withLogDate, string? ipAddress) : this()
         {
             this.userID = userID;
             this.logID = logID;
-            if (logDate) this.logDate = DateTime.Now;
+            if (withLogDate) this.logDate = DateTime.Now;
             this.clientIPAddress = ipAddress;
         }
     }

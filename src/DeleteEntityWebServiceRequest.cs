@@ -18,11 +18,11 @@ namespace Silver.BusinessControllers
 			keyProperty = controller.MainBusinessEntity.Data.KeyProperty;
 		}
 
-		public DeleteEntityWebServiceRequest(string controllerName, string EntityName, string keyValue)
+		public DeleteEntityWebServiceRequest(string controllerName, string entityName, string keyValue)
 		{
 			this.controllerName = controllerName;
 
-			this.entityName = EntityName;
+			this.entityName = entityName;
 
 			this.keyValue = keyValue;
 		}

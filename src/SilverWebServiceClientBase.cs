@@ -116,8 +116,8 @@ namespace Silver.BusinessControllers
             return Authenticate(webServiceRequest);
         }
         /// <summary>
-        /// The anonymous user signs in with the fixed anonymous name and an empty Guid in place of
-        /// a key.
+        /// The anonymous user signs in with the fixed anonymous user ID and an empty password reset,
+        /// which is not sent.
         /// </summary>
         public SilverWebServiceToken AuthenticateAnonymous(string ipAddress)
         {
@@ -126,14 +126,14 @@ namespace Silver.BusinessControllers
         }
         /// <summary>
         /// startRowIndex and pageSize page the search results; the response writes the rows into
-        /// sbel.
+        /// entityList.
         /// </summary>
-        public bool GetEntities(SilverBusinessEntityList sbel, SilverBusinessController controller, int startRowIndex, int pageSize)
+        public bool GetEntities(SilverBusinessEntityList entityList, SilverBusinessController controller, int startRowIndex, int pageSize)
         {
             return Execute
                 (
                 new SearchEntitiesWebServiceRequest(controller, startRowIndex, pageSize, true),
-                new SearchEntitiesWebServiceResponse(controller, sbel)
+                new SearchEntitiesWebServiceResponse(controller, entityList)
                 );
         }
         public bool CreateEntity(SilverBusinessController controller)
@@ -150,12 +150,12 @@ namespace Silver.BusinessControllers
                 new CreateEntityWebServiceResponse(keyProperty)
                 );
         }
-        public bool RetrieveEntity(SilverBusinessController controller, object PrimaryKeyValue)
+        public bool RetrieveEntity(SilverBusinessController controller, object primaryKeyValue)
         {
             // Special for retrieving a new entity that requires the Primary Key in the request (to call out to a remote GetPrimaryKey):
-            if (PrimaryKeyValue != null && PrimaryKeyValue.ToString().Length > 0 && controller.MainBusinessEntity.Data.KeyProperty.Value == null && controller.MainBusinessEntity.Data.KeyProperty.ValueToString.Length == 0)
+            if (primaryKeyValue != null && primaryKeyValue.ToString().Length > 0 && controller.MainBusinessEntity.Data.KeyProperty.Value == null && controller.MainBusinessEntity.Data.KeyProperty.ValueToString.Length == 0)
             {
-                controller.MainBusinessEntity.Data.KeyProperty.Value = PrimaryKeyValue;
+                controller.MainBusinessEntity.Data.KeyProperty.Value = primaryKeyValue;
             }
             return Execute(
                 new RetrieveEntityWebServiceRequest(controller),

@@ -37,14 +37,14 @@ namespace Silver.BusinessControllers
 		{
 			XmlDocument requestDoc = base.RequestDocument();
 
-			XmlNode xnRetrieve = requestDoc.DocumentElement.SelectSingleNode("Request/BusinessEntity/" + EntityOperation);
+			XmlNode xnUpdate = requestDoc.DocumentElement.SelectSingleNode("Request/BusinessEntity/" + EntityOperation);
 
 			// Left out when false, so an Update without it cannot create a missing record.
 			if (allowCreate)
 			{
 				XmlAttribute xaAllowCreate = requestDoc.CreateAttribute("allowCreate");
 
-				xnRetrieve.Attributes.Append(xaAllowCreate);
+				xnUpdate.Attributes.Append(xaAllowCreate);
 			
 				xaAllowCreate.Value = Silver.Core.Utils.XmlEncode(allowCreate, "boolean");
 			}
