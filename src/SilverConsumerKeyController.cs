@@ -6,7 +6,7 @@ namespace Silver.BusinessControllers
 {
     //*****************************************************************************
     //
-    // SilverConsumerKeyProxy
+    // SilverConsumerKeyController
     //
     //*****************************************************************************
     public class SilverConsumerKeyController : SilverCentralController

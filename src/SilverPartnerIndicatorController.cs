@@ -6,7 +6,7 @@ namespace Silver.BusinessControllers
 {
     //*****************************************************************************
     //
-    // SilverPartnerIndicatorProxy
+    // SilverPartnerIndicatorController
     //
     //*****************************************************************************
     public class SilverPartnerIndicatorController : SilverCentralController

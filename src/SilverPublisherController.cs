@@ -6,7 +6,7 @@ namespace Silver.BusinessControllers
 {
     //*****************************************************************************
     //
-    // SilverPublisherProxy
+    // SilverPublisherController
     //
     //*****************************************************************************
     public class SilverPublisherController : SilverCentralController

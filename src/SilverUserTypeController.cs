@@ -75,7 +75,7 @@ namespace Silver.BusinessControllers
 
       return base.SearchEntities();
 
-    }//SearchEntity-a
+    }//SearchEntities-a
 
     /// <summary>
     /// Searches for Silver.BusinessEntities.UserTypes which are relevant to the designated templateID and also are filtered against an accessControllerType.
