@@ -499,7 +499,7 @@ namespace Silver.BusinessControllers
     public class SilverWebserviceAnonymousSession : SilverWebServiceSessionBase
     {
         //a unique GUID that identifies all anonymous users - specific Guid never to be changed
-        private static readonly Guid ANONYMOUS_USER = new Guid("4EB13E6C-C412-4B0C-8860-CB155A82B85A");
+        private static readonly Guid ANONYMOUS_USER = SilverUserSession.ANONYMOUS_USER;
 
         /// <summary>
         /// Create new webservice anonymous session
