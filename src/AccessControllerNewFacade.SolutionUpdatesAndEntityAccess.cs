@@ -237,17 +237,17 @@ namespace Silver.BusinessControllers
             if (silverUserControllerName == CONFIGURATIONNAME_INTERNALUSER)
             {
                 accessController.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName ==
-                         COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE).Value = "I";
+                         COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE).Value = ACCESSCONTROLLERTYPE_INTERNALUSER;
             }
             else if (silverUserControllerName == CONFIGURATIONNAME_EXTERNALUSER)
             {
                 accessController.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName ==
-                         COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE).Value = "E";
+                         COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE).Value = ACCESSCONTROLLERTYPE_EXTERNALUSER;
             }
             else if (silverUserControllerName == CONFIGURATIONNAME_CONSUMERUSER)
             {
                 accessController.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName ==
-                        COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE).Value = "C";
+                        COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE).Value = ACCESSCONTROLLERTYPE_CONSUMERUSER;
             }
             else
             {
@@ -261,62 +261,62 @@ namespace Silver.BusinessControllers
             SilverBusinessEntityList list = SearchEntities(accessController, 0, 1);
             if (0 < list.Count)
             {
-                string lookUpName = list[0].Data.Properties.Find(p => p.Mapping.PropertyName ==
+                string businessControllerName = list[0].Data.Properties.Find(p => p.Mapping.PropertyName ==
                       COLUMNNAME_ACCESSCONTROLLER_BUSINESSCONTROLLER).ValueToString;
                 //Fetch the businesscontroller (entity)
                 // => In the situation where we hardcode the configuration for an access controller (as we do for user
                 //     controllers), which controllername do we use for the businesscontroller? We do it this way
                 //     (for now) => via the synthesized internal user controller (accesscontroller name e.g. BCIPUP), but 
                 //     only if the original businesscontroller is "sqlSilverAccessControllers".
-                SilverBusinessController bentityController = businessControllerCache.Controller(
-                    lookUpName, configurationDocument, applicationDocument,
+                SilverBusinessController entityController = businessControllerCache.Controller(
+                    businessControllerName, configurationDocument, applicationDocument,
                                 securityProps, translationCache, solutionConfig,
                                 accessControllerCache, currentUser, null);
-                if (bentityController != null)
+                if (entityController != null)
                 {
-                    SilverBusinessEntity bEntity = bentityController.MainBusinessEntity;
+                    SilverBusinessEntity businessEntity = entityController.MainBusinessEntity;
                     // Only entities whose behaviour is main are switched to the extended list
                     // search.
-                    if (bEntity.BehaviourIsMain)
-                        bEntity.InstanceBehavior = "ExtendedListSearch";
+                    if (businessEntity.BehaviourIsMain)
+                        businessEntity.InstanceBehavior = "ExtendedListSearch";
                     // When the first linked list carries extra where clauses, the entity's primary
                     // key is mapped to the user controller id column under "ReferenceToMain". This
                     // links the list back to the main user entity.
-                    if (0 < bEntity.LinkedLists.Count &&
-                        0 < bEntity.LinkedLists[0].Configuration.Domains.OleDB.QueryExtensions.Where.Appends.Count)
+                    if (0 < businessEntity.LinkedLists.Count &&
+                        0 < businessEntity.LinkedLists[0].Configuration.Domains.OleDB.QueryExtensions.Where.Appends.Count)
                     {
                         //Default link to main is the entity's primary key
-                        Dictionary<string, string> c = new Dictionary<string, string>();
+                        Dictionary<string, string> referenceToMain = new Dictionary<string, string>();
                         // Find(p => p.PrimaryKey) takes the first key property. The entity is
                         // expected to have one.
-                        c.Add(bEntity.Data.Properties.Find(p => p.PrimaryKey).Name,
+                        referenceToMain.Add(businessEntity.Data.Properties.Find(p => p.PrimaryKey).Name,
                                 COLUMNNAME_USERS_USERCONTROLLERID);
-                        bEntity.FakeTable.Add("ReferenceToMain", c);
+                        businessEntity.FakeTable.Add("ReferenceToMain", referenceToMain);
                     }
                     // From here on, the returned controller holds the user entity and this
                     // business entity, together with the business objects of both.
-                    controller.BusinessEntities.Add(bEntity);
-                    controller.BusinessObjects.AddRange(bentityController.BusinessObjects);
-                    string columnValue = list[0].Data.Properties.Find(p => p.Mapping.PropertyName ==
+                    controller.BusinessEntities.Add(businessEntity);
+                    controller.BusinessObjects.AddRange(entityController.BusinessObjects);
+                    string businessControllerLookUpName = list[0].Data.Properties.Find(p => p.Mapping.PropertyName ==
                                             COLUMNNAME_ACCESSCONTROLLER_BUSINESSCONTROLLERLOOKUPNAME).ValueToString;
                     // The lookup is chosen by the name stored in the access controller record.
                     // That name is put into the XPath as it is.
                     XmlNode node = configurationDocument.DocumentElement.SelectSingleNode(
-                                            "LookUps/LookUp[@name='" + columnValue + "']");
+                                            "LookUps/LookUp[@name='" + businessControllerLookUpName + "']");
                     LookUpConfiguration config = new LookUpConfiguration(node);
-                    BusinessEntityProperty userIDProperty =
+                    BusinessEntityProperty userControllerIDProperty =
                            controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName ==
                                                            COLUMNNAME_USERS_USERCONTROLLERID);
                     // The mapping and the base input and label controls get the same lookup
                     // configuration, so both show the linked entity. The control type carries the
                     // lookup name after the colon.
-                    userIDProperty.Mapping.Input.LookUp = config;
-                    userIDProperty.Mapping.Input.ControlType = "CSSilverBrowserInput:" + columnValue;
-                    userIDProperty.Mapping.Label.LookUp = config;
-                    userIDProperty.Mapping.Label.ControlType = "CSSilverLookUpLabel:" + columnValue;
-                    userIDProperty.Mapping.Label.LabelText = bEntity.Name;
-                    userIDProperty.Base.Mapping.LabelControl.LookUp = config;
-                    userIDProperty.Base.Mapping.InputControl.LookUp = config;
+                    userControllerIDProperty.Mapping.Input.LookUp = config;
+                    userControllerIDProperty.Mapping.Input.ControlType = "CSSilverBrowserInput:" + businessControllerLookUpName;
+                    userControllerIDProperty.Mapping.Label.LookUp = config;
+                    userControllerIDProperty.Mapping.Label.ControlType = "CSSilverLookUpLabel:" + businessControllerLookUpName;
+                    userControllerIDProperty.Mapping.Label.LabelText = businessEntity.Name;
+                    userControllerIDProperty.Base.Mapping.LabelControl.LookUp = config;
+                    userControllerIDProperty.Base.Mapping.InputControl.LookUp = config;
                     BusinessEntityProperty accessIDProperty =
                             controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName ==
                                                             COLUMNNAME_USERS_ACCESSCONTROLLERID);
@@ -330,7 +330,7 @@ namespace Silver.BusinessControllers
                             accessIDProperty.Base.LabelLookUp.Configuration.Domains.OleDB.ConnectionString;
                     // The combined controller takes its instance solution name from the business
                     // entity controller.
-                    controller.InstanceSolutionName = bentityController.InstanceSolutionName;
+                    controller.InstanceSolutionName = entityController.InstanceSolutionName;
                 }
             }
             return controller;
