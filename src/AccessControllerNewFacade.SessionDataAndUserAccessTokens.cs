@@ -22,12 +22,11 @@ namespace Silver.BusinessControllers
             }
             if (!partnerSession.CoPartnerSolutionsDictionary.ContainsKey(partnerSession.CurrentPartner))
             {
-                List<string> solutionIDs = new List<string>();
-                SilverSolutionPartnerController ssbc = new SilverSolutionPartnerController(this);
-                var entities = ssbc.SearchEntities(null, partnerSession.CurrentPartner);
+                SilverSolutionPartnerController solutionPartnerController = new SilverSolutionPartnerController(this);
+                var entities = solutionPartnerController.SearchEntities(null, partnerSession.CurrentPartner);
                 // Find returns null when an entity has no solution-ID property, and the cast then
                 // throws on the null reference.
-                solutionIDs = entities.ConvertAll(e => (string)e.Data.Properties.Find(p => p.Mapping.PropertyName ==
+                List<string> solutionIDs = entities.ConvertAll(e => (string)e.Data.Properties.Find(p => p.Mapping.PropertyName ==
                     COLUMNNAME_SOLUTIONPARTNER_SOLUTIONID).LookUpValue);
                 partnerSession.CoPartnerSolutionsDictionary.Add(partnerSession.CurrentPartner, solutionIDs);
             }
@@ -41,21 +40,21 @@ namespace Silver.BusinessControllers
             }
             if (!partnerSession.PartnerPublishersDictionary.ContainsKey(partnerSession.CurrentPartner))
             {
-                List<Guid> publisher = new List<Guid>();
-                SilverPublisherLinkController spc = new SilverPublisherLinkController(this);
-                var entities = spc.SearchEntities(partnerSession.CurrentUser);
+                List<Guid> publishers = new List<Guid>();
+                SilverPublisherLinkController publisherLinkController = new SilverPublisherLinkController(this);
+                var entities = publisherLinkController.SearchEntities(partnerSession.CurrentUser);
                 foreach (var entity in entities)
                 {
-                    Guid pubId = (Guid)entity.Data.Property(COLUMNNAME_PUBLISHERLINK_PUBLISHERID).Value;
+                    Guid publisherID = (Guid)entity.Data.Property(COLUMNNAME_PUBLISHERLINK_PUBLISHERID).Value;
                     // The first publisher found always stays at index 0. A later main publisher is
                     // inserted in front of the list, so index 0 ends up being the last main
                     // publisher found, or the first publisher if none is marked main.
-                    if (publisher.Count > 0 && entity.Data.Property(COLUMNNAME_PUBLISHERLINK_ISMAINPUBLISHER).ValueToString != "0")
-                        publisher.Insert(0, pubId);
+                    if (publishers.Count > 0 && entity.Data.Property(COLUMNNAME_PUBLISHERLINK_ISMAINPUBLISHER).ValueToString != "0")
+                        publishers.Insert(0, publisherID);
                     else
-                        publisher.Add(pubId);
+                        publishers.Add(publisherID);
                 }
-                partnerSession.PartnerPublishersDictionary.Add(partnerSession.CurrentPartner, publisher);
+                partnerSession.PartnerPublishersDictionary.Add(partnerSession.CurrentPartner, publishers);
             }
         }
 
@@ -86,12 +85,12 @@ namespace Silver.BusinessControllers
                 COLUMNNAME_ACCESSCONTROLLER_BUSINESSCONTROLLER).ValueToString;
             if (controllerName.Length > 0)
             {
-                var userController = GetUserControllerData(controllerName,
+                var userControllerEntity = GetUserControllerData(controllerName,
                     userSession.CurrentUserCredentials.Find(p => p.Mapping.PropertyName == COLUMNNAME_USERS_USERCONTROLLERID).Value,
                     businessControllerCache, configurationDocument, solutionConfig, translationCache);
-                if (userController != null)
+                if (userControllerEntity != null)
                 {
-                    userSession.UserControllerDataDictionary.Add(userSession.CurrentUser, userController.Data.Properties);
+                    userSession.UserControllerDataDictionary.Add(userSession.CurrentUser, userControllerEntity.Data.Properties);
                     // add user roles
                     var controller = businessControllerCache.Controller(controllerName, configurationDocument,
                         applicationDocument, userSessionProxy, translationCache, solutionConfig, accessControllerCache,
@@ -109,7 +108,7 @@ namespace Silver.BusinessControllers
                             var searchEntity = subController.MainBusinessEntity.MakeSearchEntity();
                             foreach (var roleMapping in roleConfigMapping.Mappings)
                             {
-                                string propValue = userController.Data.Property(roleMapping.ControllerProperty).ValueToString;
+                                string propValue = userControllerEntity.Data.Property(roleMapping.ControllerProperty).ValueToString;
                                 var searchProp = searchEntity.Data.Property(roleMapping.SubControllerProperty);
                                 // Mappings whose sub-controller property does not exist are
                                 // skipped, which widens the search instead of failing it.
@@ -121,7 +120,7 @@ namespace Silver.BusinessControllers
                             }
                             // At most 1000 matching rows are read per role controller; any role
                             // beyond that is not added as a claim.
-                            subEntities.GetEntities(searchEntity, subController.BusinessObjects, 0, 1000);
+                            subEntities.GetEntities(searchEntity, subController.BusinessObjects, 0, MAXIMUM_NUMBER_OF_RECORDS);
                             if (subEntities.Count > 0)
                             {
                                 foreach (var subEntity in subEntities)
