@@ -139,7 +139,7 @@ namespace Silver.BusinessControllers
         #endregion Access controller
 
 
-        #region Guarantee controller
+        #region Solution partner controller
 
         public SilverBusinessEntity GetSilverSolutionPartner(string partnerID, string solutionID)
         {
@@ -151,7 +151,7 @@ namespace Silver.BusinessControllers
             if (result.Count > 0) return result[0];
             else return null;
         }
-        #endregion Guarantee controller
+        #endregion Solution partner controller
 
         #region Log controller
 
@@ -244,7 +244,6 @@ namespace Silver.BusinessControllers
         public bool SetUserAccessTokens(SilverUserSession userSession, SilverSolutionConfiguration solutionConfig)
         {
             if (solutionConfig == null || solutionConfig.Name == "EssenceCore") return false;
-            if (solutionConfig == null) return false;
             if (userSession.UserAccessTokensDictionary == null) userSession.UserAccessTokensDictionary = new Dictionary<Guid, List<SilverUserAccessToken>>();
             if (userSession.CurrentUserAccessTokens == null)
             {
@@ -286,7 +285,6 @@ namespace Silver.BusinessControllers
         public bool SetUserAccessTokens(SilverConsumerSession consumerSession, SilverSolutionConfiguration solutionConfig)
         {
             if (solutionConfig == null || solutionConfig.Name == "EssenceCore") return false;
-            if (solutionConfig == null) return false;
             if (consumerSession.ConsumerUserAccessTokens == null) consumerSession.ConsumerUserAccessTokens = new List<SilverUserAccessToken>();
             foreach (SilverSolutionDomainOData domainOData in solutionConfig.Domains.OData)
             {
@@ -309,7 +307,6 @@ namespace Silver.BusinessControllers
         public bool SetWebServiceTokens(SilverUserSession userSession, SilverSolutionConfiguration solutionConfig)
         {
             if (solutionConfig == null || solutionConfig.Name != "EssenceCore") return false;
-            if (solutionConfig == null) return false;
             if (userSession.WebServiceTokensDictionary == null) userSession.WebServiceTokensDictionary = new Dictionary<Guid, List<SilverWebServiceToken>>();
             // Only the first call for a user creates the slot; a user who already has one returns
             // false without touching it, so tokens stored earlier are kept.
@@ -401,10 +398,9 @@ namespace Silver.BusinessControllers
             // Solution names are loaded once per partner; later calls for the same CurrentPartner
             // keep the first list.
             if (partnerSession.MainPartnerSolutionsDictionary.ContainsKey(partnerSession.CurrentPartner)) return;
-            List<string> solutionNames = new List<string>();
             SilverSolutionController solutionController = new SilverSolutionController(this);
             SilverBusinessEntityList solutions = solutionController.SearchEntities(partnerSession.CurrentPartner, null);
-            solutionNames = solutions.ConvertAll(e => e.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_SOLUTIONS_SOLUTIONNAME).ValueToString);
+            List<string> solutionNames = solutions.ConvertAll(e => e.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_SOLUTIONS_SOLUTIONNAME).ValueToString);
             partnerSession.MainPartnerSolutionsDictionary.Add(partnerSession.CurrentPartner, solutionNames);
         }
 
