@@ -141,9 +141,7 @@ namespace Silver.BusinessControllers
                 }
             }
 
-            var success = true;
-
-            return success;
+            return true;
         }
 
         public void CreateSilverSolution(string solutionName, string realm)

@@ -137,8 +137,6 @@ namespace Silver.BusinessControllers
         ///<summary>MakePartnerByUserName</summary>
         public bool MakePartnerByUserName(string userName, string partnerID, string solutionName)
         {
-            bool retVal = false;
-
             SilverBusinessController controller = GetSilverUserController();
             controller.MainBusinessEntity = controller.MainBusinessEntity.MakeSearchEntity();
             controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_USERS_USERNAME).Value = userName;
@@ -157,7 +155,7 @@ namespace Silver.BusinessControllers
                 return UpdateEntity(controller, false, false);
             }//else not found
             // Reached only when no user matches the name and solution.
-            return retVal;
+            return false;
         }
         #endregion new accesscontroller format members
 
@@ -175,11 +173,11 @@ namespace Silver.BusinessControllers
             controller.MainBusinessEntity = controller.MainBusinessEntity.MakeSearchEntity();
             // The lookup is by access controller id only, and the first row found is updated.
             controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERID).Value = accessControllerID;
-            Silver.BusinessEntities.SilverBusinessEntityList aControllers = SearchEntities(controller, 0, 1);
+            Silver.BusinessEntities.SilverBusinessEntityList accessControllers = SearchEntities(controller, 0, 1);
 
-            if (aControllers.Count > 0)
+            if (accessControllers.Count > 0)
             {
-                controller.MainBusinessEntity.Data = aControllers[0].Data;
+                controller.MainBusinessEntity.Data = accessControllers[0].Data;
                 controller.MainBusinessEntity.Data.EditMode = Silver.BusinessEntities.EditModes.emEdit;
 
                 // Both business controller values are overwritten, including with null or empty
@@ -298,7 +296,7 @@ namespace Silver.BusinessControllers
 
             // The template is found by id and only its config hash changes.
             controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_TEMPLATES_TEMPLATEID).Value = templateID;
-            Silver.BusinessEntities.SilverBusinessEntityList dbTemplates = SearchEntities(controller, 0, 1); ;
+            Silver.BusinessEntities.SilverBusinessEntityList dbTemplates = SearchEntities(controller, 0, 1);
 
             if (dbTemplates.Count > 0)
             {
@@ -322,7 +320,7 @@ namespace Silver.BusinessControllers
             controller.MainBusinessEntity.MakeSearchEntity();
 
             controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_SOLUTIONS_SOLUTIONID).Value = solutionID;
-            Silver.BusinessEntities.SilverBusinessEntityList dbSolutions = SearchEntities(controller, 0, 1); ;
+            Silver.BusinessEntities.SilverBusinessEntityList dbSolutions = SearchEntities(controller, 0, 1);
 
             if (dbSolutions.Count > 0)
             {
@@ -360,7 +358,7 @@ namespace Silver.BusinessControllers
             {
                 controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_SOLUTIONS_CONFIGHASH).Value = oldConfigHash;
             }
-            Silver.BusinessEntities.SilverBusinessEntityList dbSolutions = SearchEntities(controller, 0, 1); ;
+            Silver.BusinessEntities.SilverBusinessEntityList dbSolutions = SearchEntities(controller, 0, 1);
 
             if (dbSolutions.Count > 0)
             {
@@ -405,7 +403,7 @@ namespace Silver.BusinessControllers
                 controller.MainBusinessEntity.MakeSearchEntity();
 
                 controller.MainBusinessEntity.Data.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_SOLUTIONS_SOLUTIONNAME).Value = solutionName;
-                Silver.BusinessEntities.SilverBusinessEntityList dbSolutions = SearchEntities(controller, 0, 1); ;
+                Silver.BusinessEntities.SilverBusinessEntityList dbSolutions = SearchEntities(controller, 0, 1);
 
                 if (dbSolutions.Count > 0)
                 {
