@@ -87,7 +87,7 @@ namespace Silver.BusinessControllers
                     errors.AddRange(webService.Errors);
                 } else {
                     // no remote accesscontroller webservice available, and use for remote domains not possible
-                    errors.Add(new Error(string.Format("AccessControllerFacade.RegisterDomains: Can not register domains.")));
+                    errors.Add(new Error("AccessControllerFacade.RegisterDomains: Can not register domains."));
                 }
             }
             return result;
@@ -115,7 +115,7 @@ namespace Silver.BusinessControllers
                     errors.AddRange(webService.Errors);
                 } else {
                     // no remote accesscontroller webservice available, and use for remote domains not possible
-                    errors.Add(new Error(string.Format("AccessControllerFacade.RegisterDomains: Can not register domains.")));
+                    errors.Add(new Error("AccessControllerFacade.RegisterDomains: Can not register domains."));
                 }
             }
             return result;
@@ -151,7 +151,7 @@ namespace Silver.BusinessControllers
                     errors.AddRange(webService.Errors);
                 }
                 else
-                    errors.Add(new Error(string.Format("AccessControllerFacade.CreateUser: Can not create user.")));
+                    errors.Add(new Error("AccessControllerFacade.CreateUser: Can not create user."));
             }
             return result;
         }
@@ -181,7 +181,7 @@ namespace Silver.BusinessControllers
                     errors.AddRange(webService.Errors);
                 }
                 else
-                    errors.Add(new Error(string.Format("AccessControllerFacade.ExpireUser: Can not expire user.")));
+                    errors.Add(new Error("AccessControllerFacade.ExpireUser: Can not expire user."));
             }
             return result;
         }
@@ -216,13 +216,13 @@ namespace Silver.BusinessControllers
             {
                 // Locally, the lookup data is read directly. This facade is passed as the last
                 // argument.
-                SilverLookUpDataObject lud = new SilverLookUpDataObject(securityProperties, null, null, this);
+                SilverLookUpDataObject lookUpDataObject = new SilverLookUpDataObject(securityProperties, null, null, this);
 
                 // RETRIEVE THE DATASET
-                datasetSilverLookUpValues = lud.RetrieveDataSet(config, filters);
+                datasetSilverLookUpValues = lookUpDataObject.RetrieveDataSet(config, filters);
                 // Errors from the lookup object are added to this facade's errors. The returned
                 // set is used even if errors occurred.
-                errors.AddRange(lud.Errors);
+                errors.AddRange(lookUpDataObject.Errors);
             }
 
             return datasetSilverLookUpValues;
@@ -491,20 +491,20 @@ namespace Silver.BusinessControllers
 
             // Set base privileged action
             // base because when generic type is created this has it's own configuration and privilegedactions if exist should be deleted 
-            string databaseID = controller.MainBusinessEntity.Configuration.Base.Name;
+            string baseConfigurationName = controller.MainBusinessEntity.Configuration.Base.Name;
 
             // Create random part of privileged key, and calculate key based on entityName, privilegedAction, hidden random number, and SilverCentral
             string randomString = Guid.NewGuid().ToString().Substring(0, 4);
             // The key hashes four random characters together with the base configuration name and
             // the fixed "|Allow|SilverCentral" suffix. The random characters are then hidden
             // inside the hash, so the receiving side can rebuild the same input and check it.
-            string privilegedKey = Silver.Security.SecurityUtils.HashCode(randomString + databaseID + "|Allow|SilverCentral");
+            string privilegedKey = Silver.Security.SecurityUtils.HashCode(randomString + baseConfigurationName + "|Allow|SilverCentral");
             // insert random hidden code in privileged key
             privilegedKey = privilegedKey.Insert(5, randomString.Substring(0, 2));
             privilegedKey = privilegedKey.Insert(privilegedKey.Length - 5, randomString.Substring(2, 2));
 
             // Create privileged action for the base configuration
-            controller.PrivilegedActions.Add(new PrivilegedActionSecurity(databaseID, "BusinessEntitySecurity:Allow", "AccessControllerFacade", privilegedKey, "SilverCentral"));
+            controller.PrivilegedActions.Add(new PrivilegedActionSecurity(baseConfigurationName, "BusinessEntitySecurity:Allow", "AccessControllerFacade", privilegedKey, "SilverCentral"));
 
             return controller;
         }
@@ -567,21 +567,21 @@ namespace Silver.BusinessControllers
             {
                 // A new context is built and encrypted on every read, so each web service call
                 // gets a fresh copy. No encrypted state is shared between calls.
-                WebrequestContext wc = new WebrequestContext(
+                WebrequestContext requestContext = new WebrequestContext(
                     accessControllerCache.InstanceNumber,
                     accessControllerCache.InstanceKey);
                 // The encryption key is one hash round over the upper-cased instance ID.
                 // Upper-casing makes the key the same whatever case the ID is stored in.
                 IEncryptor encryptor = new Encryptor(GenerateKey(accessControllerCache.InstanceID.ToUpper(), 1));
-                wc.Encrypt(encryptor);
-                return wc;
+                requestContext.Encrypt(encryptor);
+                return requestContext;
             }
         }
 
         /// <summary>
-        /// Gets or sets the application ID.
+        /// Gets the instance ID.
         /// </summary>
-        /// <value>The application ID.</value>
+        /// <value>The instance ID.</value>
         private Guid? InstanceID
         {
             get
@@ -660,7 +660,7 @@ namespace Silver.BusinessControllers
                 key = seed;
                 // Each iteration hashes the previous result. Two iterations would give
                 // HashCode(HashCode(seed)).
-                for (int key_i = 0; key_i < iterations; key_i++)
+                for (int i = 0; i < iterations; i++)
                     key = SecurityUtils.HashCode(key);
             }
 

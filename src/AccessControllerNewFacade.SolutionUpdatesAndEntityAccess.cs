@@ -557,7 +557,7 @@ namespace Silver.BusinessControllers
                 }
                 else
                 {
-                    errors.Add(new Error(string.Format("AccessControllerFacade.ResetUserPasswordByName: No webservice or webserviceToken")));
+                    errors.Add(new Error("AccessControllerFacade.ResetUserPasswordByName: No webservice or webserviceToken"));
                 }
             }
             else
@@ -595,7 +595,7 @@ namespace Silver.BusinessControllers
                 }
                 else
                 {
-                    errors.Add(new Error(string.Format("AccessControllerFacade.ResetUserPasswordByName: No webservice or webserviceToken")));
+                    errors.Add(new Error("AccessControllerFacade.ResetUserPasswordByName: No webservice or webserviceToken"));
                 }
             }
             else
