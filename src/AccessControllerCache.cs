@@ -122,16 +122,16 @@ namespace Silver.BusinessControllers
             // Find returns null and the assignments below throw.
             SilverBusinessController userController = this.GetSilverController(userControllerName, applicationDocument, solutionConfig, securityProps);
             // comme on prend t'objet directement dans le skin on supprime les éléments génrant des erreurs
-            BusinessEntityProperty usercontrollerproperty = userController.MainBusinessEntity.Data.Properties.Find(
+            BusinessEntityProperty userControllerProperty = userController.MainBusinessEntity.Data.Properties.Find(
                 p => p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_USERS_USERCONTROLLERID);
-            usercontrollerproperty.Mapping.Input.LookUp = null;
-            usercontrollerproperty.Mapping.Input.ControlType = null;
-            usercontrollerproperty.Mapping.Label.LookUp = null;
-            usercontrollerproperty.Mapping.Label.ControlType = null;
+            userControllerProperty.Mapping.Input.LookUp = null;
+            userControllerProperty.Mapping.Input.ControlType = null;
+            userControllerProperty.Mapping.Label.LookUp = null;
+            userControllerProperty.Mapping.Label.ControlType = null;
             // Both the property's own mapping and its base mapping hold lookups, and each is
             // cleared.
-            usercontrollerproperty.Base.Mapping.LabelControl.LookUp = null;
-            usercontrollerproperty.Base.Mapping.InputControl.LookUp = null;
+            userControllerProperty.Base.Mapping.LabelControl.LookUp = null;
+            userControllerProperty.Base.Mapping.InputControl.LookUp = null;
             return userController;
         }
         public SilverBusinessController GetSilverUserController(XmlDocument applicationDocument)
@@ -140,31 +140,29 @@ namespace Silver.BusinessControllers
             // clearing of user-controller lookups done by the four-argument overload.
             return this.GetSilverController(AccessControllerFacadeConstants.CONFIGURATIONNAME_USER, applicationDocument, null);
         }
-        public SilverBusinessController GetSilverController(string userControllerName, XmlDocument applicationDocument, BusinessEntityProperties securityProps)
+        public SilverBusinessController GetSilverController(string controllerName, XmlDocument applicationDocument, BusinessEntityProperties securityProps)
         {
             // Configurations are cached by name on first request. Later calls reuse the cached
             // one, so the applicationDocument passed then no longer affects the configuration.
-            BusinessControllerConfiguration businessControllerConfiguration = this.primaryControllerConfigurations.Find(p => p.Name == userControllerName);
+            BusinessControllerConfiguration businessControllerConfiguration = this.primaryControllerConfigurations.Find(p => p.Name == controllerName);
             if (businessControllerConfiguration == null)
             {
-                businessControllerConfiguration = new BusinessControllerConfiguration(userControllerName, this.applicationDirectory, this.docAccessControllers, string.Empty, applicationDocument, null);
+                businessControllerConfiguration = new BusinessControllerConfiguration(controllerName, this.applicationDirectory, this.docAccessControllers, string.Empty, applicationDocument, null);
                 this.primaryControllerConfigurations.Add(businessControllerConfiguration);
             }
             // Set Instantiate
-            SilverBusinessController oC = new SilverBusinessController(businessControllerConfiguration, null, applicationDocument, securityProps, this.primarySolutionConfiguration);
-            return oC;
+            return new SilverBusinessController(businessControllerConfiguration, null, applicationDocument, securityProps, this.primarySolutionConfiguration);
         }
-        public SilverBusinessController GetSilverController(string userControllerName, XmlDocument applicationDocument, SilverSolutionConfiguration solutionConfig, BusinessEntityProperties securityProps)
+        public SilverBusinessController GetSilverController(string controllerName, XmlDocument applicationDocument, SilverSolutionConfiguration solutionConfig, BusinessEntityProperties securityProps)
         {
-            BusinessControllerConfiguration businessControllerConfiguration = this.primaryControllerConfigurations.Find(p => p.Name == userControllerName);
+            BusinessControllerConfiguration businessControllerConfiguration = this.primaryControllerConfigurations.Find(p => p.Name == controllerName);
             if (businessControllerConfiguration == null)
             {
-                businessControllerConfiguration = new BusinessControllerConfiguration(userControllerName, this.applicationDirectory, this.docAccessControllers, string.Empty, applicationDocument, null);
+                businessControllerConfiguration = new BusinessControllerConfiguration(controllerName, this.applicationDirectory, this.docAccessControllers, string.Empty, applicationDocument, null);
                 this.primaryControllerConfigurations.Add(businessControllerConfiguration);
             }
             // Set Instantiate
-            SilverBusinessController oC = new SilverBusinessController(businessControllerConfiguration, null, applicationDocument, securityProps, solutionConfig);
-            return oC;
+            return new SilverBusinessController(businessControllerConfiguration, null, applicationDocument, securityProps, solutionConfig);
         }
 
         public XmlNode GetLookupNodeClone(string lookupName)
