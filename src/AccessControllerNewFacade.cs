@@ -83,11 +83,11 @@ namespace Silver.BusinessControllers
                 this.userSessionProxy = userSessionProxy;
                 sessionType = userSessionProxy.SessionType;
                 securityProperties = userSessionProxy.SecurityProperties;
-                userAccessTokenProvider = (IUserAccessTokenProvider)userSessionProxy;
+                userAccessTokenProvider = userSessionProxy;
 
                 if (usesRemoteCentralDatabase)
                 {
-                    webService = new AccessControllerWebServiceFacade(((IWebServiceTokenProvider)userSessionProxy).GetSilverCentralWebServiceToken());
+                    webService = new AccessControllerWebServiceFacade(userSessionProxy.GetSilverCentralWebServiceToken());
                 }
             }
         }
@@ -106,11 +106,11 @@ namespace Silver.BusinessControllers
                 userSessionProxy = new SilverUserSessionProxy(userSession);
                 sessionType = userSessionProxy.SessionType;
                 securityProperties = userSessionProxy.SecurityProperties;
-                userAccessTokenProvider = (IUserAccessTokenProvider)userSessionProxy;
+                userAccessTokenProvider = userSessionProxy;
 
                 if (usesRemoteCentralDatabase)
                 {
-                    webService = new AccessControllerWebServiceFacade(((IWebServiceTokenProvider)userSessionProxy).GetSilverCentralWebServiceToken());
+                    webService = new AccessControllerWebServiceFacade(userSessionProxy.GetSilverCentralWebServiceToken());
                 }
             }
         }
@@ -129,11 +129,11 @@ namespace Silver.BusinessControllers
                 userSessionProxy = new SilverConsumerSessionProxy(consumerSession);
                 sessionType = userSessionProxy.SessionType;
                 securityProperties = userSessionProxy.SecurityProperties;
-                userAccessTokenProvider = (IUserAccessTokenProvider)userSessionProxy;
+                userAccessTokenProvider = userSessionProxy;
 
                 if (usesRemoteCentralDatabase)
                 {
-                    webService = new AccessControllerWebServiceFacade(((IWebServiceTokenProvider)userSessionProxy).GetSilverCentralWebServiceToken());
+                    webService = new AccessControllerWebServiceFacade(userSessionProxy.GetSilverCentralWebServiceToken());
                 }
             }
         }
@@ -156,7 +156,7 @@ namespace Silver.BusinessControllers
 
                 if (usesRemoteCentralDatabase)
                 {
-                    webService = new AccessControllerWebServiceFacade(((IWebServiceTokenProvider)userSessionProxy).GetSilverCentralWebServiceToken());
+                    webService = new AccessControllerWebServiceFacade(userSessionProxy.GetSilverCentralWebServiceToken());
                 }
             }
         }
