@@ -170,7 +170,7 @@ namespace Silver.BusinessControllers
             CreateEntity(silverBusinessController, businessEntity);
         }
 
-        public void CreateSilverAccessController(string solutionname, string accessControllerType,
+        public void CreateSilverAccessController(string solutionName, string accessControllerType,
             string businessController, string businessControllerLookupName, int useAsDefault)
         {
             var silverBusinessController = GetSilverAccessController();
@@ -184,7 +184,7 @@ namespace Silver.BusinessControllers
                     p => p.Mapping.PropertyName == COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE).Value =
                 accessControllerType;
             businessEntity.Properties.Find(p => p.Mapping.PropertyName == COLUMNNAME_ACCESSCONTROLLER_SOLUTION)
-                .Value = solutionname;
+                .Value = solutionName;
             businessEntity.Properties.Find(
                     p => p.Mapping.PropertyName == COLUMNNAME_ACCESSCONTROLLER_BUSINESSCONTROLLER).Value =
                 businessController;

@@ -72,7 +72,7 @@ namespace Silver.BusinessControllers
             return silverUserSession;
         }
 
-        private SilverUserSession CreateSilverUserSession(SilverBusinessEntityList silverUsers, Guid CurrentUserID, SilverWebServiceToken webServiceToken, string userAgent, string hostBaseURL)
+        private SilverUserSession CreateSilverUserSession(SilverBusinessEntityList silverUsers, Guid currentUserID, SilverWebServiceToken webServiceToken, string userAgent, string hostBaseURL)
         {
             SilverUserSession silverUserSession = null;
 
@@ -81,8 +81,8 @@ namespace Silver.BusinessControllers
                 silverUserSession = new SilverUserSession();
                 silverUserSession.UserCredentialsDictionary = silverUsers.ToDictionary(u => (Guid)u.Data.Property(COLUMNNAME_USERS_USERID).Value, u => u.Data.Properties);
                 silverUserSession.InstanceID = InstanceID;
-                silverUserSession.InitialUser = CurrentUserID;
-                silverUserSession.CurrentUser = CurrentUserID;
+                silverUserSession.InitialUser = currentUserID;
+                silverUserSession.CurrentUser = currentUserID;
                 silverUserSession.UiSetting = new UiSetting(userAgent);
                 silverUserSession.HostBaseURL = hostBaseURL;
                 if (webServiceToken != null)
