@@ -123,7 +123,7 @@ namespace Silver.BusinessControllers
 
         #endregion
 
-        #region Names of maximum Columns
+        #region Column Names
 
         /// <summary>
         /// Column names are grouped by the entity named in the constant. Many entities share
