@@ -301,14 +301,14 @@ namespace Silver.BusinessControllers {
 				System.Xml.XmlNode propertiesNode = xmlResponse.CreateElement( "Properties" );
 				entityNode.AppendChild( propertiesNode );
 
-				foreach ( Silver.Configuration.BusinessEntityPropertyMapping readAction in businessEntityConfiguration.PropertyMappings ) {
+				foreach ( Silver.Configuration.BusinessEntityPropertyMapping propertyMapping in businessEntityConfiguration.PropertyMappings ) {
 					System.Xml.XmlNode propertyNode = xmlResponse.CreateElement( "Property" );
 
 					System.Xml.XmlAttribute xmlAttPropertyName = xmlResponse.CreateAttribute( "name" );
-					xmlAttPropertyName.Value = readAction.PropertyName;
+					xmlAttPropertyName.Value = propertyMapping.PropertyName;
 					propertyNode.Attributes.Append( xmlAttPropertyName );
 
-					if ( readAction.Base.PrimaryKey ) {
+					if ( propertyMapping.Base.PrimaryKey ) {
 						System.Xml.XmlAttribute xmlAttPrimaryKey = xmlResponse.CreateAttribute( "primaryKey" );
 						xmlAttPrimaryKey.Value = "true";
 						propertyNode.Attributes.Append( xmlAttPrimaryKey );
@@ -317,50 +317,50 @@ namespace Silver.BusinessControllers {
 					System.Xml.XmlAttribute xmlAttDataType = xmlResponse.CreateAttribute( "dataType" );
 					// Properties flagged TreatAsBoolean are reported as "boolean" whatever their
 					// stored data type is.
-					if ( readAction.Base.TreatAsBoolean ) { xmlAttDataType.Value = "boolean"; } else { xmlAttDataType.Value = readAction.DataType; }
+					if ( propertyMapping.Base.TreatAsBoolean ) { xmlAttDataType.Value = "boolean"; } else { xmlAttDataType.Value = propertyMapping.DataType; }
 					propertyNode.Attributes.Append( xmlAttDataType );
 
-					if ( readAction.Base.InputControl != null ) {
+					if ( propertyMapping.Base.InputControl != null ) {
 						// Optional attributes are written only when they carry information. A
 						// MaxLength of zero or less, or false flags, produce no attribute at all,
 						// so a client must treat an absent attribute as the default.
-						if ( readAction.Base.InputControl.MaxLength > 0 ) {
+						if ( propertyMapping.Base.InputControl.MaxLength > 0 ) {
 							System.Xml.XmlAttribute xmlAttMaxLength = xmlResponse.CreateAttribute( "maxLength" );
-							xmlAttMaxLength.Value = readAction.Base.InputControl.MaxLength.ToString();
+							xmlAttMaxLength.Value = propertyMapping.Base.InputControl.MaxLength.ToString();
 							propertyNode.Attributes.Append( xmlAttMaxLength );
 						}
 
-						if ( readAction.Base.InputControl.EntryHelper.Length > 0 ) {
+						if ( propertyMapping.Base.InputControl.EntryHelper.Length > 0 ) {
 							System.Xml.XmlAttribute xmlAttEntryHelper = xmlResponse.CreateAttribute( "entryHelper" );
-							xmlAttEntryHelper.Value = readAction.Base.InputControl.EntryHelper;
+							xmlAttEntryHelper.Value = propertyMapping.Base.InputControl.EntryHelper;
 							propertyNode.Attributes.Append( xmlAttEntryHelper );
 						}
 					}
 
-					if ( readAction.HideFromUI ) {
+					if ( propertyMapping.HideFromUI ) {
 						System.Xml.XmlAttribute xmlAttHideFromUI = xmlResponse.CreateAttribute( "hideFromUI" );
-						xmlAttHideFromUI.Value = readAction.HideFromUI.ToString().ToLower();
+						xmlAttHideFromUI.Value = propertyMapping.HideFromUI.ToString().ToLower();
 						propertyNode.Attributes.Append( xmlAttHideFromUI );
 					}
 
-					if ( readAction.Label != null ) {
-						if ( readAction.Label.LabelText.Length > 0 ) {
+					if ( propertyMapping.Label != null ) {
+						if ( propertyMapping.Label.LabelText.Length > 0 ) {
 							System.Xml.XmlAttribute xmlAttLabelText = xmlResponse.CreateAttribute( "labelText" );
-							xmlAttLabelText.Value = readAction.Label.LabelText;
+							xmlAttLabelText.Value = propertyMapping.Label.LabelText;
 							propertyNode.Attributes.Append( xmlAttLabelText );
 						}
 					}
 
-					if ( readAction.Input != null ) {
-						if ( readAction.Input.Required ) {
+					if ( propertyMapping.Input != null ) {
+						if ( propertyMapping.Input.Required ) {
 							System.Xml.XmlAttribute xmlAttRequired = xmlResponse.CreateAttribute( "required" );
-							xmlAttRequired.Value = readAction.Input.Required.ToString().ToLower();
+							xmlAttRequired.Value = propertyMapping.Input.Required.ToString().ToLower();
 							propertyNode.Attributes.Append( xmlAttRequired );
 						}
 
-						if ( readAction.Input.ReadOnly ) {
+						if ( propertyMapping.Input.ReadOnly ) {
 							System.Xml.XmlAttribute xmlAttReadonly = xmlResponse.CreateAttribute( "readOnly" );
-							xmlAttReadonly.Value = readAction.Input.ReadOnly.ToString().ToLower();
+							xmlAttReadonly.Value = propertyMapping.Input.ReadOnly.ToString().ToLower();
 							propertyNode.Attributes.Append( xmlAttReadonly );
 						}
 					}
@@ -424,39 +424,39 @@ namespace Silver.BusinessControllers {
 				System.Xml.XmlNode listColumnsNode = xmlResponse.CreateElement( "ListColumns" );
 				entityListNode.AppendChild( listColumnsNode );
 
-				foreach ( Silver.Configuration.BusinessEntityPropertyMapping readAction in businessEntityListConfiguration.EntityConfiguration.PropertyMappings ) {
-					if ( readAction.List != null ) {
+				foreach ( Silver.Configuration.BusinessEntityPropertyMapping propertyMapping in businessEntityListConfiguration.EntityConfiguration.PropertyMappings ) {
+					if ( propertyMapping.List != null ) {
 						// Primary key properties always become columns, even when hidden from the
 						// UI or not marked as list columns. This keeps each row identifiable. Only
 						// properties with list settings are considered at all.
-						if ( ( readAction.List.ListColumnField && readAction.HideFromUI == false ) || readAction.Base.PrimaryKey ) {
+						if ( ( propertyMapping.List.ListColumnField && propertyMapping.HideFromUI == false ) || propertyMapping.Base.PrimaryKey ) {
 							System.Xml.XmlNode columnNode = xmlResponse.CreateElement( "Column" );
 							listColumnsNode.AppendChild( columnNode );
 
 							System.Xml.XmlAttribute xmlAttPropertyName = xmlResponse.CreateAttribute( "name" );
-							xmlAttPropertyName.Value = readAction.PropertyName;
+							xmlAttPropertyName.Value = propertyMapping.PropertyName;
 							columnNode.Attributes.Append( xmlAttPropertyName );
 
 							System.Xml.XmlAttribute xmlAttLabelText = xmlResponse.CreateAttribute( "labelText" );
 							// Every emitted column requires Label to be set, since LabelText is
 							// read without a null check.
-							xmlAttLabelText.Value = readAction.Label.LabelText;
+							xmlAttLabelText.Value = propertyMapping.Label.LabelText;
 							columnNode.Attributes.Append( xmlAttLabelText );
 
 							System.Xml.XmlAttribute xmlAttDataType = xmlResponse.CreateAttribute( "dataType" );
-							if ( readAction.Base.TreatAsBoolean ) { xmlAttDataType.Value = "boolean"; } else { xmlAttDataType.Value = readAction.DataType; }
+							if ( propertyMapping.Base.TreatAsBoolean ) { xmlAttDataType.Value = "boolean"; } else { xmlAttDataType.Value = propertyMapping.DataType; }
 							columnNode.Attributes.Append( xmlAttDataType );
 
-							if ( readAction.Search != null ) {
-								if ( readAction.Search.SearchField ) {
+							if ( propertyMapping.Search != null ) {
+								if ( propertyMapping.Search.SearchField ) {
 									System.Xml.XmlAttribute xmlAttSearchField = xmlResponse.CreateAttribute( "searchField" );
 									xmlAttSearchField.Value = "true";
 									columnNode.Attributes.Append( xmlAttSearchField );
 								}
 							}
 
-							if ( readAction.Order != null ) {
-								if ( readAction.Order.OrderField ) {
+							if ( propertyMapping.Order != null ) {
+								if ( propertyMapping.Order.OrderField ) {
 									System.Xml.XmlAttribute xmlAttOrderField = xmlResponse.CreateAttribute( "orderField" );
 									xmlAttOrderField.Value = "true";
 									columnNode.Attributes.Append( xmlAttOrderField );
@@ -650,8 +650,8 @@ namespace Silver.BusinessControllers {
 				silverBusinessEntity.LinkedLists = new SilverBusinessEntityLists();
 				// Each linked list is built through InstantiateSilverBusinessEntityList, so each
 				// one gets its own Excel export decision.
-				foreach ( Silver.Configuration.SilverBusinessEntityListConfiguration readAction in configuration.LinkedLists ) {
-					Silver.BusinessEntities.SilverBusinessEntityList list = InstantiateSilverBusinessEntityList( readAction );
+				foreach ( Silver.Configuration.SilverBusinessEntityListConfiguration listConfiguration in configuration.LinkedLists ) {
+					Silver.BusinessEntities.SilverBusinessEntityList list = InstantiateSilverBusinessEntityList( listConfiguration );
 					silverBusinessEntity.LinkedLists.Add( list );
 				}
 			} else { errors.Add( new Error( "Configuration contains nullreference [SilverBusinessEntity.InstantiateSilverBusinessEntity.Set]"  ) ); }
@@ -661,8 +661,8 @@ namespace Silver.BusinessControllers {
 
 		public void ClearLinkedLists() {
 			this.MainBusinessEntity.LinkedLists = new SilverBusinessEntityLists();
-			foreach ( Silver.Configuration.SilverBusinessEntityListConfiguration readAction in this.MainBusinessEntity.Configuration.LinkedLists ) {
-				Silver.BusinessEntities.SilverBusinessEntityList list = InstantiateSilverBusinessEntityList( readAction );
+			foreach ( Silver.Configuration.SilverBusinessEntityListConfiguration listConfiguration in this.MainBusinessEntity.Configuration.LinkedLists ) {
+				Silver.BusinessEntities.SilverBusinessEntityList list = InstantiateSilverBusinessEntityList( listConfiguration );
 				this.MainBusinessEntity.LinkedLists.Add( list );
 			}
 		}
