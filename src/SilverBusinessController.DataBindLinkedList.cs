@@ -20,20 +20,20 @@ namespace Silver.BusinessControllers
         /// the OleDB, OData, ESE and ESERepository domains, then loads the first page of matching
         /// rows.
         /// </summary>
-        private void DataBindLinkedList(SilverBusinessEntity sbe, SilverBusinessEntityList linkedList, int pageSize)
+        private void DataBindLinkedList(SilverBusinessEntity parentEntity, SilverBusinessEntityList linkedList, int pageSize)
         {
-            SilverBusinessEntity sbel = InstantiateSilverBusinessEntity(linkedList.EntityConfiguration);
+            SilverBusinessEntity searchEntity = InstantiateSilverBusinessEntity(linkedList.EntityConfiguration);
             // The search entity shares the parent's linked lists, so nested lookups during the
             // search see the same collections.
-            sbel.LinkedLists = sbe.LinkedLists;
+            searchEntity.LinkedLists = parentEntity.LinkedLists;
 
             // The search shape is prepared before any filter values are assigned. Values assigned
             // first could be reset by it.
-            sbel.MakeSearchEntity(linkedList.Configuration);
+            searchEntity.MakeSearchEntity(linkedList.Configuration);
 
             // One context built from the parent record's data is shared by every append, so all
             // filters resolve against the same parent values.
-            ValueEvaluatorContext evaluatorContext = new ValueEvaluatorContext(sbe.Data);
+            ValueEvaluatorContext evaluatorContext = new ValueEvaluatorContext(parentEntity.Data);
 
             // Filters come from two places, the base configuration and the list's own
             // configuration. The base appends run first. If both set the same property, the list's
@@ -42,104 +42,104 @@ namespace Silver.BusinessControllers
             {
                 if (linkedList.Configuration.Base.Domains.OleDB.QueryExtensions.Where != null)
                 {
-                    foreach (Silver.Configuration.OleDB.BusinessEntityListQueryExtensionsWhereAppend bselQEWA in linkedList.Configuration.Base.Domains.OleDB.QueryExtensions.Where.Appends)
+                    foreach (Silver.Configuration.OleDB.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Base.Domains.OleDB.QueryExtensions.Where.Appends)
                     {
-                        BusinessEntityProperty sbelProp = sbel.Data.FindBusinessEntityProperty(bselQEWA.PropertyName);
-                        if (sbelProp != null)
+                        BusinessEntityProperty searchProperty = searchEntity.Data.FindBusinessEntityProperty(append.PropertyName);
+                        if (searchProperty != null)
                         {
                             ValueEvaluator evaluator = new ValueEvaluator(evaluatorContext, "SilverBusinessController.DataBindLinkedList: ");
                             // The value is first tried as a reference to a field of the main
                             // record, then as a security value. Either match sends the evaluated
                             // result into the filter. If neither matches, the configured text is
                             // used literally.
-                            if (evaluator.EvaluateBusinessEntityProperty(bselQEWA.PropertyValue) || evaluator.EvaluateSecurityProperty(bselQEWA.PropertyValue))
+                            if (evaluator.EvaluateBusinessEntityProperty(append.PropertyValue) || evaluator.EvaluateSecurityProperty(append.PropertyValue))
                             {
                                 // If evaluation reports errors, the filter is not applied and the
                                 // errors go onto the linked entity. The list is still fetched
                                 // below without this condition.
                                 if (evaluator.Errors.Count == 0)
                                 {
-                                    AssignLinkedListSearchProperty(sbelProp, evaluator.Value, bselQEWA.Operator);
+                                    AssignLinkedListSearchProperty(searchProperty, evaluator.Value, append.Operator);
                                 }
                                 else
                                 {
-                                    sbel.Errors.AddRange(evaluator.Errors);
+                                    searchEntity.Errors.AddRange(evaluator.Errors);
                                 }
                             }
                             else
                             {
                                 // A literal value keeps its IN values and lookup. The evaluated
                                 // branch above passes neither.
-                                AssignLinkedListSearchProperty(sbelProp, bselQEWA.PropertyValue, bselQEWA.Operator, bselQEWA.InValues, bselQEWA.InLookUp);
+                                AssignLinkedListSearchProperty(searchProperty, append.PropertyValue, append.Operator, append.InValues, append.InLookUp);
                             }
                         }
                         else
                         {
-                            sbel.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + bselQEWA.PropertyName + "] not found"));
+                            searchEntity.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + append.PropertyName + "] not found"));
                         }
                     }
                 }
 
                 if (linkedList.Configuration.Base.Domains.OData.QueryExtensions.Where != null)
                 {
-                    foreach (Silver.Configuration.OData.BusinessEntityListQueryExtensionsWhereAppend bselQEWA in linkedList.Configuration.Base.Domains.OData.QueryExtensions.Where.Appends)
+                    foreach (Silver.Configuration.OData.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Base.Domains.OData.QueryExtensions.Where.Appends)
                     {
-                        BusinessEntityProperty sbelProp = sbel.Data.FindBusinessEntityProperty(bselQEWA.PropertyName);
-                        if (sbelProp != null)
+                        BusinessEntityProperty searchProperty = searchEntity.Data.FindBusinessEntityProperty(append.PropertyName);
+                        if (searchProperty != null)
                         {
                             ValueEvaluator evaluator = new ValueEvaluator(evaluatorContext, "SilverBusinessController.DataBindLinkedList: ");
-                            if (evaluator.EvaluateBusinessEntityProperty(bselQEWA.PropertyValue) || evaluator.EvaluateSecurityProperty(bselQEWA.PropertyValue))
+                            if (evaluator.EvaluateBusinessEntityProperty(append.PropertyValue) || evaluator.EvaluateSecurityProperty(append.PropertyValue))
                             {
                                 if (evaluator.Errors.Count == 0)
                                 {
-                                    AssignLinkedListSearchProperty(sbelProp, evaluator.Value, bselQEWA.Operator);
+                                    AssignLinkedListSearchProperty(searchProperty, evaluator.Value, append.Operator);
                                 }
                                 else
                                 {
-                                    sbel.Errors.AddRange(evaluator.Errors);
+                                    searchEntity.Errors.AddRange(evaluator.Errors);
                                 }
                             }
                             else
                             {
                                 // OData appends pass no IN values or lookup, so IN or NOTIN from
                                 // this domain leaves those fields unchanged.
-                                AssignLinkedListSearchProperty(sbelProp, bselQEWA.PropertyValue, bselQEWA.Operator);
+                                AssignLinkedListSearchProperty(searchProperty, append.PropertyValue, append.Operator);
                             }
                         }
                         else
                         {
-                            sbel.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + bselQEWA.PropertyName + "] not found"));
+                            searchEntity.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + append.PropertyName + "] not found"));
                         }
                     }
                 }
 
                 if (linkedList.Configuration.Base.Domains.ESE.QueryExtensions.Where != null)
                 {
-                    foreach (Silver.Configuration.ESE.BusinessEntityListQueryExtensionsWhereAppend bselQEWA in linkedList.Configuration.Base.Domains.ESE.QueryExtensions.Where.Appends)
+                    foreach (Silver.Configuration.ESE.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Base.Domains.ESE.QueryExtensions.Where.Appends)
                     {
-                        BusinessEntityProperty sbelProp = sbel.Data.FindBusinessEntityProperty(bselQEWA.PropertyName);
-                        if (sbelProp != null)
+                        BusinessEntityProperty searchProperty = searchEntity.Data.FindBusinessEntityProperty(append.PropertyName);
+                        if (searchProperty != null)
                         {
                             ValueEvaluator evaluator = new ValueEvaluator(evaluatorContext, "SilverBusinessController.DataBindLinkedList: ");
-                            if (evaluator.EvaluateBusinessEntityProperty(bselQEWA.PropertyValue) || evaluator.EvaluateSecurityProperty(bselQEWA.PropertyValue))
+                            if (evaluator.EvaluateBusinessEntityProperty(append.PropertyValue) || evaluator.EvaluateSecurityProperty(append.PropertyValue))
                             {
                                 if (evaluator.Errors.Count == 0)
                                 {
-                                    AssignLinkedListSearchProperty(sbelProp, evaluator.Value, bselQEWA.Operator);
+                                    AssignLinkedListSearchProperty(searchProperty, evaluator.Value, append.Operator);
                                 }
                                 else
                                 {
-                                    sbel.Errors.AddRange(evaluator.Errors);
+                                    searchEntity.Errors.AddRange(evaluator.Errors);
                                 }
                             }
                             else
                             {
-                                AssignLinkedListSearchProperty(sbelProp, bselQEWA.PropertyValue, bselQEWA.Operator, bselQEWA.InValues, bselQEWA.InLookUp);
+                                AssignLinkedListSearchProperty(searchProperty, append.PropertyValue, append.Operator, append.InValues, append.InLookUp);
                             }
                         }
                         else
                         {
-                            sbel.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + bselQEWA.PropertyName + "] not found"));
+                            searchEntity.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + append.PropertyName + "] not found"));
                         }
                     }
                 }
@@ -147,28 +147,28 @@ namespace Silver.BusinessControllers
 
                 if (linkedList.Configuration.Base.Domains.ESERepository.QueryExtensions.Where != null)
                 {
-                    foreach (Silver.Configuration.ESERepository.BusinessEntityListQueryExtensionsWhereAppend bselQEWA in linkedList.Configuration.Base.Domains.ESERepository.QueryExtensions.Where.Appends)
+                    foreach (Silver.Configuration.ESERepository.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Base.Domains.ESERepository.QueryExtensions.Where.Appends)
                     {
                         // ESERepository appends skip the evaluator. A "BusinessEntityProperty:"
                         // prefix names a field of the main record, and its value is copied
                         // directly. Any other text is used as the literal value. Missing
                         // properties are not reported as errors here.
-                        if (bselQEWA.PropertyValue.StartsWith("BusinessEntityProperty:"))
+                        if (append.PropertyValue.StartsWith("BusinessEntityProperty:"))
                         {
                             // For example, "BusinessEntityProperty:CustomerId" becomes
                             // "CustomerId". Replace strips every occurrence of the prefix, not
                             // just the leading one.
-                            string temp = bselQEWA.PropertyValue.Replace("BusinessEntityProperty:", "");
+                            string mainPropertyName = append.PropertyValue.Replace("BusinessEntityProperty:", "");
                             // This reads from the entity flagged BehaviourIsMain in the
-                            // controller's collection, not from sbe. Only this domain works that
-                            // way; the evaluator-based domains use sbe.Data.
-                            sbel.Data.Properties.Find(p => p.Name == bselQEWA.PropertyName).Value = BusinessEntities.Find(p => p.BehaviourIsMain).Data.Properties.Find(p => p.Name == temp).Value;
-                            sbel.Data.Properties.Find(p => p.Name == bselQEWA.PropertyName).SearchOperator = bselQEWA.Operator;
+                            // controller's collection, not from parentEntity. Only this domain
+                            // works that way; the evaluator-based domains use parentEntity.Data.
+                            searchEntity.Data.Properties.Find(p => p.Name == append.PropertyName).Value = BusinessEntities.Find(p => p.BehaviourIsMain).Data.Properties.Find(p => p.Name == mainPropertyName).Value;
+                            searchEntity.Data.Properties.Find(p => p.Name == append.PropertyName).SearchOperator = append.Operator;
                         }
                         else
                         {
-                            sbel.Data.Properties.Find(p => p.Name == bselQEWA.PropertyName).Value = bselQEWA.PropertyValue;
-                            sbel.Data.Properties.Find(p => p.Name == bselQEWA.PropertyName).SearchOperator = bselQEWA.Operator;
+                            searchEntity.Data.Properties.Find(p => p.Name == append.PropertyName).Value = append.PropertyValue;
+                            searchEntity.Data.Properties.Find(p => p.Name == append.PropertyName).SearchOperator = append.Operator;
                         }
                     }
                 }
@@ -180,93 +180,93 @@ namespace Silver.BusinessControllers
             {
                 if (linkedList.Configuration.Domains.OleDB.QueryExtensions != null)
                 {
-                    foreach (Silver.Configuration.OleDB.BusinessEntityListQueryExtensionsWhereAppend bselQEWA in linkedList.Configuration.Domains.OleDB.QueryExtensions.Where.Appends)
+                    foreach (Silver.Configuration.OleDB.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Domains.OleDB.QueryExtensions.Where.Appends)
                     {
-                        BusinessEntityProperty sbelProp = sbel.Data.FindBusinessEntityProperty(bselQEWA.PropertyName);
-                        if (sbelProp != null)
+                        BusinessEntityProperty searchProperty = searchEntity.Data.FindBusinessEntityProperty(append.PropertyName);
+                        if (searchProperty != null)
                         {
                             ValueEvaluator evaluator = new ValueEvaluator(evaluatorContext, "SilverBusinessController.DataBindLinkedList: ");
-                            if (evaluator.EvaluateBusinessEntityProperty(bselQEWA.PropertyValue) || evaluator.EvaluateSecurityProperty(bselQEWA.PropertyValue))
+                            if (evaluator.EvaluateBusinessEntityProperty(append.PropertyValue) || evaluator.EvaluateSecurityProperty(append.PropertyValue))
                             {
                                 if (evaluator.Errors.Count == 0)
                                 {
-                                    AssignLinkedListSearchProperty(sbelProp, evaluator.Value, bselQEWA.Operator);
+                                    AssignLinkedListSearchProperty(searchProperty, evaluator.Value, append.Operator);
                                 }
                                 else
                                 {
-                                    sbel.Errors.AddRange(evaluator.Errors);
+                                    searchEntity.Errors.AddRange(evaluator.Errors);
                                 }
                             }
                             else
                             {
-                                AssignLinkedListSearchProperty(sbelProp, bselQEWA.PropertyValue, bselQEWA.Operator, bselQEWA.InValues, bselQEWA.InLookUp);
+                                AssignLinkedListSearchProperty(searchProperty, append.PropertyValue, append.Operator, append.InValues, append.InLookUp);
                             }
                         }
                         else
                         {
-                            sbel.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + bselQEWA.PropertyName + "] not found"));
+                            searchEntity.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + append.PropertyName + "] not found"));
                         }
                     }
                 }
 
                 if (linkedList.Configuration.Domains.OData.QueryExtensions != null)
                 {
-                    foreach (Silver.Configuration.OData.BusinessEntityListQueryExtensionsWhereAppend bselQEWA in linkedList.Configuration.Domains.OData.QueryExtensions.Where.Appends)
+                    foreach (Silver.Configuration.OData.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Domains.OData.QueryExtensions.Where.Appends)
                     {
-                        BusinessEntityProperty sbelProp = sbel.Data.FindBusinessEntityProperty(bselQEWA.PropertyName);
-                        if (sbelProp != null)
+                        BusinessEntityProperty searchProperty = searchEntity.Data.FindBusinessEntityProperty(append.PropertyName);
+                        if (searchProperty != null)
                         {
                             ValueEvaluator evaluator = new ValueEvaluator(evaluatorContext, "SilverBusinessController.DataBindLinkedList: ");
-                            if (evaluator.EvaluateBusinessEntityProperty(bselQEWA.PropertyValue) || evaluator.EvaluateSecurityProperty(bselQEWA.PropertyValue))
+                            if (evaluator.EvaluateBusinessEntityProperty(append.PropertyValue) || evaluator.EvaluateSecurityProperty(append.PropertyValue))
                             {
                                 if (evaluator.Errors.Count == 0)
                                 {
-                                    AssignLinkedListSearchProperty(sbelProp, evaluator.Value, bselQEWA.Operator);
+                                    AssignLinkedListSearchProperty(searchProperty, evaluator.Value, append.Operator);
                                 }
                                 else
                                 {
-                                    sbel.Errors.AddRange(evaluator.Errors);
+                                    searchEntity.Errors.AddRange(evaluator.Errors);
                                 }
                             }
                             else
                             {
-                                AssignLinkedListSearchProperty(sbelProp, bselQEWA.PropertyValue, bselQEWA.Operator);
+                                AssignLinkedListSearchProperty(searchProperty, append.PropertyValue, append.Operator);
                             }
                         }
                         else
                         {
-                            sbel.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + bselQEWA.PropertyName + "] not found"));
+                            searchEntity.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + append.PropertyName + "] not found"));
                         }
                     }
                 }
 
                 if (linkedList.Configuration.Domains.ESE.QueryExtensions != null)
                 {
-                    foreach (Silver.Configuration.ESE.BusinessEntityListQueryExtensionsWhereAppend bselQEWA in linkedList.Configuration.Domains.ESE.QueryExtensions.Where.Appends)
+                    foreach (Silver.Configuration.ESE.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Domains.ESE.QueryExtensions.Where.Appends)
                     {
-                        BusinessEntityProperty sbelProp = sbel.Data.FindBusinessEntityProperty(bselQEWA.PropertyName);
-                        if (sbelProp != null)
+                        BusinessEntityProperty searchProperty = searchEntity.Data.FindBusinessEntityProperty(append.PropertyName);
+                        if (searchProperty != null)
                         {
                             ValueEvaluator evaluator = new ValueEvaluator(evaluatorContext, "SilverBusinessController.DataBindLinkedList: ");
-                            if (evaluator.EvaluateBusinessEntityProperty(bselQEWA.PropertyValue) || evaluator.EvaluateSecurityProperty(bselQEWA.PropertyValue))
+                            if (evaluator.EvaluateBusinessEntityProperty(append.PropertyValue) || evaluator.EvaluateSecurityProperty(append.PropertyValue))
                             {
                                 if (evaluator.Errors.Count == 0)
                                 {
-                                    AssignLinkedListSearchProperty(sbelProp, evaluator.Value, bselQEWA.Operator);
+                                    AssignLinkedListSearchProperty(searchProperty, evaluator.Value, append.Operator);
                                 }
                                 else
                                 {
-                                    sbel.Errors.AddRange(evaluator.Errors);
+                                    searchEntity.Errors.AddRange(evaluator.Errors);
                                 }
                             }
                             else
                             {
-                                AssignLinkedListSearchProperty(sbelProp, bselQEWA.PropertyValue, bselQEWA.Operator, bselQEWA.InValues, bselQEWA.InLookUp);
+                                AssignLinkedListSearchProperty(searchProperty, append.PropertyValue, append.Operator, append.InValues, append.InLookUp);
                             }
                         }
                         else
                         {
-                            sbel.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + bselQEWA.PropertyName + "] not found"));
+                            searchEntity.Errors.Add(new Error("SilverBusinessController.DataBindLinkedList: Property [" + append.PropertyName + "] not found"));
                         }
                     }
                 }
@@ -275,18 +275,18 @@ namespace Silver.BusinessControllers
                 {
                     if (linkedList.Configuration.Domains.ESERepository.QueryExtensions != null)
                     {
-                        foreach (Silver.Configuration.ESERepository.BusinessEntityListQueryExtensionsWhereAppend bselQEWA in linkedList.Configuration.Domains.ESERepository.QueryExtensions.Where.Appends)
+                        foreach (Silver.Configuration.ESERepository.BusinessEntityListQueryExtensionsWhereAppend append in linkedList.Configuration.Domains.ESERepository.QueryExtensions.Where.Appends)
                         {
-                            if (bselQEWA.PropertyValue.StartsWith("BusinessEntityProperty:"))
+                            if (append.PropertyValue.StartsWith("BusinessEntityProperty:"))
                             {
-                                string temp = bselQEWA.PropertyValue.Replace("BusinessEntityProperty:", "");
-                                sbel.Data.Properties.Find(p => p.Name == bselQEWA.PropertyName).Value = BusinessEntities.Find(p => p.BehaviourIsMain).Data.Properties.Find(p => p.Name == temp).Value;
-                                sbel.Data.Properties.Find(p => p.Name == bselQEWA.PropertyName).SearchOperator = bselQEWA.Operator;
+                                string mainPropertyName = append.PropertyValue.Replace("BusinessEntityProperty:", "");
+                                searchEntity.Data.Properties.Find(p => p.Name == append.PropertyName).Value = BusinessEntities.Find(p => p.BehaviourIsMain).Data.Properties.Find(p => p.Name == mainPropertyName).Value;
+                                searchEntity.Data.Properties.Find(p => p.Name == append.PropertyName).SearchOperator = append.Operator;
                             }
                             else
                             {
-                                sbel.Data.Properties.Find(p => p.Name == bselQEWA.PropertyName).Value = bselQEWA.PropertyValue;
-                                sbel.Data.Properties.Find(p => p.Name == bselQEWA.PropertyName).SearchOperator = bselQEWA.Operator;
+                                searchEntity.Data.Properties.Find(p => p.Name == append.PropertyName).Value = append.PropertyValue;
+                                searchEntity.Data.Properties.Find(p => p.Name == append.PropertyName).SearchOperator = append.Operator;
                             }
                         }
                     }
@@ -294,21 +294,21 @@ namespace Silver.BusinessControllers
             }
 
             // Only the first page is loaded, starting at index 0 and holding at most pageSize
-            // rows. Errors collected on sbel do not stop the fetch.
-            linkedList.GetEntities(sbel, this.BusinessObjects, 0, pageSize);
+            // rows. Errors collected on searchEntity do not stop the fetch.
+            linkedList.GetEntities(searchEntity, this.BusinessObjects, 0, pageSize);
             // The statement text is logged after the fetch, so it reflects the filters applied
             // above.
             AddDebugMessage(linkedList.Base.SqlStatement, "GetEntities");
         }
 
-        private void AssignLinkedListSearchProperty(Silver.BusinessEntities.BusinessEntityProperty sbelProp, object value, string searchOperator)
+        private void AssignLinkedListSearchProperty(Silver.BusinessEntities.BusinessEntityProperty searchProperty, object value, string searchOperator)
         {
             // Callers with an already-evaluated value have no IN list or lookup, so both are
             // passed as empty strings.
-            AssignLinkedListSearchProperty(sbelProp, value, searchOperator, "", "");
+            AssignLinkedListSearchProperty(searchProperty, value, searchOperator, "", "");
         }
 
-        private void AssignLinkedListSearchProperty(Silver.BusinessEntities.BusinessEntityProperty sbelProp, object value, string searchOperator, string searchOperatorInValues, string searchOperatorInLookUp)
+        private void AssignLinkedListSearchProperty(Silver.BusinessEntities.BusinessEntityProperty searchProperty, object value, string searchOperator, string searchOperatorInValues, string searchOperatorInLookUp)
         {
             // The operator is upper-cased before any comparison, so "eq", "Eq" and "EQ" all take
             // the null rewrite. The upper-cased form is the one stored on the property.
@@ -318,8 +318,8 @@ namespace Silver.BusinessControllers
             // these two fields keep whatever they already held.
             if (searchOperator == "IN" || searchOperator == "NOTIN")
             {
-                sbelProp.SearchOperatorInValues = searchOperatorInValues;
-                sbelProp.SearchOperatorInLookUp = searchOperatorInLookUp;
+                searchProperty.SearchOperatorInValues = searchOperatorInValues;
+                searchProperty.SearchOperatorInLookUp = searchOperatorInLookUp;
             }
             else
             {
@@ -334,8 +334,8 @@ namespace Silver.BusinessControllers
                     searchOperator = "ISNOTNULL";
                 }
             }
-            sbelProp.Value = value;
-            sbelProp.SearchOperator = searchOperator;
+            searchProperty.Value = value;
+            searchProperty.SearchOperator = searchOperator;
         }
 
         /// <summary>
