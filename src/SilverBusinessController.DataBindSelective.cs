@@ -123,30 +123,30 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                                     // prefix, not only the leading one.
                                                     if (append.PropertyValue.StartsWith("BusinessEntityProperty:"))
                                                     {
-                                                        String pn = append.PropertyValue.Replace("BusinessEntityProperty:", "");
+                                                        String propertyName = append.PropertyValue.Replace("BusinessEntityProperty:", "");
                                                         // In faked entities, the "ReferenceToMain" table
                                                         // maps the configured name to the main entity's real
                                                         // property name. For example, a mapping of "CustId"
                                                         // to "Id" reads the main entity's "Id".
-                                                        if (sbe.IsFaked == true && sbe.FakeTable.ContainsKey("ReferenceToMain") == true && ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"]).ContainsKey(pn) == true)
+                                                        if (sbe.IsFaked == true && sbe.FakeTable.ContainsKey("ReferenceToMain") == true && ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"]).ContainsKey(propertyName) == true)
                                                         {
-                                                            pn = ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"])[pn].ToString();
+                                                            propertyName = ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"])[propertyName].ToString();
                                                         }
                                                         try
                                                         {
-                                                            BusinessEntityProperty prop1 = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
+                                                            BusinessEntityProperty searchProperty = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
                                                             // This takes the first entity flagged as main. It
                                                             // throws if there is none, and the catch below turns
                                                             // that into an error.
-                                                            BusinessEntityProperty prop2 = this.BusinessEntities.Find(p => p.BehaviourIsMain == true).Data.FindBusinessEntityProperty(pn);
-                                                            if (prop1 != null && prop2 != null)
+                                                            BusinessEntityProperty sourceProperty = this.BusinessEntities.Find(p => p.BehaviourIsMain == true).Data.FindBusinessEntityProperty(propertyName);
+                                                            if (searchProperty != null && sourceProperty != null)
                                                             {
-                                                                prop1.Value = prop2.Value;
-                                                                prop1.SearchOperator = append.Operator;
+                                                                searchProperty.Value = sourceProperty.Value;
+                                                                searchProperty.SearchOperator = append.Operator;
                                                                 // A filter counts once it has a value or an
                                                                 // operator. If no append counts, the search is not
                                                                 // run at all.
-                                                                if (prop1.ValueToString.Length > 0 || prop1.SearchOperator.Length > 0) filterAppend = true;
+                                                                if (searchProperty.ValueToString.Length > 0 || searchProperty.SearchOperator.Length > 0) filterAppend = true;
                                                             }
                                                             else
                                                             {
@@ -160,19 +160,19 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                                     }
                                                     else if (append.PropertyValue.StartsWith("SilverSession."))
                                                     {
-                                                        String pn = append.PropertyValue.Replace("SilverSession.", "");
+                                                        String propertyName = append.PropertyValue.Replace("SilverSession.", "");
                                                         try
                                                         {
                                                             // Only this branch resolves the target through
                                                             // Property(); the other session branches use
                                                             // FindBusinessEntityProperty().
-                                                            BusinessEntityProperty prop1 = sbeTemplate.Data.Property(append.PropertyName);
-                                                            BusinessEntityProperty prop2 = sessionSecurityProperties.Find(p => p.Mapping.PropertyName == pn);
-                                                            if (prop1 != null && prop2 != null)
+                                                            BusinessEntityProperty searchProperty = sbeTemplate.Data.Property(append.PropertyName);
+                                                            BusinessEntityProperty sourceProperty = sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
+                                                            if (searchProperty != null && sourceProperty != null)
                                                             {
-                                                                prop1.Value = prop2.Value;
-                                                                prop1.SearchOperator = append.Operator;
-                                                                if (prop1.ValueToString.Length > 0 || prop1.SearchOperator.Length > 0) filterAppend = true;
+                                                                searchProperty.Value = sourceProperty.Value;
+                                                                searchProperty.SearchOperator = append.Operator;
+                                                                if (searchProperty.ValueToString.Length > 0 || searchProperty.SearchOperator.Length > 0) filterAppend = true;
                                                             }
                                                             else
                                                             {
@@ -192,13 +192,13 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                                         // here.
                                                         try
                                                         {
-                                                            BusinessEntityProperty prop1 = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
-                                                            BusinessEntityProperty prop2 = this.BusinessEntities.Find(p => p.BehaviourIsMain == true).Data.FindBusinessEntityProperty(append.PropertyName);
-                                                            if (prop1 != null && prop2 != null)
+                                                            BusinessEntityProperty searchProperty = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
+                                                            BusinessEntityProperty sourceProperty = this.BusinessEntities.Find(p => p.BehaviourIsMain == true).Data.FindBusinessEntityProperty(append.PropertyName);
+                                                            if (searchProperty != null && sourceProperty != null)
                                                             {
-                                                                prop1.Value = prop2.Value;
-                                                                prop1.SearchOperator = append.Operator;
-                                                                if (prop1.ValueToString.Length > 0 || prop1.SearchOperator.Length > 0) filterAppend = true;
+                                                                searchProperty.Value = sourceProperty.Value;
+                                                                searchProperty.SearchOperator = append.Operator;
+                                                                if (searchProperty.ValueToString.Length > 0 || searchProperty.SearchOperator.Length > 0) filterAppend = true;
                                                             }
                                                             else
                                                             {
@@ -223,20 +223,20 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                                 {
                                                     if (append.PropertyValue.StartsWith("BusinessEntityProperty:"))
                                                     {
-                                                        String pn = append.PropertyValue.Replace("BusinessEntityProperty:", "");
-                                                        if (sbe.IsFaked == true && sbe.FakeTable.ContainsKey("ReferenceToMain") == true && ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"]).ContainsKey(pn) == true)
+                                                        String propertyName = append.PropertyValue.Replace("BusinessEntityProperty:", "");
+                                                        if (sbe.IsFaked == true && sbe.FakeTable.ContainsKey("ReferenceToMain") == true && ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"]).ContainsKey(propertyName) == true)
                                                         {
-                                                            pn = ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"])[pn].ToString();
+                                                            propertyName = ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"])[propertyName].ToString();
                                                         }
                                                         try
                                                         {
-                                                            BusinessEntityProperty prop1 = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
-                                                            BusinessEntityProperty prop2 = this.BusinessEntities.Find(p => p.BehaviourIsMain == true).Data.FindBusinessEntityProperty(pn);
-                                                            if (prop1 != null && prop2 != null)
+                                                            BusinessEntityProperty searchProperty = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
+                                                            BusinessEntityProperty sourceProperty = this.BusinessEntities.Find(p => p.BehaviourIsMain == true).Data.FindBusinessEntityProperty(propertyName);
+                                                            if (searchProperty != null && sourceProperty != null)
                                                             {
-                                                                prop1.Value = prop2.Value;
-                                                                prop1.SearchOperator = append.Operator;
-                                                                if (prop1.ValueToString.Length > 0 || prop1.SearchOperator.Length > 0) filterAppend = true;
+                                                                searchProperty.Value = sourceProperty.Value;
+                                                                searchProperty.SearchOperator = append.Operator;
+                                                                if (searchProperty.ValueToString.Length > 0 || searchProperty.SearchOperator.Length > 0) filterAppend = true;
                                                             }
                                                             else
                                                             {
@@ -251,16 +251,16 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                                     }
                                                     else if (append.PropertyValue.StartsWith("SilverSession."))
                                                     {
-                                                        String pn = append.PropertyValue.Replace("SilverSession.", "");
+                                                        String propertyName = append.PropertyValue.Replace("SilverSession.", "");
                                                         try
                                                         {
-                                                            BusinessEntityProperty prop1 = sbeTemplate.Data.Property(append.PropertyName);
-                                                            BusinessEntityProperty prop2 = sessionSecurityProperties.Find(p => p.Mapping.PropertyName == pn);
-                                                            if (prop1 != null && prop2 != null)
+                                                            BusinessEntityProperty searchProperty = sbeTemplate.Data.Property(append.PropertyName);
+                                                            BusinessEntityProperty sourceProperty = sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
+                                                            if (searchProperty != null && sourceProperty != null)
                                                             {
-                                                                prop1.Value = prop2.Value;
-                                                                prop1.SearchOperator = append.Operator;
-                                                                if (prop1.ValueToString.Length > 0 || prop1.SearchOperator.Length > 0) filterAppend = true;
+                                                                searchProperty.Value = sourceProperty.Value;
+                                                                searchProperty.SearchOperator = append.Operator;
+                                                                if (searchProperty.ValueToString.Length > 0 || searchProperty.SearchOperator.Length > 0) filterAppend = true;
                                                             }
                                                             else
                                                             {
@@ -280,14 +280,14 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                                         // and InLookUp are passed along with it.
                                                         try
                                                         {
-                                                            BusinessEntityProperty prop1 = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
-                                                            if (prop1 != null)
+                                                            BusinessEntityProperty searchProperty = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
+                                                            if (searchProperty != null)
                                                             {
-                                                                prop1.Value = append.PropertyValue;
-                                                                prop1.SearchOperator = append.Operator;
-                                                                prop1.SearchOperatorInValues = append.InValues;
-                                                                prop1.SearchOperatorInLookUp = append.InLookUp;
-                                                                if (prop1.ValueToString.Length > 0 || prop1.SearchOperator.Length > 0) filterAppend = true;
+                                                                searchProperty.Value = append.PropertyValue;
+                                                                searchProperty.SearchOperator = append.Operator;
+                                                                searchProperty.SearchOperatorInValues = append.InValues;
+                                                                searchProperty.SearchOperatorInLookUp = append.InLookUp;
+                                                                if (searchProperty.ValueToString.Length > 0 || searchProperty.SearchOperator.Length > 0) filterAppend = true;
                                                             }
                                                             else
                                                             {
@@ -311,20 +311,20 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                                 {
                                                     if (append.PropertyValue.StartsWith("BusinessEntityProperty:"))
                                                     {
-                                                        String pn = append.PropertyValue.Replace("BusinessEntityProperty:", "");
-                                                        if (sbe.IsFaked == true && sbe.FakeTable.ContainsKey("ReferenceToMain") == true && ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"]).ContainsKey(pn) == true)
+                                                        String propertyName = append.PropertyValue.Replace("BusinessEntityProperty:", "");
+                                                        if (sbe.IsFaked == true && sbe.FakeTable.ContainsKey("ReferenceToMain") == true && ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"]).ContainsKey(propertyName) == true)
                                                         {
-                                                            pn = ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"])[pn].ToString();
+                                                            propertyName = ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"])[propertyName].ToString();
                                                         }
                                                         try
                                                         {
-                                                            BusinessEntityProperty prop1 = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
-                                                            BusinessEntityProperty prop2 = this.BusinessEntities.Find(p => p.BehaviourIsMain == true).Data.FindBusinessEntityProperty(pn);
-                                                            if (prop1 != null && prop2 != null)
+                                                            BusinessEntityProperty searchProperty = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
+                                                            BusinessEntityProperty sourceProperty = this.BusinessEntities.Find(p => p.BehaviourIsMain == true).Data.FindBusinessEntityProperty(propertyName);
+                                                            if (searchProperty != null && sourceProperty != null)
                                                             {
-                                                                prop1.Value = prop2.Value;
-                                                                prop1.SearchOperator = append.Operator;
-                                                                if (prop1.ValueToString.Length > 0 || prop1.SearchOperator.Length > 0) filterAppend = true;
+                                                                searchProperty.Value = sourceProperty.Value;
+                                                                searchProperty.SearchOperator = append.Operator;
+                                                                if (searchProperty.ValueToString.Length > 0 || searchProperty.SearchOperator.Length > 0) filterAppend = true;
                                                             }
                                                             else
                                                             {
@@ -339,16 +339,16 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                                     }
                                                     else if (append.PropertyValue.StartsWith("SilverSession."))
                                                     {
-                                                        String pn = append.PropertyValue.Replace("SilverSession.", "");
+                                                        String propertyName = append.PropertyValue.Replace("SilverSession.", "");
                                                         try
                                                         {
-                                                            BusinessEntityProperty prop1 = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
-                                                            BusinessEntityProperty prop2 = sessionSecurityProperties.Find(p => p.Mapping.PropertyName == pn);
-                                                            if (prop1 != null && prop2 != null)
+                                                            BusinessEntityProperty searchProperty = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
+                                                            BusinessEntityProperty sourceProperty = sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
+                                                            if (searchProperty != null && sourceProperty != null)
                                                             {
-                                                                prop1.Value = prop2.Value;
-                                                                prop1.SearchOperator = append.Operator;
-                                                                if (prop1.ValueToString.Length > 0 || prop1.SearchOperator.Length > 0) filterAppend = true;
+                                                                searchProperty.Value = sourceProperty.Value;
+                                                                searchProperty.SearchOperator = append.Operator;
+                                                                if (searchProperty.ValueToString.Length > 0 || searchProperty.SearchOperator.Length > 0) filterAppend = true;
                                                             }
                                                             else
                                                             {
@@ -398,20 +398,20 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                                 {
                                                     if (append.PropertyValue.StartsWith("BusinessEntityProperty:"))
                                                     {
-                                                        String pn = append.PropertyValue.Replace("BusinessEntityProperty:", "");
-                                                        if (sbe.IsFaked == true && sbe.FakeTable.ContainsKey("ReferenceToMain") == true && ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"]).ContainsKey(pn) == true)
+                                                        String propertyName = append.PropertyValue.Replace("BusinessEntityProperty:", "");
+                                                        if (sbe.IsFaked == true && sbe.FakeTable.ContainsKey("ReferenceToMain") == true && ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"]).ContainsKey(propertyName) == true)
                                                         {
-                                                            pn = ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"])[pn].ToString();
+                                                            propertyName = ((Dictionary<String, String>)sbe.FakeTable["ReferenceToMain"])[propertyName].ToString();
                                                         }
                                                         try
                                                         {
-                                                            BusinessEntityProperty prop1 = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
-                                                            BusinessEntityProperty prop2 = this.BusinessEntities.Find(p => p.BehaviourIsMain == true).Data.FindBusinessEntityProperty(pn);
-                                                            if (prop1 != null && prop2 != null)
+                                                            BusinessEntityProperty searchProperty = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
+                                                            BusinessEntityProperty sourceProperty = this.BusinessEntities.Find(p => p.BehaviourIsMain == true).Data.FindBusinessEntityProperty(propertyName);
+                                                            if (searchProperty != null && sourceProperty != null)
                                                             {
-                                                                prop1.Value = prop2.Value;
-                                                                prop1.SearchOperator = append.Operator;
-                                                                if (prop1.ValueToString.Length > 0 || prop1.SearchOperator.Length > 0) filterAppend = true;
+                                                                searchProperty.Value = sourceProperty.Value;
+                                                                searchProperty.SearchOperator = append.Operator;
+                                                                if (searchProperty.ValueToString.Length > 0 || searchProperty.SearchOperator.Length > 0) filterAppend = true;
                                                             }
                                                             else
                                                             {
@@ -426,16 +426,16 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                                     }
                                                     else if (append.PropertyValue.StartsWith("SilverSession."))
                                                     {
-                                                        String pn = append.PropertyValue.Replace("SilverSession.", "");
+                                                        String propertyName = append.PropertyValue.Replace("SilverSession.", "");
                                                         try
                                                         {
-                                                            BusinessEntityProperty prop1 = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
-                                                            BusinessEntityProperty prop2 = sessionSecurityProperties.Find(p => p.Mapping.PropertyName == pn);
-                                                            if (prop1 != null && prop2 != null)
+                                                            BusinessEntityProperty searchProperty = sbeTemplate.Data.FindBusinessEntityProperty(append.PropertyName);
+                                                            BusinessEntityProperty sourceProperty = sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
+                                                            if (searchProperty != null && sourceProperty != null)
                                                             {
-                                                                prop1.Value = prop2.Value;
-                                                                prop1.SearchOperator = append.Operator;
-                                                                if (prop1.ValueToString.Length > 0 || prop1.SearchOperator.Length > 0) filterAppend = true;
+                                                                searchProperty.Value = sourceProperty.Value;
+                                                                searchProperty.SearchOperator = append.Operator;
+                                                                if (searchProperty.ValueToString.Length > 0 || searchProperty.SearchOperator.Length > 0) filterAppend = true;
                                                             }
                                                             else
                                                             {
@@ -504,13 +504,13 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                             // Two or more matches add an error and copy nothing.
                                             if (sbe.LinkedLists[0].Count == 1)
                                             {
-                                                SilverBusinessEntity sbe2 = sbe.LinkedLists[0][0];
+                                                SilverBusinessEntity foundEntity = sbe.LinkedLists[0][0];
 
                                                 // URLs are built before the session suffix is
                                                 // appended, so the suffix goes onto the finished
                                                 // URL.
-                                                sbe2.Data.ConstructNavigateUrls();
-                                                foreach (BusinessEntityProperty bep in sbe2.Data.Properties)
+                                                foundEntity.Data.ConstructNavigateUrls();
+                                                foreach (BusinessEntityProperty bep in foundEntity.Data.Properties)
                                                 {
                                                     if (bep.NavigateUrl.Length > 0)
                                                     {
@@ -523,14 +523,14 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                                                 // configuration name, which is sbe itself when names
                                                 // are unique. Both data and configuration are taken
                                                 // over from the found record.
-                                                SilverBusinessEntity sbe3 = this.BusinessEntities.Find(p => p.Configuration.Name == sbe.Configuration.Name);
-                                                sbe3.Data = sbe2.Data;
-                                                sbe3.Configuration = sbe2.Configuration;
+                                                SilverBusinessEntity boundEntity = this.BusinessEntities.Find(p => p.Configuration.Name == sbe.Configuration.Name);
+                                                boundEntity.Data = foundEntity.Data;
+                                                boundEntity.Configuration = foundEntity.Configuration;
                                                 // As with the main entity, an Update trigger with
                                                 // extended methods runs Update on the copied record.
-                                                if (sbe3.Data.Configuration.Triggers.Find(p => p.CrudAction == BusinessEntityTriggerCrudAction.Update && p.ExtendedMethods.Count > 0) != null)
+                                                if (boundEntity.Data.Configuration.Triggers.Find(p => p.CrudAction == BusinessEntityTriggerCrudAction.Update && p.ExtendedMethods.Count > 0) != null)
                                                 {
-                                                    this.Update(sbe3.Data, false, false);
+                                                    this.Update(boundEntity.Data, false, false);
                                                 }
 
                                             }
@@ -601,21 +601,21 @@ public partial class SilverBusinessController : Silver.Rules.Interfaces.IRuleBus
                     valueEvaluatorContext = new ValueEvaluatorContext(silverBusinessEntity.Data);
                 }
 
-                ValueEvaluator value = new ValueEvaluator(valueEvaluatorContext, "SilverBusinessController.DataBindSelective: ");
+                ValueEvaluator evaluator = new ValueEvaluator(valueEvaluatorContext, "SilverBusinessController.DataBindSelective: ");
 
                 // The basement call is tried first, then the visible function. If either one
                 // evaluates, its result decides visibility.
-                if (value.EvaluateBasementCall(sbel.Configuration.VisibleBasementCall, sbel.Configuration.Domain, sbel.Configuration.Identifier) || value.EvaluateBasementCall(sbel.Configuration.VisibleFunction, sbel.Configuration.Domain, sbel.Configuration.Identifier))
+                if (evaluator.EvaluateBasementCall(sbel.Configuration.VisibleBasementCall, sbel.Configuration.Domain, sbel.Configuration.Identifier) || evaluator.EvaluateBasementCall(sbel.Configuration.VisibleFunction, sbel.Configuration.Domain, sbel.Configuration.Identifier))
                 {
-                    if (value.Errors.Count == 0)
+                    if (evaluator.Errors.Count == 0)
                     {
                         // The result must be a boolean. Any other type makes the cast throw.
-                        sbel.Visible = (bool)value.Value;
+                        sbel.Visible = (bool)evaluator.Value;
                     }
                     else
                     {
                         // Evaluation errors are kept on the list itself, and the list is hidden.
-                        sbel.Errors.AddRange(value.Errors);
+                        sbel.Errors.AddRange(evaluator.Errors);
                         sbel.Visible = false;
                     }
                 }
