@@ -101,10 +101,10 @@ namespace Silver.BusinessControllers
                                             // BehaviourIsMain, and then .Data throws. The catch
                                             // below turns that into an error for this append only,
                                             // and the loop goes on with the next append.
-                                            var founded = BusinessEntities.Find(p => p.BehaviourIsMain).Data.FindBusinessEntityProperty(propertyName);
-                                            if ((needed != null) && (founded != null))
+                                            var sourceProperty = BusinessEntities.Find(p => p.BehaviourIsMain).Data.FindBusinessEntityProperty(propertyName);
+                                            if ((needed != null) && (sourceProperty != null))
                                             {
-                                                needed.Value = founded.Value;
+                                                needed.Value = sourceProperty.Value;
                                                 needed.SearchOperator = append.Operator;
                                             }
                                             else
@@ -123,10 +123,10 @@ namespace Silver.BusinessControllers
                                             // In this domain a "SilverSession." value is looked up
                                             // among sessionSecurityProperties by mapping property
                                             // name.
-                                            var founded = this.sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
-                                            if ((needed != null) && (founded != null))
+                                            var sourceProperty = this.sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
+                                            if ((needed != null) && (sourceProperty != null))
                                             {
-                                                needed.Value = founded.Value;
+                                                needed.Value = sourceProperty.Value;
                                                 needed.SearchOperator = append.Operator;
                                             }
                                             else
@@ -173,10 +173,10 @@ namespace Silver.BusinessControllers
                                         try
                                         {
                                             var needed = linked.Data.FindBusinessEntityProperty(append.PropertyName);
-                                            var founded = BusinessEntities.Find(p => p.BehaviourIsMain).Data.FindBusinessEntityProperty(propertyName);
-                                            if ((needed != null) && (founded != null))
+                                            var sourceProperty = BusinessEntities.Find(p => p.BehaviourIsMain).Data.FindBusinessEntityProperty(propertyName);
+                                            if ((needed != null) && (sourceProperty != null))
                                             {
-                                                needed.Value = founded.Value;
+                                                needed.Value = sourceProperty.Value;
                                                 needed.SearchOperator = append.Operator;
                                             }
                                             else
@@ -195,10 +195,10 @@ namespace Silver.BusinessControllers
                                             // As in the repository domain above, a
                                             // "SilverSession." value is read from
                                             // sessionSecurityProperties.
-                                            var founded = this.sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
-                                            if ((needed != null) && (founded != null))
+                                            var sourceProperty = this.sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
+                                            if ((needed != null) && (sourceProperty != null))
                                             {
-                                                needed.Value = founded.Value;
+                                                needed.Value = sourceProperty.Value;
                                                 needed.SearchOperator = append.Operator;
                                             }
                                             else
@@ -247,10 +247,10 @@ namespace Silver.BusinessControllers
                                         try
                                         {
                                             var needed = linked.Data.FindBusinessEntityProperty(append.PropertyName);
-                                            var founded = BusinessEntities.Find(p => p.BehaviourIsMain).Data.FindBusinessEntityProperty(propertyName);
-                                            if ((needed != null) && (founded != null))
+                                            var sourceProperty = BusinessEntities.Find(p => p.BehaviourIsMain).Data.FindBusinessEntityProperty(propertyName);
+                                            if ((needed != null) && (sourceProperty != null))
                                             {
-                                                needed.Value = founded.Value;
+                                                needed.Value = sourceProperty.Value;
                                                 needed.SearchOperator = append.Operator;
                                             }
                                             else
@@ -268,10 +268,10 @@ namespace Silver.BusinessControllers
                                             var needed = linked.Data.FindBusinessEntityProperty(append.PropertyName);
                                             // As in the OleDB domain, the "SilverSession." name is
                                             // resolved against the session properties.
-                                            var founded = this.sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
-                                            if ((needed != null) && (founded != null))
+                                            var sourceProperty = this.sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
+                                            if ((needed != null) && (sourceProperty != null))
                                             {
-                                                needed.Value = founded.Value;
+                                                needed.Value = sourceProperty.Value;
                                                 needed.SearchOperator = append.Operator;
                                             }
                                             else
@@ -314,10 +314,10 @@ namespace Silver.BusinessControllers
                                         try
                                         {
                                             var needed = linked.Data.FindBusinessEntityProperty(append.PropertyName);
-                                            var founded = BusinessEntities.Find(p => p.BehaviourIsMain).Data.FindBusinessEntityProperty(propertyName);
-                                            if ((needed != null) && (founded != null))
+                                            var sourceProperty = BusinessEntities.Find(p => p.BehaviourIsMain).Data.FindBusinessEntityProperty(propertyName);
+                                            if ((needed != null) && (sourceProperty != null))
                                             {
-                                                needed.Value = founded.Value;
+                                                needed.Value = sourceProperty.Value;
                                                 needed.SearchOperator = append.Operator;
                                             }
                                             else
@@ -333,10 +333,10 @@ namespace Silver.BusinessControllers
                                         try
                                         {
                                             var needed = linked.Data.FindBusinessEntityProperty(append.PropertyName);
-                                            var founded = this.sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
-                                            if ((needed != null) && (founded != null))
+                                            var sourceProperty = this.sessionSecurityProperties.Find(p => p.Mapping.PropertyName == propertyName);
+                                            if ((needed != null) && (sourceProperty != null))
                                             {
-                                                needed.Value = founded.Value;
+                                                needed.Value = sourceProperty.Value;
                                                 needed.SearchOperator = append.Operator;
                                             }
                                             else
@@ -369,7 +369,7 @@ namespace Silver.BusinessControllers
                             }
                         }
 
-                        // pain data bind, so no init / YN was performed
+                        // plain data bind, so no init / YN was performed
                         businessEntity.LinkedLists[0].GetEntities(linked, BusinessObjects, 0, retrievePer);
                         // GetEntities reports search failures through the list's Base.Errors, so
                         // they are collected here as well.
