@@ -43,14 +43,14 @@ namespace Silver.BusinessControllers
                                     // synch master.
                                     if (bep.Mapping.SynchMasterPropertyName.Trim().Length > 0)
                                     {
-                                        Silver.BusinessEntities.BusinessEntityProperty smBep = businessEntity.FindBusinessEntityProperty(bep.Mapping.SynchMasterPropertyName);
-                                        if (smBep != null)
+                                        Silver.BusinessEntities.BusinessEntityProperty synchMasterProperty = businessEntity.FindBusinessEntityProperty(bep.Mapping.SynchMasterPropertyName);
+                                        if (synchMasterProperty != null)
                                         {
                                             // The value is read from the base entity that owns the
                                             // synch master property, and is written into the
                                             // fetched entity under the same base property name.
                                             baseEntitySyncFetched.Properties.Find(p => p.Mapping.BaseEntityPropertyName == bep.Base.Mapping.BaseEntityPropertyName).Value =
-                                                businessEntity.BaseEntities.Find(p => p.Configuration.Name == smBep.Mapping.Base.BaseEntityName).Properties.Find(o => o.Name == smBep.Mapping.PropertyName).Value;
+                                                businessEntity.BaseEntities.Find(p => p.Configuration.Name == synchMasterProperty.Mapping.Base.BaseEntityName).Properties.Find(o => o.Name == synchMasterProperty.Mapping.PropertyName).Value;
                                         }
                                     }
 
@@ -431,7 +431,7 @@ namespace Silver.BusinessControllers
 
                 // Log entries are not fetched again, so logging a create does not read back the
                 // log entry itself.
-                if (businessEntity.Configuration.Name != "SilverLogEntry") // Niet natuurlijk niet bij een log-actie
+                if (businessEntity.Configuration.Name != AccessControllerFacadeConstants.CONFIGURATIONNAME_PAGELOG) // Niet natuurlijk niet bij een log-actie
                 {
 
                     // Doe refresh voor wijzigingen (bv na Before_Create regels)
@@ -517,24 +517,24 @@ namespace Silver.BusinessControllers
                                         }
                                     }
 
-                                    foreach (string reci in recipients)
+                                    foreach (string address in recipients)
                                     {
                                         // Only entries containing both "@" and "." are sent. Any
                                         // other entry reports an error, but only when
                                         // ShowUserErrors is set.
-                                        if (reci.Contains("@") && reci.Contains("."))
+                                        if (address.Contains("@") && address.Contains("."))
                                         {
                                             try
                                             {
-                                                using MailMessage result = new MailMessage(
+                                                using MailMessage message = new MailMessage(
                                                     this.SolutionConfiguration.MailFromAddress,
-                                                    reci);
+                                                    address);
                                                 string targetAppLibrary = this.SolutionConfiguration.SilverTheme.DefaultUI;
                                                 string targetBusinessController = businessEntityTrigger.BusinessController;
-                                                string bathPath =applicationPath;
+                                                string basePath = applicationPath;
                                                 // A BasePath on the trigger replaces the application
                                                 // path in the link.
-                                                if (businessEntityTrigger.BasePath.Length > 0) bathPath = businessEntityTrigger.BasePath;
+                                                if (businessEntityTrigger.BasePath.Length > 0) basePath = businessEntityTrigger.BasePath;
 
                                                 // Without a configured controller, the link points
                                                 // to the controller of the created entity itself.
@@ -545,24 +545,24 @@ namespace Silver.BusinessControllers
 
                                                 if (emailRecipient.EmailSubject.Trim().Length == 0)
                                                 {
-                                                    result.Subject = GetTranslation("Notification") + " | " + this.SolutionConfiguration.Name + " | " + GetTranslation(businessEntity.Configuration.UiName) + " | " + GetTranslation("Created");
+                                                    message.Subject = GetTranslation("Notification") + " | " + this.SolutionConfiguration.Name + " | " + GetTranslation(businessEntity.Configuration.UiName) + " | " + GetTranslation("Created");
                                                 }
                                                 else
                                                 {
-                                                    result.Subject = emailRecipient.EmailSubject + ": " + GetTranslation("Notification") + " | " + this.SolutionConfiguration.Name + " | " + GetTranslation(businessEntity.Configuration.UiName) + " | " + GetTranslation("Created");
+                                                    message.Subject = emailRecipient.EmailSubject + ": " + GetTranslation("Notification") + " | " + this.SolutionConfiguration.Name + " | " + GetTranslation(businessEntity.Configuration.UiName) + " | " + GetTranslation("Created");
                                                 }
 
                                                 if (emailRecipient.EmailBody.Trim().Length > 0)
                                                 {
-                                                    result.Body = emailRecipient.EmailBody + ": " + bathPath + "/" + targetAppLibrary + "/SilverSolutionPage.aspx?Controller=" + targetBusinessController + "&ID=" + businessEntity.KeyProperty.ValueToString;
+                                                    message.Body = emailRecipient.EmailBody + ": " + basePath + "/" + targetAppLibrary + "/SilverSolutionPage.aspx?Controller=" + targetBusinessController + "&ID=" + businessEntity.KeyProperty.ValueToString;
                                                 }
                                                 else
                                                 {
-                                                    result.Body = "View data  @ " + bathPath + "/" + targetAppLibrary + "/SilverSolutionPage.aspx?Controller=" + targetBusinessController + "&ID=" + businessEntity.KeyProperty.ValueToString;
+                                                    message.Body = "View data  @ " + basePath + "/" + targetAppLibrary + "/SilverSolutionPage.aspx?Controller=" + targetBusinessController + "&ID=" + businessEntity.KeyProperty.ValueToString;
                                                 }
 
-                                                result.IsBodyHtml = emailRecipient.EmailBodyIsHtml;
-                                                smtpClient.Send(result);
+                                                message.IsBodyHtml = emailRecipient.EmailBodyIsHtml;
+                                                smtpClient.Send(message);
 
                                                 if (emailRecipient.ShowUserNotifications == true)
                                                 {
@@ -602,31 +602,31 @@ namespace Silver.BusinessControllers
                                 }
                             }
                         }
-                        foreach(var extMet in businessEntityTrigger.ExtendedMethods)
+                        foreach(var triggerMethod in businessEntityTrigger.ExtendedMethods)
                         {
                             try
                             {
                                 // Method names are matched without regard to case. A name that is
                                 // not found is reported as invalid rather than run.
-                                if (this.ExtendedMethods.Find(p => p.Name.ToLower() == extMet.MethodName.ToLower()) != null)
+                                if (this.ExtendedMethods.Find(p => p.Name.ToLower() == triggerMethod.MethodName.ToLower()) != null)
                                 {
-                                    if (ExecuteExtendedMethod(extMet.MethodName, true, null))
+                                    if (ExecuteExtendedMethod(triggerMethod.MethodName, true, null))
                                     {
-                                        this.triggerNotifications.Add(new Error(GetTranslation("Method") + " " + extMet.MethodName + " " + GetTranslation("succeeded")));
+                                        this.triggerNotifications.Add(new Error(GetTranslation("Method") + " " + triggerMethod.MethodName + " " + GetTranslation("succeeded")));
                                     }
                                     else
                                     {
-                                        this.triggerErrors.Add(new Error(GetTranslation("Method") + " " + extMet.MethodName + " " + GetTranslation("failed")));
+                                        this.triggerErrors.Add(new Error(GetTranslation("Method") + " " + triggerMethod.MethodName + " " + GetTranslation("failed")));
                                     }
                                 }
                                 else
                                 {
-                                    this.triggerErrors.Add(new Error(GetTranslation("Method") + " " + extMet.MethodName + " " + GetTranslation("invalid")));
+                                    this.triggerErrors.Add(new Error(GetTranslation("Method") + " " + triggerMethod.MethodName + " " + GetTranslation("invalid")));
                                 }
                             }
                             catch (Exception ex)
                             {
-                                this.triggerErrors.Add(new Error(GetTranslation("Method") + " " + extMet.MethodName + " " + GetTranslation("failed")+ ": " + ex.Message));
+                                this.triggerErrors.Add(new Error(GetTranslation("Method") + " " + triggerMethod.MethodName + " " + GetTranslation("failed")+ ": " + ex.Message));
                             }
                         }
                     }
@@ -636,14 +636,14 @@ namespace Silver.BusinessControllers
                 businessEntity.TriggerErrors.AddRange(triggerErrors);
                 businessEntity.TriggerNotifications.AddRange(triggerNotifications);
 
-                BusinessEntities.SilverBusinessEntity aclaccesscontroller = null;
+                BusinessEntities.SilverBusinessEntity accessController = null;
                 if (accessControllerFacade != null)
                 {
-                    aclaccesscontroller = accessControllerFacade.GetSilverAccessController(this.SolutionName, this.configuration.Name);
+                    accessController = accessControllerFacade.GetSilverAccessController(this.SolutionName, this.configuration.Name);
                 }
-                if (aclaccesscontroller != null)
+                if (accessController != null)
                 {
-                    string accessControllerType = aclaccesscontroller.Data.Properties.Find(p => p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE).ValueToString;
+                    string accessControllerType = accessController.Data.Properties.Find(p => p.Mapping.PropertyName == AccessControllerFacadeConstants.COLUMNNAME_ACCESSCONTROLLER_ACCESSCONTROLLERTYPE).ValueToString;
                     if (accessControllerType == AccessControllerFacadeConstants.ACCESSCONTROLLERTYPE_INTERNALUSER || accessControllerType == AccessControllerFacadeConstants.ACCESSCONTROLLERTYPE_EXTERNALUSER)
                     {
                         // A user account is created only when the record belongs to this
@@ -664,11 +664,11 @@ namespace Silver.BusinessControllers
                             if (silverCopyAction != null)
                             { // unsynced user 
                                 var silverUserController = new Silver.BusinessControllers.SilverUserController(this.accessControllerFacade);
-                                var usersbecoll = silverUserController.SearchByUserControllerID(this.SolutionName, businessEntity.KeyProperty.ValueToString, accessControllerType);
+                                var linkedUsers = silverUserController.SearchByUserControllerID(this.SolutionName, businessEntity.KeyProperty.ValueToString, accessControllerType);
                                 // An account is made only when no user is linked yet to this key
                                 // and controller type, so saving twice does not create a second
                                 // account.
-                                if (usersbecoll.Count == 0)
+                                if (linkedUsers.Count == 0)
                                 {
                                     // The entity is read back again, so the copy works on the
                                     // stored values.
@@ -706,7 +706,7 @@ namespace Silver.BusinessControllers
                                         {
                                             aclTransformation = new SilverCopyActionTransformation();
                                             aclTransformation.TargetProperty = AccessControllerFacadeConstants.COLUMNNAME_USERS_ACCESSCONTROLLERID;
-                                            aclTransformation.PropertyValue = aclaccesscontroller.Data.KeyProperty.ValueToString; // controller waaruit gecopieerd wordt!!!
+                                            aclTransformation.PropertyValue = accessController.Data.KeyProperty.ValueToString; // controller waaruit gecopieerd wordt!!!
                                             copyAction.ExtraTransformations.Add(aclTransformation);
                                         }
                                     }
