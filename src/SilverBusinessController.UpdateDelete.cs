@@ -33,7 +33,6 @@ namespace Silver.BusinessControllers
         public bool Update(IBusinessEntity businessEntity, bool performTriggers, bool calledFromMethod, bool calledFromRule, string parentRuleLockID)
         {
             bool success = false;
-            bool b;
             IBaseEntity baseEntity = null;
             ISilverBusinessObject businessObject = null;
 
@@ -46,8 +45,7 @@ namespace Silver.BusinessControllers
             }
             // Settings are enforced fully only for direct user updates. A call made from a method
             // passes false here, and the same flag goes to the search settings below.
-            b = !calledFromMethod;
-            businessEntity.EnforceSettings(b, true);
+            businessEntity.EnforceSettings(!calledFromMethod, true);
             foreach (BaseEntity baseent in businessEntity.BaseEntities)
             {
                 businessEntity.EnforceSearchSettings(baseent, calledFromMethod);
@@ -67,19 +65,19 @@ namespace Silver.BusinessControllers
                 {
                     if (bp.Mapping.Validators.ServerValidation)
                     {
-                        ValueEvaluator v = new ValueEvaluator(vic);
+                        ValueEvaluator evaluator = new ValueEvaluator(vic);
                         // The basement call is tried first and the plain function second. If
                         // neither can be evaluated, the property is treated as passing and no
                         // error is added.
-                        if (v.EvaluateBasementCall(bp.Mapping.Validators.ServerValidationBasementCall, bp.Mapping.Validators.ServerValidationDomain, bp.Mapping.Validators.ServerValidationDomainIdentifier)
-                            || v.EvaluateBasementCall(bp.Mapping.Validators.ServerValidationFunction, bp.Mapping.Validators.ServerValidationDomain, bp.Mapping.Validators.ServerValidationDomainIdentifier)
+                        if (evaluator.EvaluateBasementCall(bp.Mapping.Validators.ServerValidationBasementCall, bp.Mapping.Validators.ServerValidationDomain, bp.Mapping.Validators.ServerValidationDomainIdentifier)
+                            || evaluator.EvaluateBasementCall(bp.Mapping.Validators.ServerValidationFunction, bp.Mapping.Validators.ServerValidationDomain, bp.Mapping.Validators.ServerValidationDomainIdentifier)
                         )
                         {
-                            if (v.Errors.Count == 0)
+                            if (evaluator.Errors.Count == 0)
                             {
                                 // The evaluated value must be a bool. Any other type makes this
                                 // cast throw instead of recording a validation error.
-                                if (!(bool)v.Value)
+                                if (!(bool)evaluator.Value)
                                 {
                                     // The message is stored on the property for display next to
                                     // the field, and is also added to the entity errors that are
@@ -93,7 +91,7 @@ namespace Silver.BusinessControllers
                             {
                                 // Evaluation errors count as a failed validation even when no
                                 // value was produced.
-                                businessEntity.Errors.AddRange(v.Errors);
+                                businessEntity.Errors.AddRange(evaluator.Errors);
                                 success = false;
                             }
                         }
@@ -280,12 +278,12 @@ namespace Silver.BusinessControllers
                 // stored, including values set by the store or by rules.
                 businessEntity.Fetch(businessEntity.KeyProperty.ValueToString, businessObjects, null, true , true);
 
-                string a = "A ";
-                if (businessEntity.Configuration.Name.StartsWith("A") || businessEntity.Configuration.Name.StartsWith("E") || businessEntity.Configuration.Name.StartsWith("I") || businessEntity.Configuration.Name.StartsWith("O")) a = "An ";
-                string m = a + businessEntity.Configuration.Name + " was updated: " + businessEntity.EntityIdentifier;
+                string article = "A ";
+                if (businessEntity.Configuration.Name.StartsWith("A") || businessEntity.Configuration.Name.StartsWith("E") || businessEntity.Configuration.Name.StartsWith("I") || businessEntity.Configuration.Name.StartsWith("O")) article = "An ";
+                string message = article + businessEntity.Configuration.Name + " was updated: " + businessEntity.EntityIdentifier;
                 // The log entry is written only after a successful update, under the action code
                 // "U".
-                LogCrudAction(businessEntity, "U", m);
+                LogCrudAction(businessEntity, "U", message);
 
                 // Triggers run only on request and only after a successful update. Their failures
                 // never change the returned result; they are reported through TriggerErrors and
@@ -302,24 +300,24 @@ namespace Silver.BusinessControllers
                             {
                                 string emailAddress = "";
                                 string[] emailAddresses = new string[0];
-                                ValueEvaluator v = new ValueEvaluator(vic);
+                                ValueEvaluator evaluator = new ValueEvaluator(vic);
                                 // The recipient address may be computed by a basement call or
                                 // function. When neither evaluates, the configured EmailAddress is
                                 // used as literal text.
-                                if (v.EvaluateBasementCall(recipient.EmailAddressBasementCall, recipient.Domain, recipient.DomainIdentifier)
-                                    || v.EvaluateBasementCall(recipient.EmailAddress, recipient.Domain, recipient.DomainIdentifier)
+                                if (evaluator.EvaluateBasementCall(recipient.EmailAddressBasementCall, recipient.Domain, recipient.DomainIdentifier)
+                                    || evaluator.EvaluateBasementCall(recipient.EmailAddress, recipient.Domain, recipient.DomainIdentifier)
                                 )
                                 {
-                                    if (v.Errors.Count == 0)
+                                    if (evaluator.Errors.Count == 0)
                                     {
-                                        emailAddress = v.ValueToString;
+                                        emailAddress = evaluator.ValueToString;
                                     }
                                     else
                                     {
                                         // If the address evaluation fails, its errors go to the
                                         // trigger errors, and the address stays empty so no mail
                                         // is sent for this recipient.
-                                        triggerErrors.AddRange(v.Errors);
+                                        triggerErrors.AddRange(evaluator.Errors);
                                     }
                                 }
                                 else
@@ -450,49 +448,49 @@ namespace Silver.BusinessControllers
                             }
                             // Extended methods configured on the trigger run after all emails for
                             // that trigger, in the order they are configured.
-                            foreach (BusinessEntityTriggerExtendedMethod rec in bet.ExtendedMethods)
+                            foreach (BusinessEntityTriggerExtendedMethod triggerMethod in bet.ExtendedMethods)
                             {
                                 try
                                 {
                                     // The method name is matched case-insensitively against the
                                     // registered extended methods. An unknown name is reported
                                     // only when ShowUserErrors is set.
-                                    if (ExtendedMethods.Find(p => p.Name.ToLower() == rec.MethodName.ToLower()) != null)
+                                    if (ExtendedMethods.Find(p => p.Name.ToLower() == triggerMethod.MethodName.ToLower()) != null)
                                     {
-                                        if (ExecuteExtendedMethod(rec.MethodName, true,null))
+                                        if (ExecuteExtendedMethod(triggerMethod.MethodName, true,null))
                                         {
-                                            if (rec.ShowUserNotifications)
+                                            if (triggerMethod.ShowUserNotifications)
                                             {
-                                                if (rec.SuccessMessage.Trim().Length > 0)
+                                                if (triggerMethod.SuccessMessage.Trim().Length > 0)
                                                 {
-                                                    triggerNotifications.Add(new Error(rec.SuccessMessage));
+                                                    triggerNotifications.Add(new Error(triggerMethod.SuccessMessage));
                                                 }
                                                 else
                                                 {
-                                                    triggerNotifications.Add(new Error(GetTranslation("Method") + " " + rec.MethodName + " " + GetTranslation("succeeded")));
+                                                    triggerNotifications.Add(new Error(GetTranslation("Method") + " " + triggerMethod.MethodName + " " + GetTranslation("succeeded")));
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            if (rec.ShowUserErrors)
+                                            if (triggerMethod.ShowUserErrors)
                                             {
-                                                if (rec.FailureMessage.Trim().Length > 0)
+                                                if (triggerMethod.FailureMessage.Trim().Length > 0)
                                                 {
-                                                    triggerErrors.Add(new Error(rec.FailureMessage));
+                                                    triggerErrors.Add(new Error(triggerMethod.FailureMessage));
                                                 }
                                                 else
                                                 {
-                                                    triggerErrors.Add(new Error(GetTranslation("Method") + " " + rec.MethodName + " " + GetTranslation("failed")));
+                                                    triggerErrors.Add(new Error(GetTranslation("Method") + " " + triggerMethod.MethodName + " " + GetTranslation("failed")));
                                                 }
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        if (rec.ShowUserErrors)
+                                        if (triggerMethod.ShowUserErrors)
                                         {
-                                            triggerErrors.Add(new Error(GetTranslation("Method") + " " + rec.MethodName + " " + GetTranslation("invalid")));
+                                            triggerErrors.Add(new Error(GetTranslation("Method") + " " + triggerMethod.MethodName + " " + GetTranslation("invalid")));
                                         }
                                     }
                                 }
@@ -500,7 +498,7 @@ namespace Silver.BusinessControllers
                                 {
                                     // Exceptions from a method are always reported, whatever
                                     // ShowUserErrors says, and the next method still runs.
-                                    triggerErrors.Add(new Error(GetTranslation("Method") + " " + rec.MethodName + " " + GetTranslation("failed") + ": " + e.Message));
+                                    triggerErrors.Add(new Error(GetTranslation("Method") + " " + triggerMethod.MethodName + " " + GetTranslation("failed") + ": " + e.Message));
                                 }
                             }
                         }
@@ -640,10 +638,10 @@ namespace Silver.BusinessControllers
             // triggers and clear no caches here.
             if (success)
             {
-                string a = "A ";
-                if (businessEntity.Configuration.Name.StartsWith("A") || businessEntity.Configuration.Name.StartsWith("E") || businessEntity.Configuration.Name.StartsWith("I") || businessEntity.Configuration.Name.StartsWith("O")) a = "An ";
-                string m = a + businessEntity.Configuration.Name + " was deleted: " + businessEntity.EntityIdentifier;
-                LogCrudAction(businessEntity, "D", m);
+                string article = "A ";
+                if (businessEntity.Configuration.Name.StartsWith("A") || businessEntity.Configuration.Name.StartsWith("E") || businessEntity.Configuration.Name.StartsWith("I") || businessEntity.Configuration.Name.StartsWith("O")) article = "An ";
+                string message = article + businessEntity.Configuration.Name + " was deleted: " + businessEntity.EntityIdentifier;
+                LogCrudAction(businessEntity, "D", message);
             }
             return success;
         }
