@@ -46,13 +46,13 @@ namespace Silver.BusinessControllers
 
             // The counted base entity is the one whose behaviour is "main". The comparison ignores
             // case because the behaviour is lower-cased first.
-            IBaseEntity ibe = businessEntity.BaseEntities.Find(x => x.Behaviour.ToLower() == "main");
+            IBaseEntity mainBaseEntity = businessEntity.BaseEntities.Find(x => x.Behaviour.ToLower() == "main");
             
             // A business object must match both the configured object name and the domain. The
             // name filter runs first and the domain picks among those results.
-            var osbo = businessObjects.FindAll(p => p.Configuration.Name == ibe.Configuration.BaseEntity.BusinessObjectName).Find(p => p.Configuration.Domain == ibe.Configuration.BaseEntity.Domain);
+            var businessObject = businessObjects.FindAll(p => p.Configuration.Name == mainBaseEntity.Configuration.BaseEntity.BusinessObjectName).Find(p => p.Configuration.Domain == mainBaseEntity.Configuration.BaseEntity.Domain);
 
-            return osbo.Count(ibe);
+            return businessObject.Count(mainBaseEntity);
         }
 
         /// <summary>
@@ -62,11 +62,11 @@ namespace Silver.BusinessControllers
         {
             // This overload casts to the concrete BusinessEntity type to reach BaseEntities, so it
             // accepts only entities of that type.
-            IBaseEntity ibe = ((BusinessEntities.BusinessEntity)businessEntity).BaseEntities.Find(x => x.Behaviour.ToLower() == "main");
+            IBaseEntity mainBaseEntity = ((BusinessEntities.BusinessEntity)businessEntity).BaseEntities.Find(x => x.Behaviour.ToLower() == "main");
 
-            var osbo = businessObjects.FindAll(p => p.Configuration.Name == ibe.Configuration.BaseEntity.BusinessObjectName).Find(p => p.Configuration.Domain == ibe.Configuration.BaseEntity.Domain);
+            var businessObject = businessObjects.FindAll(p => p.Configuration.Name == mainBaseEntity.Configuration.BaseEntity.BusinessObjectName).Find(p => p.Configuration.Domain == mainBaseEntity.Configuration.BaseEntity.Domain);
 
-            return osbo.Count(ibe);
+            return businessObject.Count(mainBaseEntity);
         }
 
         /// <summary>
@@ -131,9 +131,9 @@ namespace Silver.BusinessControllers
                                 // The matching property on the business entity receives the
                                 // message so it can be shown beside the field. It is found by base
                                 // entity name plus the mapped property name.
-                                BusinessEntityProperty bep2 = businessEntity.FindBusinessEntityProperty(be.Configuration.BaseEntity.Name, bep.Mapping.BaseEntityPropertyName);
-                                bep2.ValidationErrorMessage = GetTranslation("Data already exists");
-                                businessEntity.Errors.Add(new Error(GetTranslation("Data already exists") + ": " + bep2.Mapping.Label.LabelText));
+                                BusinessEntityProperty entityProperty = businessEntity.FindBusinessEntityProperty(be.Configuration.BaseEntity.Name, bep.Mapping.BaseEntityPropertyName);
+                                entityProperty.ValidationErrorMessage = GetTranslation("Data already exists");
+                                businessEntity.Errors.Add(new Error(GetTranslation("Data already exists") + ": " + entityProperty.Mapping.Label.LabelText));
                             }
                             // The loop continues after a failure, so duplicate errors from every
                             // base entity are collected in one pass rather than stopping at the
@@ -223,13 +223,13 @@ namespace Silver.BusinessControllers
 
             // The cache entry for the same query is read after evaluation, so its Valid flag and
             // its Errors describe this call.
-            var scci = basementCallCache.Find(p => p.Query == serverValidationFunction);
+            var cacheItem = basementCallCache.Find(p => p.Query == serverValidationFunction);
 
             // A missing or invalid cache entry makes the check fail with no errors added and with
             // showErrorMessage left false.
-            if (scci != null && scci.Valid)
+            if (cacheItem != null && cacheItem.Valid)
             {
-                if (scci.Errors.Count == 0)
+                if (cacheItem.Errors.Count == 0)
                 {
                     // The function's return value counts only when the entry recorded no errors. A
                     // false result asks the caller to show its own validation message.
@@ -244,7 +244,7 @@ namespace Silver.BusinessControllers
                     // When the entry has errors, they are copied onto the entity and
                     // showErrorMessage stays false, since the errors carry the message themselves.
                     valid = false;
-                    foreach (var e in scci.Errors)
+                    foreach (var e in cacheItem.Errors)
                     {
                         businessEntity.Errors.Add(e);
                     }
@@ -415,7 +415,7 @@ namespace Silver.BusinessControllers
                     if (silverBusinessEntityList.Count > 0)
                     {
 
-                        BusinessEntityPropertyMappings ServiceProperties = ShowInServicePropertyMappings(silverBusinessEntityList);
+                        BusinessEntityPropertyMappings serviceProperties = ShowInServicePropertyMappings(silverBusinessEntityList);
 
                         XmlNode nodeColumns = xmlDocument.CreateElement("Columns");
 
@@ -428,7 +428,7 @@ namespace Silver.BusinessControllers
 
                             if (businessEntityPropertyMapping.List != null)
                             {
-                                if (ServiceProperties.Find(p => p.PropertyName == businessEntityPropertyMapping.PropertyName && p.Base.BaseEntityName == businessEntityPropertyMapping.Base.BaseEntityName) != null)
+                                if (serviceProperties.Find(p => p.PropertyName == businessEntityPropertyMapping.PropertyName && p.Base.BaseEntityName == businessEntityPropertyMapping.Base.BaseEntityName) != null)
                                 {
                                     XmlNode nodeColumn = xmlDocument.CreateElement("Column");
                                     nodeColumns.AppendChild(nodeColumn);
@@ -502,11 +502,11 @@ namespace Silver.BusinessControllers
 
                                 // Item properties carry no name. They are matched to columns by
                                 // position, filtered as the columns are.
-                                foreach (BusinessEntityProperty businessEntityProperty in (BusinessEntityProperties)businessEntityPropertyCollection)
+                                foreach (BusinessEntityProperty businessEntityProperty in businessEntityPropertyCollection)
                                 {
                                     if (businessEntityProperty.Mapping.List != null)
                                     {
-                                        if (ServiceProperties.Find(p => p.PropertyName == businessEntityProperty.Mapping.PropertyName && p.Base.BaseEntityName == businessEntityProperty.Mapping.Base.BaseEntityName) != null)
+                                        if (serviceProperties.Find(p => p.PropertyName == businessEntityProperty.Mapping.PropertyName && p.Base.BaseEntityName == businessEntityProperty.Mapping.Base.BaseEntityName) != null)
                                         {
                                             XmlNode nodeProperty = xmlDocument.CreateElement("Property");
 
