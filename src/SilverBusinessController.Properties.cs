@@ -97,20 +97,20 @@ namespace Silver.BusinessControllers
                                     //Find a referential business object
                                     List<BusinessObjectConfiguration> overrideBusinessObjects = this.configuration.BusinessObjects.FindAll(p => p.Name == boc.Name);
 
-                                    SilverESERepositoryBusinessObject sboInterface = null;
+                                    SilverESERepositoryBusinessObject businessObject = null;
 
                                     if (overrideBusinessObjects.Count > 0)
                                     {
                                         BusinessObjectConfiguration existingBoc = overrideBusinessObjects.Find(p => p.Domain == boc.Domain);
                                         if (existingBoc != null)
                                         {
-                                            sboInterface = new SilverESERepositoryBusinessObject(overrideBusinessObjects.Find(p => p.Domain == boc.Domain));
+                                            businessObject = new SilverESERepositoryBusinessObject(existingBoc);
                                         }
                                     }
 
-                                    if (sboInterface != null)
+                                    if (businessObject != null)
                                     {
-                                        businessObjects.Add(sboInterface);
+                                        businessObjects.Add(businessObject);
                                     }
                                     else
                                     {
@@ -123,19 +123,19 @@ namespace Silver.BusinessControllers
                                     //Find a referential business object
                                     List<BusinessObjectConfiguration> overrideBusinessObjects = this.configuration.BusinessObjects.FindAll(p => p.Name == boc.Name);
 
-                                    SilverESCRepositoryBusinessObject sboInterface = null;
+                                    SilverESCRepositoryBusinessObject businessObject = null;
 
                                     if (overrideBusinessObjects.Count > 0)
                                     {
                                         BusinessObjectConfiguration existingBoc = overrideBusinessObjects.Find(p => p.Domain == boc.Domain);
                                         if (existingBoc != null)
                                         {
-                                            sboInterface = new SilverESCRepositoryBusinessObject(overrideBusinessObjects.Find(p => p.Domain == boc.Domain));
+                                            businessObject = new SilverESCRepositoryBusinessObject(existingBoc);
                                         }
                                     }
-                                    if (sboInterface != null)
+                                    if (businessObject != null)
                                     {
-                                        businessObjects.Add(sboInterface);
+                                        businessObjects.Add(businessObject);
                                     }
                                     else
                                     {
@@ -168,7 +168,7 @@ namespace Silver.BusinessControllers
                     }
 
                     // Entities
-                    int b = 0;
+                    int index = 0;
                     // Entities without a Base configuration are skipped and do not use up an
                     // index. For example, with A (no Base), B and C, B gets Index 0 and C gets
                     // Index 1.
@@ -178,11 +178,11 @@ namespace Silver.BusinessControllers
                         {
                             SilverBusinessEntity silverBusinessEntity = InstantiateSilverBusinessEntity(sbecm);
 
-                            silverBusinessEntity.Index = b;
+                            silverBusinessEntity.Index = index;
 
                             this.BusinessEntities.Add(silverBusinessEntity);
 
-                            b += 1;
+                            index += 1;
                         }
                     }
 
@@ -543,8 +543,8 @@ namespace Silver.BusinessControllers
                 // A session proxy, when set, takes precedence over a directly assigned provider.
                 // Every read creates a new ODataProfileTokenProvider, and the read needs
                 // Configuration to be set because it uses SolutionName.
-                var uap = this.userSessionProxy != null ? this.userSessionProxy : this.userAccessTokenProvider;
-                return new ODataProfileTokenProvider(this.SolutionName, uap);
+                var tokenProvider = this.userSessionProxy != null ? this.userSessionProxy : this.userAccessTokenProvider;
+                return new ODataProfileTokenProvider(this.SolutionName, tokenProvider);
             }
             set 
             { 
@@ -699,11 +699,11 @@ namespace Silver.BusinessControllers
                     sca.UiName = GetTranslation(sca.UiName);
                 }
 
-                foreach (SilverBusinessEntityList lb in sbe.LinkedLists)
+                foreach (SilverBusinessEntityList linkedList in sbe.LinkedLists)
                 {
-                    lb.Configuration.UiName = GetTranslation(lb.Configuration.UiName);
+                    linkedList.Configuration.UiName = GetTranslation(linkedList.Configuration.UiName);
 
-                    foreach (SilverCopyAction sca in lb.Configuration.CopyActions)
+                    foreach (SilverCopyAction sca in linkedList.Configuration.CopyActions)
                     {
                         sca.UiName = GetTranslation(sca.UiName);
                     }
@@ -797,17 +797,17 @@ namespace Silver.BusinessControllers
 
         private void SerializeToXmlNode(Object theObject, string elementName, XmlNode parentNode)
         {
-            XmlDocument xd = new XmlDocument();
-            XmlSerializer xs = new XmlSerializer(theObject.GetType());
-            MemoryStream m = new MemoryStream();
-            xs.Serialize(m, theObject);
-            Byte[] buffer = m.ToArray();
-            UTF8Encoding ae = new UTF8Encoding();
-            string s = ae.GetString(buffer);
-            xd.LoadXml(s);
+            XmlDocument document = new XmlDocument();
+            XmlSerializer serializer = new XmlSerializer(theObject.GetType());
+            MemoryStream stream = new MemoryStream();
+            serializer.Serialize(stream, theObject);
+            Byte[] buffer = stream.ToArray();
+            UTF8Encoding encoding = new UTF8Encoding();
+            string xml = encoding.GetString(buffer);
+            document.LoadXml(xml);
             // Only the children of the serialized root are copied. The root element itself and the
             // parent's existing content are replaced.
-            parentNode.InnerXml = xd.DocumentElement.InnerXml;
+            parentNode.InnerXml = document.DocumentElement.InnerXml;
         }
 
         #endregion
@@ -829,11 +829,11 @@ namespace Silver.BusinessControllers
                 this.userAccessTokenProvider,
                 this.dataObjectCacheController);
 
-            foreach (BusinessEntityPropertyMapping bem in sbel.EntityConfiguration.Base.PropertyMappings)
+            foreach (BusinessEntityPropertyMapping propertyMapping in sbel.EntityConfiguration.Base.PropertyMappings)
             {
-                if (IsShowInServiceProperty(bem, context))
+                if (IsShowInServiceProperty(propertyMapping, context))
                 {
-                    ret.Add(bem);
+                    ret.Add(propertyMapping);
                 }       
             }
             
