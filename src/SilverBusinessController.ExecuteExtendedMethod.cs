@@ -138,17 +138,17 @@ namespace Silver.BusinessControllers
         {
             return PrepareXmlExport(exportMethod.Configuration, exportMethod.SilverBusinessEntity.Configuration.Name);
         }
-        private Silver.BusinessEntities.XmlExport PrepareXmlExport(Silver.Configuration.SilverExport silverExportConfig, string silverBusinessEntity)
+        private Silver.BusinessEntities.XmlExport PrepareXmlExport(Silver.Configuration.SilverExport silverExportConfig, string silverBusinessEntityName)
         {
-            Silver.BusinessEntities.XmlExport retVal = new BusinessEntities.XmlExport(silverExportConfig);
-            retVal.SettingsDocument = settingsDocument;
-            retVal.SessionSecurityProperties = sessionSecurityProperties;
-            retVal.InitialDataSourceType = "SilverBusinessEntity";
-            retVal.InitialDataSourceName = silverBusinessEntity;
+            Silver.BusinessEntities.XmlExport xmlExport = new BusinessEntities.XmlExport(silverExportConfig);
+            xmlExport.SettingsDocument = settingsDocument;
+            xmlExport.SessionSecurityProperties = sessionSecurityProperties;
+            xmlExport.InitialDataSourceType = "SilverBusinessEntity";
+            xmlExport.InitialDataSourceName = silverBusinessEntityName;
             // A new XmlExport is created per call, so the handler subscribes once per export
             // instance.
-            retVal.OnGetDataSource += new SilverRepeaterEventHandler(xmlExport_OnGetDataSource);
-            return retVal;
+            xmlExport.OnGetDataSource += new SilverRepeaterEventHandler(xmlExport_OnGetDataSource);
+            return xmlExport;
         }
 
         /// <summary>
