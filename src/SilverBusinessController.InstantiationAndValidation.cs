@@ -251,31 +251,31 @@ namespace Silver.BusinessControllers
             }
 
             // order properties
-            List<BusinessEntityProperty> unOrdenedProps = businessEntity.Properties.FindAll(delegate(BusinessEntityProperty p)
+            List<BusinessEntityProperty> unorderedProps = businessEntity.Properties.FindAll(delegate(BusinessEntityProperty p)
             {
                 return p.Mapping.OrdinalPosition == 0;
             });
-            List<BusinessEntityProperty> ordenedProps = businessEntity.Properties.FindAll(delegate(BusinessEntityProperty p)
+            List<BusinessEntityProperty> orderedProps = businessEntity.Properties.FindAll(delegate(BusinessEntityProperty p)
             {
                 return p.Mapping.OrdinalPosition != 0;
             });
             BusinessEntityProperties sortedProps = new BusinessEntityProperties();
 
-            if (ordenedProps.Count > 0)
+            if (orderedProps.Count > 0)
             {
                 // Properties with a non-zero OrdinalPosition come first in ascending order.
                 // Properties sharing a position keep their current relative order. Example:
                 // positions 3, 1, 3 and 0 give the order 1, 3, 3, then the 0 entry.
-                IEnumerable<int> propOrder = (from p in ordenedProps select p.Mapping.OrdinalPosition).OrderBy(p => p).Distinct();
+                IEnumerable<int> propOrder = (from p in orderedProps select p.Mapping.OrdinalPosition).OrderBy(p => p).Distinct();
                 foreach (int ordinalPosition in propOrder)
                 {
-                    ordenedProps.FindAll(delegate(BusinessEntityProperty p) { return p.Mapping.OrdinalPosition == ordinalPosition; }).ForEach(delegate(BusinessEntityProperty p) { sortedProps.Add(p); });
+                    orderedProps.FindAll(delegate(BusinessEntityProperty p) { return p.Mapping.OrdinalPosition == ordinalPosition; }).ForEach(delegate(BusinessEntityProperty p) { sortedProps.Add(p); });
                 }
             }
 
             // Properties with OrdinalPosition 0 count as unordered and always go after every
             // ordered property, in their original order.
-            foreach (var item in unOrdenedProps)
+            foreach (var item in unorderedProps)
             {
                 sortedProps.Add(item);
             }
@@ -323,7 +323,7 @@ namespace Silver.BusinessControllers
 
         Rules.Interfaces.IRuleBusinessEntity IRuleBusinessController.InstantiateBusinessEntity(Rules.Interfaces.IRuleBusinessEntityConfiguration businessEntityConfig, bool addNew)
         {
-            return (Rules.Interfaces.IRuleBusinessEntity)this.InstantiateBusinessEntity((BusinessEntityConfiguration)businessEntityConfig, addNew);
+            return this.InstantiateBusinessEntity((BusinessEntityConfiguration)businessEntityConfig, addNew);
         }
 
         public ExportMethod InstantiateExportMethod(BusinessControllerExtendedMethodReference reference)
