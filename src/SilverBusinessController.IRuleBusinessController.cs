@@ -42,9 +42,9 @@ namespace Silver.BusinessControllers
             SilverBusinessEntity sbe = string.IsNullOrEmpty(businessEntityName) ? MainBusinessEntity : GetBusinessEntityByName(businessEntityName);
             if (sbe == null) return null;
             IBusinessEntity businessEntity = InstantiateBusinessEntity(sbe.Configuration.Base, string.IsNullOrEmpty(keyValue));
-            if (string.IsNullOrEmpty(keyValue)) return (IRuleBusinessEntity)businessEntity;
+            if (string.IsNullOrEmpty(keyValue)) return businessEntity;
             businessEntity.Fetch(keyValue, BusinessObjects);
-            return businessEntity.Errors.Count == 0 && businessEntity.KeyProperty.Value != null ? (IRuleBusinessEntity)businessEntity : null;
+            return businessEntity.Errors.Count == 0 && businessEntity.KeyProperty.Value != null ? businessEntity : null;
         }
     }
 }
