@@ -498,9 +498,6 @@ namespace Silver.BusinessControllers
     /// </summary>
     public class SilverWebserviceAnonymousSession : SilverWebServiceSessionBase
     {
-        //a unique GUID that identifies all anonymous users - specific Guid never to be changed
-        private static readonly Guid ANONYMOUS_USER = SilverUserSession.ANONYMOUS_USER;
-
         /// <summary>
         /// Create new webservice anonymous session
         /// </summary>
@@ -512,12 +509,12 @@ namespace Silver.BusinessControllers
 
         public override Guid ConsumerID
         {
-            get { return ANONYMOUS_USER; }
+            get { return SilverUserSession.ANONYMOUS_USER; }
         }
 
         public override Guid ImpersonatedUserID
         {
-            get { return ANONYMOUS_USER; }
+            get { return SilverUserSession.ANONYMOUS_USER; }
         }
 
         public override BusinessEntityProperties SecurityProperties
